@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class UnparentObject : MonoBehaviour
+{
+	void Awake()
+	{
+		transform.parent = null;
+	}
+}

@@ -1,0 +1,5 @@
+public enum AimingType {
+	Aim = 0,
+	Random = 1,
+	DoNotAim = 2
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public delegate void BoolCallback(bool value);
+public delegate void Callback();
+public delegate void Collision2DCallback(Collision2D collision);
+public delegate void FloatCallback(float progress);

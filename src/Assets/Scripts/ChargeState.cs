@@ -1,0 +1,4 @@
+public enum ChargeState {
+	Charging = 0,
+	Attacking = 1
+}

@@ -1,0 +1,5 @@
+public enum DependOnGameSpeed {
+	Depend = 0,
+	None = 1,
+	Reverse = 2
+}

@@ -1,0 +1,10 @@
+using System.Collections;
+using UnityEngine;
+
+public abstract class MapAction : MonoBehaviour
+{
+
+    public abstract IEnumerator DoAction();
+
+    protected abstract void OnDisable();
+}

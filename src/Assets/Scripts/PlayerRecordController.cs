@@ -1,0 +1,112 @@
+using UnityEngine;
+using EasyInput;
+using System.IO;
+
+public class PlayerRecordController : MonoBehaviour, IPlayerController {
+	public XMLRecord store = new XMLRecord(MainScript.instance.CurrentLevelId);
+	public RecordState recordState = RecordState.Recording;
+	
+	public delegate void Callback();
+	public Callback OnPlaybackCompleteCallback;
+	
+	float lastGameTime;
+
+	void Start() {
+	}
+	
+	void Update() {
+		if(recordState == RecordState.Recording && MainScript.instance.CurrentGameTime > 0) {
+			if(MainScript.instance.CurrentGameTime < lastGameTime) {
+                //reset game
+				Utility.Log("Reset record");
+				store = new XMLRecord(MainScript.instance.CurrentLevelId);
+			}
+			lastGameTime = MainScript.instance.CurrentGameTime;
+			StorePosition();
+		}
+	}
+	
+	private void StorePosition() {
+		store.AddPosition((Vector2)transform.position, MainScript.instance.CurrentGameTime);
+	}
+	
+	public void SaveRecord() {
+        Utility.Log("Saving record!");
+		var path = GetLevelPath();
+		store.Save(path);
+	}
+
+    string GetLevelPath(){
+        return Application.persistentDataPath + "/record" + MainScript.instance.CurrentLevelId + ".xml";
+    }
+	
+	public bool LoadRecord() {
+		var filename = GetLevelPath();
+		
+		if(File.Exists(filename)) {
+			store = XMLSaveAndLoad<XMLRecord>.Load(filename);
+			return true;
+		}
+		return false;
+	}
+
+
+    public bool IsPressed() {
+        return true;
+    }
+	
+    [HideInInspector]
+    public int playbackIterator = 0;
+
+	public Vector3 GetWorldPosition() {
+		for(int i=playbackIterator; i < store.Positions.Count; i++) {
+			float vTime = store.Positions[i].z;
+			
+			if(vTime >= MainScript.instance.CurrentGameTime) {
+				playbackIterator = i;
+				break;
+			}
+		}
+		
+		if(playbackIterator == store.Positions.Count - 1 || MainScript.instance.GameState != GameState.InGame) {
+			if(!MainScript.instance.replayMode) {
+	            Utility.Log("Playback ended");
+				playbackIterator = 0;
+				if(OnPlaybackCompleteCallback != null)
+					OnPlaybackCompleteCallback();
+			}
+	}
+		
+		var vNext = store.Positions[playbackIterator];
+		var vLast = store.Positions[Mathf.Max(playbackIterator - 1, 0)];
+
+		float vTimeSinceLast = MainScript.instance.CurrentGameTime - vLast.z;
+		
+		
+		float vTimeTillNext = vNext.z - MainScript.instance.CurrentGameTime;
+		
+		float vTotalTime = vTimeTillNext + vTimeSinceLast;
+		
+		float vAlpha = vTimeSinceLast / vTotalTime;
+
+		var worldPos = new Vector2(Mathf.Lerp(vLast.x, vNext.x, vAlpha), Mathf.Lerp(vLast.y, vNext.y, vAlpha));
+		
+
+		
+		return worldPos;
+	}
+	
+	
+
+	
+
+    public void SetEnabled(bool value){ }
+
+    public bool IsInvincible(){
+        return true;
+    }
+
+    public bool IsControllableInWinningState {
+        get { return false; }
+    }
+}

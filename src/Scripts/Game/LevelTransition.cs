@@ -1,0 +1,7 @@
+using System.Collections;
+using UnityEngine;
+
+public abstract class LevelTransition : MonoBehaviour
+{
+    public abstract IEnumerator DoLevelTransition(int nextLevelId = -1);
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class LaserHapticFeedback : MonoBehaviour {
+
+    void OnEnable()
+    {
+        HapticFeedback.LaserShoots(true);
+    }
+
+    void OnDisable()
+    {
+        HapticFeedback.LaserShoots(false);
+    }
+}
