@@ -575,7 +575,7 @@ public abstract class Enemy : MonoBehaviour {
         float pauseDuration = isFirstShot ? 0.0f : shotOptions.shootRotationPause;
         if (shotOptions.isShooting && lastShot > pauseDuration)
         {
-            if (shotOptions.aimingType == AimingType.Fixed && turret)
+            if (shotOptions.aimingType == AimingType.Aim && turret)
             {
                 if (shotOptions.rotationSpeed == 0)
                 {
@@ -693,7 +693,7 @@ public abstract class Enemy : MonoBehaviour {
                 if (newShot.GetComponent<SpawnBehaviour>()) { newShot.GetComponent<SpawnBehaviour>().TriggerSpawn(); }
                 newShot.transform.parent = MainScript.instance.CurrentLevelObject.transform;
 
-                if (shotOptions.aimingType == AimingType.Fixed || shotOptions.aimingType == AimingType.DoNotAim)
+                if (shotOptions.aimingType == AimingType.Aim || shotOptions.aimingType == AimingType.DoNotAim)
                 {
                     newShot.transform.rotation = turret.transform.rotation;
                 }

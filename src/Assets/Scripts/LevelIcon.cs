@@ -1316,7 +1316,7 @@ public partial class LevelIcon : MonoBehaviour {
             skipBuyingLevel = true;
         }
 
-		if(LevelSelectionCreator.Instance.FullyZoomedOut || LevelSelectionCreator.Instance.IsZooming != LevelSelectionCreator.ZoomStates.Stale) return;
+		if(LevelSelectionCreator.Instance.FullyZoomedOut || LevelSelectionCreator.Instance.IsZooming != LevelSelectionCreator.Zooming.None) return;
 
 		if(obj == touchCollider)
 		{
@@ -1683,7 +1683,7 @@ public partial class LevelIcon : MonoBehaviour {
 	private const float levelPreviewDepthEffect = .94f;
 
 	void TestIfCloseToCamera () {
-		if(LevelSelectionCreator.Instance.currentZoomLevel != LevelSelectionCreator.ZoomLevels.MapDrag || LevelSelectionCreator.Instance.IsZooming != LevelSelectionCreator.ZoomStates.Stale || MapDrag.instance.IsBeingDragged()) return;
+		if(LevelSelectionCreator.Instance.currentZoomLevel != LevelSelectionCreator.ZoomLevels.MapDrag || LevelSelectionCreator.Instance.IsZooming != LevelSelectionCreator.Zooming.None || MapDrag.instance.IsBeingDragged()) return;
 		
 		offset = transform.position - MainScript.instance.mainCam.transform.position;
 		

@@ -17,7 +17,7 @@ public class LevelLoader : MonoBehaviour
 		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		
 		bool valid = true;
-		if (Branch.gitBranch != Branch.GitBranch.master)
+		if (Branch.gitBranch != GitBranch.Master)
 		{
 			int t = 0;
 			int daysValid = androidPlayLimitation - t;
@@ -72,15 +72,15 @@ public class LevelLoader : MonoBehaviour
 		}
 		yield return StartCoroutine(loadingScreen.GetComponent<SpriteRenderer>().DoFadeOut(fadeOutTime));
 
-		if (iCloudHandler.instance.connectionState == iCloudHandler.ConnectionState.Pending
-            || iCloudHandler.instance.saveDataState == iCloudHandler.OperationState.Pending
-            || iCloudHandler.instance.playerIdDataState == iCloudHandler.OperationState.Pending) {
+		if (iCloudHandler.instance.connectionState == iCloudHandler.State.Pending
+            || iCloudHandler.instance.saveDataState == iCloudHandler.State.Pending
+            || iCloudHandler.instance.playerIdDataState == iCloudHandler.State.Pending) {
 			Debug.Log("Waiting for iCloud");
 		}
 		float timer = 0f;
-		while (iCloudHandler.instance.connectionState == iCloudHandler.ConnectionState.Pending 
-            || iCloudHandler.instance.saveDataState == iCloudHandler.OperationState.Pending
-            || iCloudHandler.instance.playerIdDataState == iCloudHandler.OperationState.Pending) {
+		while (iCloudHandler.instance.connectionState == iCloudHandler.State.Pending 
+            || iCloudHandler.instance.saveDataState == iCloudHandler.State.Pending
+            || iCloudHandler.instance.playerIdDataState == iCloudHandler.State.Pending) {
 			timer += Time.deltaTime;
 			if (timer > 5f) {
 				Debug.LogError("iCloud timed out! Skip.");

@@ -23,7 +23,7 @@ public class Player : MonoBehaviour
 	[HideInInspector] public PlayerRecordController recordController;
 
 
-	public enum Controller {VR=0,Touch,Tilt};
+	public enum Controller {VR=0,Touch,Tilt,Mouse};
 	public Controller controlType = Controller.Touch;
 
 	public bool VrMode {

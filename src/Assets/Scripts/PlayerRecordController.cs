@@ -68,7 +68,7 @@ public class PlayerRecordController : MonoBehaviour, IPlayerController {
 			}
 		}
 		
-		if(playbackIterator == store.Positions.Count - 1 || MainScript.instance.GameState != GameState.InGame) {
+		if(playbackIterator == store.Positions.Count - 1 || MainScript.instance.GameState != GameState.Alive) {
 			if(!MainScript.instance.replayMode) {
 	            Utility.Log("Playback ended");
 				playbackIterator = 0;

@@ -190,7 +190,7 @@ public static class SaveAndLoad {
 		SaveICloud();
     }
 
-    public static XMLSaveEntry GetSaveEntry(int levelInstanceId, bool includeUnbeatenLevels) {
+    public static XMLSaveEntry GetSaveEntry(int levelInstanceId, bool includeUnbeatenLevels = false) {
 		if (xml == null || xml.saveEntries == null) {
 			return null;
 		}

@@ -4,7 +4,7 @@ public class SecretDebugMenuUnlock : MonoBehaviour {
 	bool waitForRelease = false;
 
 	void Update() {
-		if (Branch.gitBranch == Branch.GitBranch.Live) {
+		if (Branch.gitBranch == GitBranch.Master) {
 			Destroy(gameObject);
 			return;
 		}

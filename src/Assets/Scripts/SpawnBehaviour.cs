@@ -692,7 +692,7 @@ public class SpawnBehaviour : MonoBehaviour
         return true;
     }
 
-    public void TriggerSpawn(bool value, bool immediate = false, bool died = false)
+    public void TriggerSpawn(bool value = true, bool immediate = false, bool died = false)
     {
         if (value)
         {

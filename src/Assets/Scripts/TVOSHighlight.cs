@@ -58,7 +58,7 @@ public class TVOSHighlight : MonoBehaviour
             return;
         }
         
-        if (MainScript.instance.InTransition || !MainScript.instance.InMap || LevelSelectionCreator.Instance.IsZooming != Zooming.Zoomed || !target || (targetLevelIcon.iconState == IconState.Finished && onlyShowOnUnfinishedLevelIcons))
+        if (MainScript.instance.InTransition || !MainScript.instance.InMap || LevelSelectionCreator.Instance.IsZooming != LevelSelectionCreator.Zooming.None || !target || (targetLevelIcon.iconState == IconState.Finished && onlyShowOnUnfinishedLevelIcons))
         {
             targetVisibility = 0;
         }

@@ -10,7 +10,7 @@ public class RotatingObject : MonoBehaviour{
 	
 	// Update is called once per frame
 	void Update(){
-		if(MainScript.instance && includeGameSpeed == DependOnGameSpeed.Yes)
+		if(MainScript.instance && includeGameSpeed == DependOnGameSpeed.Depend)
 			transform.Rotate(new Vector3(0,0,rotationSpeed * MainScript.instance.CurrentDeltaTime * 10));
 		else
 			transform.Rotate(new Vector3(0,0,rotationSpeed * Time.deltaTime * 10));

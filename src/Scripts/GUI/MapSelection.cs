@@ -169,7 +169,7 @@ public class MapSelection : MonoBehaviour
 		}
 
 		//And also with button presses on tvos (when zoomed out we actually need to call that code)
-		if (TVOSController.ClickDown && (LevelSelectionCreator.Instance.IsZooming == LevelSelectionCreator.ZoomStatus.None) && LevelSelectionCreator.Instance.FullyZoomedOut && !GUIContainer.mainGUIContainer.menuCalled)
+		if (TVOSController.ClickDown && (LevelSelectionCreator.Instance.IsZooming == LevelSelectionCreator.Zooming.None) && LevelSelectionCreator.Instance.FullyZoomedOut && !GUIContainer.mainGUIContainer.menuCalled)
 		{
 			if (FullZoomOutHighlight.instance)
 			{

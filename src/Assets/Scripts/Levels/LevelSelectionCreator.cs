@@ -977,7 +977,7 @@ public class LevelSelectionCreator : MonoBehaviour
 		ZoomOutToLevelSelectionCallback(pos, 1, zoomFactor);
     }
 
-    public void ZoomOutToLevelSelectionCallback(Vector3 worldPos, int zoomStep, float overrideZoomPercentage = -1)
+    public void ZoomOutToLevelSelectionCallback(Vector3 worldPos, int zoomStep = 1, float overrideZoomPercentage = -1)
     {
         if(currentZoomLevel == ZoomLevels.InGame || currentZoomLevel == ZoomLevels.CurrentWorldFullyVisible)
         {

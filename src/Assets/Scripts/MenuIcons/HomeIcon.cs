@@ -19,7 +19,7 @@ public class HomeIcon : MenuIcon
         SetUpRequiredUnlockedLevel(requiredUnlockId, OnLevelUnlocked);
         SetUpRequiredUnlockedLevel(fullZoomOutUnlockId, OnFullZoomOutUnlocked);
 
-        if (!LevelSelectionCreator.Instance.levelIcons.ContainsKey(fullZoomOutUnlockId) || LevelSelectionCreator.Instance.levelIcons[fullZoomOutUnlockId].iconState == LevelIcon.IconState.Inactive)
+        if (!LevelSelectionCreator.Instance.levelIcons.ContainsKey(fullZoomOutUnlockId) || LevelSelectionCreator.Instance.levelIcons[fullZoomOutUnlockId].iconState == IconState.Locked)
             TVOSMenu.AllowExitToHome();
 
 		base.Start();

@@ -78,7 +78,7 @@ public abstract class MenuIcon : MonoBehaviour
     Dictionary<int, Callback> requiredUnlockIds = new Dictionary<int, Callback>();
     protected void SetUpRequiredUnlockedLevel(int id, Callback OnLevelUnlocked)
     {
-        if (LevelSelectionCreator.Instance.levelIcons.ContainsKey(id) && LevelSelectionCreator.Instance.levelIcons[id].iconState != LevelIcon.IconState.Inactive)
+        if (LevelSelectionCreator.Instance.levelIcons.ContainsKey(id) && LevelSelectionCreator.Instance.levelIcons[id].iconState != IconState.Locked)
         {
             alreadyUnlockedFromBeginning = true;
             OnLevelUnlocked();

@@ -209,7 +209,7 @@ public class MainScript : MonoBehaviour
 
 	void ChangeZoomLevelOnSmallDevices()
 	{
-		if (deviceInfo.ScreenSize == ScreenSize.Small)
+		if (deviceInfo.ScreenSize == DeviceInfo.ScreenSizeType.Small)
 			LevelSelectionCreator.Instance.zoomLevels[1] = zoomInOnSmallDevices;
 	}
 
@@ -891,7 +891,7 @@ public class MainScript : MonoBehaviour
 			AdditiveLevelLoader.instance.LoadSceneAdditivelyAsync(1);
 		}
 
-		if (Player.instance.controlType != ControlType.Mouse)
+		if (Player.instance.controlType != Player.Controller.Mouse)
 		{
 			Application.targetFrameRate = 60;
 		}
@@ -1441,7 +1441,7 @@ public class MainScript : MonoBehaviour
 		if (handedness != Handedness.Unassigned)
 		{
 			this.handedness = handedness;
-			if (handedness == Handedness.Left)
+			if (handedness == Handedness.LeftHanded)
 				mainCam.projectionMatrix = mainCam.projectionMatrix*Matrix4x4.Scale(new Vector3(-1, 1, 1));
 		}
 	}

@@ -145,7 +145,7 @@ public class ConnectionLine : MonoBehaviour {
 			}
 
 			float deltaTime = Time.deltaTime;
-			if (dependOnGameSpeed == DependOnGameSpeed.Normal)
+			if (dependOnGameSpeed == DependOnGameSpeed.Depend)
 				deltaTime = MainScript.instance.CurrentDeltaTime;
 			if (dependOnGameSpeed == DependOnGameSpeed.Reverse)
 				deltaTime = Time.deltaTime - MainScript.instance.CurrentDeltaTime;
@@ -153,7 +153,7 @@ public class ConnectionLine : MonoBehaviour {
 			GetComponent<Renderer>().material.mainTextureOffset = new Vector2((GetComponent<Renderer>().material.mainTextureOffset.x + ConnectionLine.flowSpeed * deltaTime) % 1, 0);
 		}
 
-		if(dependOnGameSpeed == DependOnGameSpeed.Normal)
+		if(dependOnGameSpeed == DependOnGameSpeed.Depend)
 			timeAlive += MainScript.instance.CurrentDeltaTime;
 		else if (dependOnGameSpeed == DependOnGameSpeed.Reverse)
 			timeAlive += (Time.deltaTime - MainScript.instance.CurrentDeltaTime);
@@ -164,7 +164,7 @@ public class ConnectionLine : MonoBehaviour {
 		if(fadeInAfterSeconds == -1)
 			transparency = 1;
 		
-		if(dependOnGameSpeed == DependOnGameSpeed.Normal)
+		if(dependOnGameSpeed == DependOnGameSpeed.Depend)
 			transparency = Mathf.Min(transparency, MainScript.instance.GameTransparency);
 		else if(dependOnGameSpeed == DependOnGameSpeed.Reverse)
 			transparency = Mathf.Min(transparency, 1 - MainScript.instance.GameTransparency);

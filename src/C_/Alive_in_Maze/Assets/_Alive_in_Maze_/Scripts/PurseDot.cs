@@ -425,7 +425,7 @@ public class PurseDot : MonoBehaviour
         if(InViewport())
             SetConstantVelocity();
 
-        if (LevelSelectionCreator.Instance.IsZooming == LevelSelectionCreator.zoomingState.none)
+        if (LevelSelectionCreator.Instance.IsZooming == LevelSelectionCreator.Zooming.None)
             ApplyForceIfOutsideView();
 
         UpdateRandomForce();

@@ -42,7 +42,7 @@ public class GateUnlocker : Condition
     public void TriggerGate()
     {
         gateTriggered = true;
-        Gate.currentInstance.GetComponent<SpawnBehaviour>().TriggerSpawn(spawnIn: true);
+        Gate.currentInstance.GetComponent<SpawnBehaviour>().TriggerSpawn(true);
     }
 
     void Reset()

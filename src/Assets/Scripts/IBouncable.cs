@@ -1,0 +1,10 @@
+using UnityEngine;
+
+// An object that BounceHandler bounces off the screen borders.
+public interface IBouncable
+{
+    Vector3 GetPosition();
+    Vector3 GetVelocity();
+    Vector3 GetSize();
+    void SetVelocity(Vector3 velocity);
+}

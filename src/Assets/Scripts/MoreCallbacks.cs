@@ -1,0 +1,4 @@
+using UnityEngine;
+
+public delegate void IntCallback(int value);
+public delegate void GameObjectCallback(GameObject obj);

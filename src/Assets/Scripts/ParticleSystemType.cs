@@ -1,0 +1,4 @@
+public enum ParticleSystemType
+{
+    Normal = 0
+}

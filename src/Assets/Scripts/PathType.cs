@@ -1,0 +1,6 @@
+public enum PathType
+{
+    Move = 0,
+    Wait = 1,
+    Rotate = 2
+}

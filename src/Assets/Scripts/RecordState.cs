@@ -1,0 +1,5 @@
+public enum RecordState
+{
+    Recording = 0,
+    Playback = 1
+}

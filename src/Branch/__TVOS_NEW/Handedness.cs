@@ -1,0 +1,6 @@
+public enum Handedness
+{
+    Unassigned = 0,
+    LeftHanded = 1,
+    RightHanded = 2
+}

@@ -1,0 +1,5 @@
+public enum MovementType
+{
+    EulerBased = 0,
+    FunctionBased = 1
+}

@@ -1,0 +1,6 @@
+public enum VibrationStrength
+{
+    Off = 0,
+    Low = 1,
+    High = 2
+}

@@ -1,0 +1,35 @@
+// Stand-in for the Google Analytics service (not rebuilt): StartTracking switches tracking on; every event is logged via
+// Debug.Log and kept in Events, tracked or not (Event.Tracked says which).
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class GoogleAnalytics
+{
+    public struct Event
+    {
+        public string Category, Action, Label;
+        public long Value;
+        public bool Tracked;
+
+        public override string ToString()
+        {
+            return Category + "/" + Action + "/" + Label + "/" + Value;
+        }
+    }
+
+    public static bool Tracking;
+    public static readonly List<Event> Events = new List<Event>();
+
+    public static void StartTracking()
+    {
+        Tracking = true;
+        Debug.Log("Google Analytics: tracking started");
+    }
+
+    public static void LogEvent(string category, string action, string label, long value)
+    {
+        Event e = new Event { Category = category, Action = action, Label = label, Value = value, Tracked = Tracking };
+        Events.Add(e);
+        Debug.Log("Google Analytics event: " + e + (Tracking ? "" : " (not tracking)"));
+    }
+}
