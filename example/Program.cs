@@ -29,11 +29,8 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 
-static class Program
+public static class Program
 {
-    static bool fingerDown, fingerBegan, fingerEnded;
-    static Vector2 fingerPos, lastFingerPos;
-
     static int Main(string[] args)
     {
         string file = null, data = Environment.GetEnvironmentVariable("ALIVEINMAZE_DATA");
@@ -62,23 +59,35 @@ static class Program
         }
         if (!ok) return 2;
 
+        Launch(data);
+        foreach (var (line, w) in commands)
+        {
+            Console.WriteLine("> " + string.Join(" ", w) + "   (line " + line + ")");
+            if (!Run(w))
+            {
+                Console.Error.WriteLine(file + ":" + line + ": cannot do \"" + string.Join(" ", w) + "\" now (no such player or icon)");
+                return 3;
+            }
+        }
+        Console.WriteLine("== end");
+        Print();
+        return 0;
+    }
+
+    // Launches the game as the device would: saves in DATA (a new temporary folder when empty), scene 0 first.
+    public static string Launch(string data = null)
+    {
         if (string.IsNullOrEmpty(data)) data = Path.Combine(Path.GetTempPath(), "aliveinmaze-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(data);
+        UnityHost.Reset();
+        Finger.Reset();
         UnityHost.SetPersistentDataPath(Path.GetFullPath(data));
         UnityHost.SetScreen(1280, 720);
         UnityHost.FrameDuration = 1f / 60f;
 
         Scenes.Register();
         UnityHost.LoadFirstScene();
-
-        foreach (var (line, w) in commands)
-        {
-            Console.WriteLine("> " + string.Join(" ", w) + "   (line " + line + ")");
-            Run(w);
-        }
-        Console.WriteLine("== end");
-        Print();
-        return 0;
+        return data;
     }
 
     static int Usage()
@@ -116,51 +125,43 @@ static class Program
         return float.Parse(s, CultureInfo.InvariantCulture);
     }
 
-    static void Run(string[] w)
+    // False when the step needs an object that is not there (the player before the game scene, an unknown icon).
+    // Runs one command of the input file (its words); false when it cannot run now.
+    public static bool Run(params string[] w)
     {
+        if ((w[0] == "touchdot" || w[0] == "move") && !Player.instance) return false;
+        if (w[0] == "touchicon" && (Scenes.LevelByNumber(int.Parse(w[1])) == null || !Scenes.LevelByNumber(int.Parse(w[1])).Icon)) return false;
         switch (w[0])
         {
-            case "frames": Frames(int.Parse(w[1])); break;
+            case "frames": Finger.Frames(int.Parse(w[1])); break;
             case "until":
                 var cond = Condition(w[1]);
                 int max = w.Length == 3 ? int.Parse(w[2]) : 600, n = 0;
-                while (!cond() && n < max) { Frames(1); n++; }
+                while (!cond() && n < max) { Finger.Frames(1); n++; }
                 Console.WriteLine(cond() ? "   (" + w[1] + " after " + n + " frames)" : "   (" + w[1] + " NOT reached after " + n + " frames)");
                 break;
-            case "touch": Touch(new Vector2(F(w[1]), F(w[2]))); break;
-            case "touchworld": Touch(Scenes.ScreenPoint(new Vector3(F(w[1]), F(w[2]), 0))); break;
-            case "touchdot": Touch(Scenes.ScreenPoint(Player.instance.transform.position)); break;
-            case "touchicon": Touch(Scenes.ScreenPoint(Scenes.LevelByNumber(int.Parse(w[1])).Icon.touchCollider.transform.position)); break;
+            case "touch": Finger.Touch(new Vector2(F(w[1]), F(w[2]))); break;
+            case "touchworld": Finger.Touch(Scenes.ScreenPoint(new Vector3(F(w[1]), F(w[2]), 0))); break;
+            case "touchdot": Finger.Touch(Scenes.ScreenPoint(Player.instance.transform.position)); break;
+            case "touchicon": Finger.Touch(Scenes.ScreenPoint(Scenes.LevelByNumber(int.Parse(w[1])).Icon.touchCollider.transform.position)); break;
             case "move":
-                Vector2 from = fingerDown ? fingerPos : Scenes.ScreenPoint(Player.instance.transform.position);
-                Vector2 to = Scenes.ScreenPoint(new Vector3(F(w[1]), F(w[2]), 0));
-                int frames = Math.Max(1, int.Parse(w[3]));
-                for (int i = 1; i <= frames; i++)
-                {
-                    Touch(Vector2.Lerp(from, to, (float)i / frames));
-                    Frames(1);
-                }
+                if (!Finger.IsDown) Finger.Touch(Scenes.ScreenPoint(Player.instance.transform.position));
+                Finger.Slide(Scenes.ScreenPoint(new Vector3(F(w[1]), F(w[2]), 0)), Math.Max(1, int.Parse(w[3])));
                 break;
-            case "release":
-                if (fingerDown)
-                {
-                    fingerDown = false;
-                    fingerEnded = true;
-                    Frames(1);
-                }
-                break;
+            case "release": Finger.Release(); break;
             case "key": UnityHost.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]), true); break;
             case "keyup": UnityHost.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]), false); break;
             case "print": Print(); break;
             case "relaunch":
-                fingerDown = fingerEnded = false;
+                Finger.Reset();
                 UnityHost.Reset();
                 UnityHost.LoadFirstScene();
                 break;
         }
+        return true;
     }
 
-    static Func<bool> Condition(string what)
+    public static Func<bool> Condition(string what)
     {
         GameState state;
         if (Enum.TryParse(what, out state))
@@ -169,43 +170,9 @@ static class Program
         {
             case "ingame": return () => MainScript.instance && MainScript.instance.InGame;
             case "map": return () => MainScript.instance && !MainScript.instance.InGame && MainScript.instance.MenuControllable
-                && !MainScript.instance.InTransition && LevelSelectionCreator.Instance.IsZooming == LevelSelectionCreator.Zooming.None;
+                && !MainScript.instance.InTransition && LevelSelectionCreator.Instance.IsZooming == LevelSelectionCreator.Zooming.None && !LevelSelectionCreator.Instance.isMoving;
         }
         return null;
-    }
-
-    static void Touch(Vector2 screen)
-    {
-        if (!fingerDown)
-        {
-            fingerBegan = true;
-            lastFingerPos = screen;
-        }
-        fingerDown = true;
-        fingerPos = screen;
-    }
-
-    // Feeds finger 0 for the coming frame, then runs it.
-    static void Frames(int n)
-    {
-        for (int i = 0; i < n; i++)
-        {
-            if (fingerEnded)
-            {
-                UnityHost.SetTouches(new UnityEngine.Touch { fingerId = 0, position = fingerPos, deltaPosition = Vector2.zero, phase = TouchPhase.Ended });
-                fingerEnded = false;
-            }
-            else if (fingerDown)
-            {
-                var phase = fingerBegan ? TouchPhase.Began : fingerPos != lastFingerPos ? TouchPhase.Moved : TouchPhase.Stationary;
-                UnityHost.SetTouches(new UnityEngine.Touch { fingerId = 0, position = fingerPos, deltaPosition = fingerBegan ? Vector2.zero : fingerPos - lastFingerPos, phase = phase });
-                fingerBegan = false;
-                lastFingerPos = fingerPos;
-            }
-            else
-                UnityHost.SetTouches();
-            UnityHost.Step(1);
-        }
     }
 
     static string V(Vector3 v)
@@ -226,13 +193,18 @@ static class Program
         Console.WriteLine("   game state: " + m.GameState + (m.InGame ? ", in a level" : ", on the map") + ", game speed " + m.GameSpeedNormalized.ToString("0.00", CultureInfo.InvariantCulture)
             + ", black mask " + (m.blackMask.enabled ? "on" : "off") + (m.InTransition ? ", in transition" : ""));
         Console.WriteLine("   current level: " + m.CurrentLevelId + " \"" + m.CurrentLevelName + "\"");
-        Console.WriteLine("   player: " + V(p.transform.position) + (p.born ? ", born" : ", not born") + ", dots " + p.collectedDots.Count + ", collectables " + p.collectedCollectables.Count);
+        Console.WriteLine("   player: " + V(p.transform.position) + (p.born ? ", born" : ", not born") + ", dots " + p.collectedDots.Count + ", collectables " + p.collectedCollectables.Count
+            + (Finger.IsDown ? ", finger at " + V(m.mainCam.ScreenToWorldPoint(Finger.Position)) : ""));
         var gate = Gate.currentInstance;
         if (gate && gate.gameObject.activeInHierarchy)
-            Console.WriteLine("   gate: " + gate.GetComponent<SpawnBehaviour>().SpawnStatus + " at " + V(gate.transform.position));
+            Console.WriteLine("   gate: " + gate.GetComponent<SpawnBehaviour>().SpawnStatus + " at " + V(gate.transform.position)
+                + (gate.door.transform.localScale.x > 0 ? ", door open" : ", door closed") + (gate.enabled ? "" : ", Gate script disabled"));
         var icons = LevelSelectionCreator.Instance.levelIcons.Values.OrderBy(i => i.levelInstanceId)
             .Select(i => i.levelInstanceId.ToString("000") + " " + i.iconState);
         Console.WriteLine("   map icons: " + string.Join(", ", icons));
+        if (!m.InGame)
+            Console.WriteLine("   map: camera at " + V(m.mainCam.transform.position) + ", zoom " + LevelSelectionCreator.Instance.CameraZoomFactor.ToString("0.000", CultureInfo.InvariantCulture)
+                + (m.MenuControllable ? ", controllable" : ", not controllable") + (LevelSelectionCreator.Instance.IsZooming != LevelSelectionCreator.Zooming.None ? ", zooming" : ""));
         var path = SaveAndLoad.levelPath;
         Console.WriteLine("   levels.xml: " + path + (File.Exists(path) ? "" : " (not written yet)"));
         foreach (var e in LevelEntries(path))
@@ -249,5 +221,74 @@ static class Program
             yield return "level " + e.GetAttribute("level") + ": stars " + e["winPoints"]?.InnerText + ", deaths " + e["numberOfDeaths"]?.InnerText;
         var last = doc.GetElementsByTagName("lastPlayedLevelId");
         if (last.Count > 0) yield return "last played level: " + last[0].InnerText;
+    }
+}
+
+// Finger 0 as a person's finger on the screen (also for the tests): Touch puts it down or moves it, Release lifts it,
+// Frames runs frames feeding it with the phase Unity would report.
+public static class Finger
+{
+    static bool down, began, ended;
+    static Vector2 position, lastPosition;
+
+    public static bool IsDown { get { return down; } }
+    public static Vector2 Position { get { return position; } }
+
+    public static void Touch(Vector2 screen)
+    {
+        if (!down)
+        {
+            began = true;
+            lastPosition = screen;
+        }
+        down = true;
+        position = screen;
+    }
+
+    // One frame with phase Ended, then no touch.
+    public static void Release()
+    {
+        if (!down) return;
+        down = false;
+        ended = true;
+        Frames(1);
+    }
+
+    // Slides the finger to a screen point over n frames (runs them).
+    public static void Slide(Vector2 to, int n)
+    {
+        Vector2 from = down ? position : to;
+        for (int i = 1; i <= n; i++)
+        {
+            Touch(Vector2.Lerp(from, to, (float)i / n));
+            Frames(1);
+        }
+    }
+
+    public static void Reset()
+    {
+        down = began = ended = false;
+    }
+
+    public static void Frames(int n)
+    {
+        for (int i = 0; i < n; i++)
+        {
+            if (ended)
+            {
+                UnityHost.SetTouches(new UnityEngine.Touch { fingerId = 0, position = position, deltaPosition = Vector2.zero, phase = TouchPhase.Ended });
+                ended = false;
+            }
+            else if (down)
+            {
+                var phase = began ? TouchPhase.Began : position != lastPosition ? TouchPhase.Moved : TouchPhase.Stationary;
+                UnityHost.SetTouches(new UnityEngine.Touch { fingerId = 0, position = position, deltaPosition = began ? Vector2.zero : position - lastPosition, phase = phase });
+                began = false;
+                lastPosition = position;
+            }
+            else
+                UnityHost.SetTouches();
+            UnityHost.Step(1);
+        }
     }
 }

@@ -120,7 +120,7 @@ public static class Scenes
         lines.connectionLinePrefabGold = LinePrefab("Connection Line Gold");
         Add<CallbackHandler>(New("CallbackHandler"));
         Add<MapSelection>(New("MapSelection"));
-        Add<SpeedPoints>(New("SpeedPoints"));
+        Add<SpeedPoints>(New("SpeedPoints")).speedPointPrefab = EmissionDotPrefab("Speed Point").gameObject;
         Add<RepellingForces>(New("RepellingForces"));
         Add<Quality>(New("Quality"));
         Add<AdditiveLevelLoader>(New("AdditiveLevelLoader"));
@@ -307,6 +307,7 @@ public static class Scenes
         Add<SpawnBehaviour>(go).activeOnStart = SpawnBehaviour.activeStates.WhenSpawned;
 
         var door = New("door collider", go.transform);
+        door.transform.localScale = new Vector3(0, gate.doorGlowWidth, 1);     // closed until the gate opens
         door.layer = Layer.Get(Layers.Portal);
         Art(door, 1).sharedMaterial.SetFloat("_Strength", 0);
         var box = door.AddComponent<BoxCollider2D>();
@@ -509,7 +510,7 @@ public static class Scenes
         {
             foreach (var f in t.GetFields(flags))
             {
-                if (f.IsInitOnly || f.IsNotSerialized || f.GetValue(o) != null) continue;
+                if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || f.GetValue(o) != null) continue;
                 if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                 var ft = f.FieldType;
                 object v = null;
@@ -517,7 +518,7 @@ public static class Scenes
                 else if (ft.IsArray) v = Array.CreateInstance(ft.GetElementType(), 0);
                 else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(ft);
                 else if (ft == typeof(AnimationCurve)) v = new AnimationCurve();
-                else if (ft.IsClass && !ft.IsAbstract && !ft.IsGenericType && ft.IsSerializable && depth < 5
+                else if (ft.IsClass && !ft.IsAbstract && !ft.IsGenericType && ft.IsDefined(typeof(SerializableAttribute), false) && depth < 5
                     && !typeof(UnityEngine.Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft)
                     && ft.GetConstructor(Type.EmptyTypes) != null)
                 {

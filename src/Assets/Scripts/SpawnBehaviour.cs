@@ -633,7 +633,7 @@ public class SpawnBehaviour : MonoBehaviour
         }
     }
 
-    Spawned spawned = Spawned.Inactive;
+    Spawned spawned = Spawned.None;
 
 
     bool testConditionCoroutineStarted;
