@@ -112,6 +112,8 @@ public static class Scenes
         Gui.popupCurve = Curve();
         Gui.blackMask = Art("GUI Black Mask", guiGo.transform, Vector3.zero, 0);
         guiGo.AddComponent<BoxCollider2D>().size = new Vector2(3, 1.5f);
+        Gui.repositionIfOverlappingWithPlayer = true;
+        BuildMenu(Gui);
 
         Add<InstancePoolHandler>(New("InstancePoolHandler"));
         Add<PurseDotCreator>(New("PurseDotCreator"));
@@ -432,6 +434,61 @@ public static class Scenes
         var line = Add<ConnectionLine>(go);
         line.interpolationMaterial = Mat(name + " Interpolation", 0);
         return go;
+    }
+
+    // The menu bar's icons (IconHandler + MenuIcon, layer 5), the gear's settings sub-menu below it, and the pause
+    // icon of offset steering in the corner (named "pause", as PlayerTouchController looks for it).
+    static void BuildMenu(GUIContainer bar)
+    {
+        Icon<RestartIcon>("Restart", bar.transform, new Vector3(-2.4f, 0, 0), GUIType.Game, bar).GetComponent<IconHandler>().key = KeyCode.R;
+        Icon<HomeIcon>("Home", bar.transform, new Vector3(-0.8f, 0, 0), GUIType.Both, bar);
+        var gear = Icon<GearIcon>("Gear", bar.transform, new Vector3(0.8f, 0, 0), GUIType.Both, bar);
+        Icon<PurseIcon>("Purse", bar.transform, new Vector3(2.4f, 0, 0), GUIType.LevelSelection, bar);
+
+        var subGo = New("Settings", bar.transform, new Vector3(0, -2, 0));
+        var sub = Add<GUIContainer>(subGo);
+        sub.isSubMenu = true;
+        sub.allowExternalActivation = true;
+        sub.offset = new Vector3(0, 2, 0);
+        sub.popupCurve = Curve();
+        sub.blackMask = Art("Settings Black Mask", subGo.transform, Vector3.zero, 0);
+        bar.subMenu = gear.subMenu = sub;
+        var sound = Icon<SoundIcon>("Sound", subGo.transform, new Vector3(-3.2f, 0, 0), GUIType.Both, sub);
+        sound.soundIconOn = IconSprite("Sound On");
+        sound.soundIconOff = IconSprite("Sound Off");
+        var vibration = Icon<VibrationIcon>("Vibration", subGo.transform, new Vector3(-1.6f, 0, 0), GUIType.Both, sub);
+        vibration.vibrationOff = IconSprite("Vibration Off");
+        vibration.vibrationLow = IconSprite("Vibration Low");
+        vibration.vibrationHigh = IconSprite("Vibration High");
+        var offset = Icon<OffsetIcon>("Offset", subGo.transform, Vector3.zero, GUIType.Game, sub);
+        offset.iconOn = IconSprite("Offset On");
+        offset.iconOff = IconSprite("Offset Off");
+        Icon<GameCenterButton>("Game Center", subGo.transform, new Vector3(1.6f, 0, 0), GUIType.Both, sub);
+        Icon<LeaderboardsButton>("Leaderboards", subGo.transform, new Vector3(3.2f, 0, 0), GUIType.Both, sub);
+
+        Icon<OffsetPauseIcon>("pause", null, new Vector3(16.5f, 8.5f, 0), GUIType.Game, null).GetComponent<IconHandler>().showWhileInOffsetMode = true;
+    }
+
+    // A menu icon: sprite, collider, IconHandler (shown by its GUIContainer) and its MenuIcon script.
+    public static T Icon<T>(string name, Transform parent, Vector3 localPosition, GUIType type, GUIContainer container) where T : MenuIcon
+    {
+        var go = New(name, parent, localPosition);
+        go.layer = 5;
+        Art(go, 0);
+        go.AddComponent<CircleCollider2D>().radius = 0.5f;
+        var handler = Add<IconHandler>(go);
+        handler.guiType = type;
+        handler.guiContainer = container;
+        handler.settings.animCurve = Curve();
+        handler.pingCurve = Curve();
+        return Add<T>(go);
+    }
+
+    static Sprite IconSprite(string name)
+    {
+        var sprite = UnityEngine.Sprite.Create(new Texture2D(4, 4, TextureFormat.ARGB32, false), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f), 4);
+        sprite.name = name;
+        return sprite;
     }
 
     static GameObject IconPrefab(string name, bool animated)

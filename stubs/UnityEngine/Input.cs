@@ -27,7 +27,7 @@ namespace UnityEngine
             keysNow.Clear();
             keysNow.UnionWith(fedKeys);
             mouseBefore = mouseNow;
-            mouseNow = fedMouseButton;
+            mouseNow = fedMouseButton || simulateMouseWithTouches && System.Array.Exists(fedTouches, t => t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled);
         }
 
         internal static void Clear()
@@ -43,9 +43,12 @@ namespace UnityEngine
             fedOrientation = DeviceOrientation.Unknown;
         }
 
+        // As in Unity (on by default): a touch also reports mouse button 0 down at its position.
+        public static bool simulateMouseWithTouches = true;
+
         public static Touch[] touches { get { return (Touch[])fedTouches.Clone(); } }
         public static int touchCount { get { return fedTouches.Length; } }
-        public static Vector3 mousePosition { get { return fedMousePosition; } }
+        public static Vector3 mousePosition { get { return simulateMouseWithTouches && fedTouches.Length > 0 ? (Vector3)fedTouches[0].position : fedMousePosition; } }
         public static Vector3 acceleration { get { return fedAcceleration; } }
         public static DeviceOrientation deviceOrientation { get { return fedOrientation; } }
 

@@ -80,13 +80,17 @@ namespace UnityEngine
             callback(AchievementProgress.Select(p => (IAchievement)new Achievement { id = p.Key, percentCompleted = p.Value }).ToArray());
         }
 
-        // The platform's own screens: none here.
+        // The platform's own screens: none here; how often each was asked for is counted.
+        public static int AchievementsUIShown, LeaderboardUIShown;
+
         public static void ShowAchievementsUI()
         {
+            AchievementsUIShown++;
         }
 
         public static void ShowLeaderboardUI()
         {
+            LeaderboardUIShown++;
         }
     }
 }

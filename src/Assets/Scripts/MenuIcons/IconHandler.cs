@@ -206,9 +206,9 @@ public class IconHandler : MonoBehaviour
 
     bool RaycastTest()
     {
-        if (lastRaycastTest != Time.deltaTime)
+        if (lastRaycastTest != Time.time)
         {
-            lastRaycastTest = Time.deltaTime;
+            lastRaycastTest = Time.time;
             if (MainScript.instance.testInEditor)
             {
                 if (!InputWrapper.GetMouseButton(0))

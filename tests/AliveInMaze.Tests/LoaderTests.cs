@@ -1,0 +1,227 @@
+// Issue 10, items 1-4 and 9: the loader, iCloud, the logs, the player controllers and telemetry.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class LoaderTests
+{
+    // The messages logged while `run` runs.
+    static List<string> Logged(Action run)
+    {
+        var logs = new List<string>();
+        Application.LogCallback grab = (message, stack, type) => logs.Add(message);
+        Application.logMessageReceived += grab;
+        try { run(); }
+        finally { Application.logMessageReceived -= grab; }
+        return logs;
+    }
+
+    // Level 001 with its gate open at once (start (-10,0), gate (10,0)) and an enemy above the start.
+    static void OpenLevel()
+    {
+        var l = Scenes.AddLevel(1, "Open", new Vector2(-10, 0), Vector2.zero);
+        Scenes.AddGate(l, new Vector2(10, 0), 0);
+        Scenes.AddEnemy(l, new Vector2(-10, 7), 1);
+    }
+
+    [Fact]
+    public void LoaderFadesItsBarWaitsForICloudStartsTrackingThenActivatesTheGame()
+    {
+        GoogleAnalytics.Tracking = false;
+        float widest = 0, barAlpha = 1, screenAlpha = 1;
+        bool trackedBeforeActivation = false;
+        var logs = Logged(() =>
+        {
+            Scenes.Content = Scenes.DefaultContent;
+            Program.Launch();
+            Finger.Frames(1);                                       // scene 0 is built at the end of the first frame
+            var bar = Scenes.Loader.progressBar;
+            var screen = Scenes.Loader.loadingScreen.GetComponent<SpriteRenderer>();
+            for (int n = 0; n < 300 && bar; n++)
+            {
+                widest = Math.Max(widest, bar.transform.localScale.x);
+                barAlpha = bar.GetComponent<SpriteRenderer>().color.a;
+                screenAlpha = screen.color.a;
+                trackedBeforeActivation |= GoogleAnalytics.Tracking;
+                Finger.Frames(1);
+                Console.WriteLine("LDBG " + n + " " + SceneManager.GetActiveScene().name + " " + (bool)bar + " " + barAlpha + " " + widest);
+            }
+        });
+
+        Assert.Equal("Game", SceneManager.GetActiveScene().name);
+        Assert.True(MainScript.instance);
+        Assert.True(widest > 5, "the progress bar did not grow: " + widest);
+        Assert.Equal(0f, barAlpha, 3);
+        Assert.Equal(0f, screenAlpha, 3);
+        Assert.True(trackedBeforeActivation);
+        Assert.Equal(iCloudHandler.State.Failure, iCloudHandler.instance.connectionState);
+        Assert.Equal(iCloudHandler.State.Failure, iCloudHandler.instance.saveDataState);
+        Assert.Contains("iCloud finished after 0 seconds", logs);
+        Assert.DoesNotContain("Waiting for iCloud", logs);
+        Assert.Contains("Development build is valid for 45 more days", logs);
+    }
+
+    [Fact]
+    public void ICloudSavesLoadsAndDeletesLevelsThroughTheKeyValueStore()
+    {
+        Launch.Game();
+        var cloud = iCloudHandler.instance;
+        var store = iCloudManager.instance.Values;
+        store.Clear();
+        ISN_CloudKit.Instance.PrivateDB.Records.Clear();
+        string saves = File.ReadAllText(SaveAndLoad.levelPath);
+
+        cloud.SaveLevel(SaveAndLoad.levelPath);
+        Assert.Equal(saves, store["levels"]);
+        cloud.SaveLevel(SaveAndLoad.levelPath, saveByteValues: true);
+        Assert.Equal(saves, System.Text.Encoding.UTF8.GetString((byte[])store["levels"]));
+
+        var received = new List<iCloudData>();
+        Action<iCloudData> answer = received.Add;
+        iCloudManager.OnCloudDataReceivedAction += answer;
+        try { cloud.LoadLevel(SaveAndLoad.levelPath); }
+        finally { iCloudManager.OnCloudDataReceivedAction -= answer; }
+        Assert.Equal("levels", Assert.Single(received).key);
+        Assert.Equal(saves, received[0].stringValue);
+
+        cloud.DeleteSaves();
+        Assert.Equal("", store["levels"]);
+        cloud.SaveLevel(SaveAndLoad.levelPath + ".missing");       // no offline saves: nothing to send
+        Assert.Equal("", store["levels"]);
+        cloud.SaveBytes("levels.xml", new byte[] { 1 });            // iCloud failed in Start: no record
+        Assert.Empty(ISN_CloudKit.Instance.PrivateDB.Records);
+    }
+
+    [Fact]
+    public void LogSaverKeepsErrorsFirstTrimsTheLogAndSendLogMailsItWithDebugInfo()
+    {
+        string data = Path.Combine(Path.GetTempPath(), "aliveinmaze-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(data);
+        string log = Path.Combine(data, "log.txt");
+        File.WriteAllLines(log, Enumerable.Range(0, 1500).Select(i => "old " + i));
+        Launch.Game(null, data);
+
+        var lines = File.ReadAllLines(log);
+        Assert.StartsWith(SystemInfo.deviceModel + ", error: ", lines[0]);
+        int removed = Array.IndexOf(lines, "Removed older entries");
+        Console.WriteLine("LOGDBG " + lines.Length + " " + Array.FindIndex(lines, l => l.StartsWith("old")) + " " + Array.FindLastIndex(lines, l => l.StartsWith("old")) + " " + Array.FindIndex(lines, l => l.Contains("Removed")) + " " + Application.persistentDataPath + " " + data);
+        Assert.True(removed > 0);
+        Assert.Equal("old 500", lines[removed + 1]);
+        Assert.Equal("old 1499", lines[removed + 1000]);
+        Assert.DoesNotContain("old 499", lines);
+
+        var info = Scenes.Add<DebugInfo>(new GameObject("DebugInfo"));
+        Finger.Frames(2);
+        Assert.False(info.enabled);                                 // hidden unless forced visible
+        Assert.StartsWith(VersionNumber.BuildDate + ", v: " + VersionNumber.Version, info.BuildInfo);
+        Assert.EndsWith(", Id: " + MainScript.instance.UserId + ", Level: First Steps, Scene: Game", info.LevelInfo);
+
+        UnityHost.OpenedUrls.Clear();
+        LogSaver.instance.SendLog();                                // mail sending is off by default
+        Assert.Empty(UnityHost.OpenedUrls);
+        LogSaver.sendingMailEnabled = true;                         // the developer menu's switch
+        try
+        {
+            LogSaver.instance.SendLog(error: true);
+            LogSaver.instance.SendLog();                            // at most one mail in 50 s
+        }
+        finally { LogSaver.sendingMailEnabled = false; }
+        string url = Assert.Single(UnityHost.OpenedUrls);
+        Assert.StartsWith("mailto:contact@studio.example?subject=" + WWW.EscapeURL("Log of user " + MainScript.instance.UserId + "(Exception)") + "&body=", url);
+        string body = Uri.UnescapeDataString(url.Substring(url.IndexOf("&body=") + 6).Replace('+', ' '));
+        Assert.StartsWith(info.BuildInfo + "\n" + info.LevelInfo + "\n\n" + SystemInfo.deviceModel + ", error: ", body);
+    }
+
+    [Fact]
+    public void DeathAndWinAreWrittenToTheOfflineLogAndNothingIsSent()
+    {
+        List<string> logs = null;
+        string data = Launch.Game(OpenLevel);
+        MainScript.instance.sendAnonymousData = true;               // the player allows it; WebUtility's own flag stays off
+        logs = Logged(() =>
+        {
+            Program.Run("touchdot");
+            Finger.Frames(75);
+            Program.Run("move", "-10", "7", "20");
+            Launch.Until("Dying", 120);
+            Finger.Release();
+            Launch.Until("Alive");
+            Program.Run("touchdot");
+            Finger.Frames(75);
+            Program.Run("move", "10", "0", "40");
+            Finger.Frames(10);
+            Finger.Release();
+            Launch.Until("map", 1800);
+        });
+
+        var lines = File.ReadAllLines(Path.Combine(data, SaveLogFile.fileName)).Select(l => l.Split(';')).ToList();
+        Assert.Equal(2, lines.Count);
+        string uid = MainScript.instance.UserId.ToString();
+        Assert.Equal(new[] { uid, "1", "DEATH" }, lines[0].Skip(1).Take(3));
+        Assert.Equal(new[] { uid, "1", "WIN" }, lines[1].Skip(1).Take(3));
+        var entry = SaveAndLoad.GetSaveEntry(1);
+        Assert.Equal(entry.winPoints.ToString(), lines[1][4]);
+        Assert.Equal("1", lines[1][6]);                             // one death before the win
+        Assert.DoesNotContain(logs, l => l.StartsWith("Sending ") || l.StartsWith("Web response"));
+    }
+
+    // Launches with the player's control type set as the scene holds it, plus what the scene adds.
+    static void LaunchWith(Player.Controller type, Action extra = null)
+    {
+        Launch.Game(() =>
+        {
+            Scenes.Player.controlType = type;
+            OpenLevel();
+            if (extra != null) extra();
+        });
+    }
+
+    [Fact]
+    public void TiltMovesTheDotWithTheAcceleration()
+    {
+        LaunchWith(Player.Controller.Tilt);
+        Assert.IsType<PlayerTiltController>(Player.instance.PlayerController);
+        var start = Player.instance.transform.position;
+        UnityHost.SetAcceleration(new Vector3(0, -0.1f, 0));
+        Finger.Frames(120);
+        var moved = Player.instance.transform.position - start;
+        Assert.True(moved.y < -5, "the dot did not follow the tilt: " + moved);
+        Assert.Equal(0f, moved.x, 2);
+        Assert.Equal(1f, MainScript.instance.GameSpeedNormalized, 2);
+    }
+
+    [Fact]
+    public void VRGazeOnTheQuadMovesTheDotAndLookingAwayReleasesIt()
+    {
+        GameObject eye = null;
+        LaunchWith(Player.Controller.VR, () =>
+        {
+            eye = new GameObject("VRCamera");
+            eye.transform.position = new Vector3(200, 0, -5);
+            var quad = new GameObject("VR Quad");
+            quad.layer = 14;
+            quad.transform.position = new Vector3(200, 0, 0);
+            quad.transform.localScale = new Vector3(1.92f, 1.08f, 1);
+            quad.AddComponent<MeshCollider>();
+        });
+        Assert.IsType<PlayerVRController>(Player.instance.PlayerController);
+        // The quad shows the level: uv (u,v) is world ((u-.5)*30*1.92/1.08, (v-.5)*30), i.e. quad point 0.036 * world.
+        Action<float, float> look = (x, y) => eye.transform.rotation =
+            Quaternion.LookRotation(new Vector3(200 + 0.036f * x, 0.036f * y, 0) - eye.transform.position);
+        look(-10, 0);
+        Finger.Frames(90);
+        Assert.Equal(1f, MainScript.instance.GameSpeedNormalized, 2);
+        look(-4, -3);
+        Finger.Frames(10);
+        Assert.Equal(-4f, Player.instance.transform.position.x, 1);
+        Assert.Equal(-3f, Player.instance.transform.position.y, 1);
+
+        eye.transform.rotation = Quaternion.LookRotation(Vector3.back);
+        Finger.Frames(120);
+        Assert.Equal(0f, MainScript.instance.GameSpeedNormalized, 2);
+    }
+}

@@ -1,0 +1,284 @@
+// Issue 8: the level map (progression, selection, navigation, what the map shows, previews, credits, tutorial lines).
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class MapTests
+{
+    // A level whose gate opens at once (no collectables needed): start at (-10,0), gate at (10,0).
+    static Scenes.Level Quick(int number, Vector2 mapPosition)
+    {
+        var l = Scenes.AddLevel(number, "Level " + number, new Vector2(-10, 0), mapPosition);
+        Scenes.AddGate(l, new Vector2(10, 0), 0);
+        return l;
+    }
+
+    // Plays the current level through its gate and runs until the map is ready for a tap.
+    static void Win(bool toMap = true)
+    {
+        Program.Run("touchdot");
+        Finger.Frames(75);
+        Program.Run("move", "10", "0", "40");
+        Finger.Frames(10);
+        Finger.Release();
+        if (toMap) Launch.Until("map", 1800);
+    }
+
+    // Launch.Game with a change to the game scene as its file would hold it (applied after Scenes.BuildGame).
+    static void LaunchWith(System.Action content, System.Action scene)
+    {
+        Scenes.Content = content;
+        Program.Launch();
+        UnityHost.RegisterScene(1, "Game", () => { Scenes.BuildGame(); scene(); });
+        Launch.Until("Alive", 900);
+    }
+
+    static LevelIcon Icon(int number)
+    {
+        return Scenes.LevelByNumber(number).Icon;
+    }
+
+    [Fact]
+    public void FinishingALevelUnlocksItsLinksAndALaunchRestoresThem()
+    {
+        LevelIcon held = null;
+        string data = Launch.Game(() =>
+        {
+            var first = Quick(1, Vector2.zero);
+            var next = Quick(2, new Vector2(60, 0));
+            var gold = Quick(3, new Vector2(0, 60));
+            var blocked = Quick(4, new Vector2(-60, 0));
+            Scenes.Link(first, next);
+            Scenes.Link(first, blocked);
+            first.Icon.goldUnlockLevels.Add(gold.Icon);
+            held = blocked.Icon;
+            held.requiredFinishedLevels = new[] { gold.Icon };
+        });
+        Assert.Equal(IconState.Locked, Icon(2).iconState);
+
+        Win();
+        var saved = SaveAndLoad.GetSaveEntry(1);
+        Assert.Equal(IconState.Finished, Icon(1).iconState);
+        Assert.Equal(IconState.Unlocked, Icon(2).iconState);
+        Assert.Equal(IconState.Locked, Icon(3).iconState);         // no gold dots collected
+        Assert.Equal(2, Icon(1).GetComponentsInChildren<ConnectionLine>().Length);
+        Assert.NotNull(Icon(2).cl);
+        Assert.Equal(saved.winPoints, Icon(1).AchievedWinPoints);
+        Assert.Equal(saved.winPoints, Icon(1).winPoints.Count(w => w.activeSelf));
+
+        // Level 4 needs level 3 finished: a tap flashes it red and does not start it.
+        bool flashed = false;
+        BoolCallback onFlash = v => flashed |= v;
+        LevelIcon.OnFlashRed += onFlash;
+        Program.Run("touchicon", "4");
+        Finger.Frames(5);
+        Finger.Release();
+        Finger.Frames(60);
+        LevelIcon.OnFlashRed -= onFlash;
+        Assert.True(flashed);
+        Assert.False(MainScript.instance.InGame);
+        Assert.NotEqual(4, MainScript.instance.CurrentLevelId);
+
+        Program.Run("relaunch");
+        Launch.Until("map", 900);
+        Assert.Equal(IconState.Finished, Icon(1).iconState);
+        Assert.Equal(IconState.Unlocked, Icon(2).iconState);
+        Assert.Equal(IconState.Locked, Icon(3).iconState);
+    }
+
+    [Fact]
+    public void ATapOnAnIconStartsItsLevelLoadingItsWorldFirst()
+    {
+        // Level 2 lies in world 2 (scene 2), which is not loaded until its icon is tapped.
+        UnityHost.RegisterScene(2, "Wastelands", () =>
+        {
+            var far = new Scenes.Level { Root = new GameObject("002__Far") };
+            far.Root.tag = "Level";
+            Scenes.Add<LevelAttributes>(far.Root);
+            far.Root.SetActive(false);
+            var start = new GameObject("StartArea");
+            start.tag = "StartArea";
+            start.transform.parent = far.Root.transform;
+            start.transform.localPosition = new Vector3(-10, 0, 0);
+            Scenes.AddGate(far, new Vector2(10, 0), 0);
+        });
+        Launch.Game(() =>
+        {
+            var first = Quick(1, Vector2.zero);
+            var far = new Scenes.Level { Root = new GameObject("002__Far") };
+            far.Icon = Scenes.AddIcon(far, new Vector2(60, 0));
+            far.Icon.referencedLevel = null;
+            far.Icon.world = Worlds.Wastelands;
+            Scenes.Levels.Add(far);
+            Scenes.Link(first, far);
+        });
+        Win();
+        Assert.False(MainScript.instance.levels.ContainsKey(2));
+
+        Program.Run("touchicon", "2");
+        Finger.Frames(5);
+        Finger.Release();
+        Launch.Until("Alive", 900);
+        Assert.Equal(2, MainScript.instance.CurrentLevelId);
+        Assert.True(MainScript.instance.levels.ContainsKey(2));
+        Assert.Equal("Far", MainScript.instance.CurrentLevelName);
+        Assert.Equal(new Vector3(-10, 0, 0), Player.instance.transform.position);
+    }
+
+    // Two fingers (ids 0 and 1) put down at A and B and slid over n frames to a and b, then lifted.
+    static void Pinch(Vector2 A, Vector2 B, Vector2 a, Vector2 b, int n)
+    {
+        for (int i = 0; i <= n; i++)
+        {
+            var phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved;
+            UnityHost.SetTouches(new Touch { fingerId = 0, position = Vector2.Lerp(A, a, (float)i / n), phase = phase },
+                new Touch { fingerId = 1, position = Vector2.Lerp(B, b, (float)i / n), phase = phase });
+            UnityHost.Step(1);
+        }
+        UnityHost.SetTouches(new Touch { fingerId = 0, position = a, phase = TouchPhase.Ended }, new Touch { fingerId = 1, position = b, phase = TouchPhase.Ended });
+        UnityHost.Step(1);
+        UnityHost.SetTouches();
+    }
+
+    [Fact]
+    public void TheMapIsDraggedFlickedPinchedAndKeptInsideTheUnlockedArea()
+    {
+        Launch.Game(() => Scenes.Link(Quick(1, Vector2.zero), Quick(2, new Vector2(60, 0))));
+        Scenes.Add<PinchAndZoom>(Scenes.Main);
+        Win();
+        var map = LevelSelectionCreator.Instance;
+        Assert.Equal(LevelSelectionCreator.ZoomLevels.MapDrag, map.currentZoomLevel);     // zoomed out to the map after the win
+        Assert.Equal(map.zoomLevels[1], map.CameraZoomFactor);
+
+        // Drag left and let go while moving: the map follows and coasts on.
+        Finger.Frames(1);
+        float x0 = map.CurrentCameraPosition.x;
+        Finger.Touch(new Vector2(1100, 100));
+        Finger.Frames(1);
+        Finger.Slide(new Vector2(700, 100), 6);
+        Finger.Release();
+        float released = map.CurrentCameraPosition.x;
+        Finger.Frames(30);
+        Assert.True(released > x0 + 10, "drag: " + x0 + " -> " + released);
+        Assert.True(map.CurrentCameraPosition.x > released + 1, "flick: " + released + " -> " + map.CurrentCameraPosition.x);
+
+        // Far drags stop at the unlocked area (icons at x 0..60 plus the allowed offset).
+        for (int i = 0; i < 4; i++)
+        {
+            Finger.Touch(new Vector2(1200, 100));
+            Finger.Frames(1);
+            Finger.Slide(new Vector2(100, 100), 10);
+            Finger.Release();
+            Finger.Frames(60);
+        }
+        Assert.Equal(map.PlayableArea.z, map.CurrentCameraPosition.x, 2);
+
+        // Pinching the fingers together zooms out; far enough, the whole world is shown.
+        float zoom = map.CameraZoomFactor;
+        Pinch(new Vector2(400, 300), new Vector2(880, 300), new Vector2(500, 300), new Vector2(780, 300), 10);
+        Assert.True(map.CameraZoomFactor > zoom && map.CameraZoomFactor < 0.5f, "pinch: " + zoom + " -> " + map.CameraZoomFactor);
+        Finger.Frames(60);
+        Pinch(new Vector2(100, 300), new Vector2(1180, 300), new Vector2(600, 300), new Vector2(680, 300), 10);
+        Finger.Frames(120);
+        Assert.True(map.FullyZoomedOut);
+        Assert.Equal(LevelSelectionCreator.ZoomLevels.CurrentWorldFullyVisible, map.currentZoomLevel);
+    }
+
+    static Sprite Preview(int number)
+    {
+        var preview = Icon(number).GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == "levelPreview");
+        return preview ? preview.GetComponent<SpriteRenderer>().sprite : null;
+    }
+
+    [Fact]
+    public void AWinWritesTheLevelPreviewAndALaterRunLoadsItBack()
+    {
+        string data = Launch.Game(() =>
+        {
+            var first = Quick(1, Vector2.zero);
+            first.Icon.showLevelPreview = true;
+            first.Icon.levelPreviewSettings.displayType = LevelIcon.LevelPreviewSettings.DisplayType.Sprite;
+            first.Icon.levelPreviewMat = new Material(Shader.Find("Sprites/Default"));
+            Scenes.Link(first, Quick(2, new Vector2(60, 0)));
+        });
+        string png = Path.Combine(data, "level_preview_1.png");
+        Assert.False(File.Exists(png));
+        Win();
+        Assert.True(File.Exists(png));
+        int width = ScreenshotCamera.instance.screenShot.width;
+        Assert.Equal(width, Preview(1).texture.width);
+
+        Program.Run("relaunch");
+        Launch.Until("map", 900);
+        Assert.Equal(width, Preview(1).texture.width);
+        Assert.Null(Preview(2));
+    }
+
+    [Fact]
+    public void WinningTheFinalLevelShowsTheCreditsAndATapOpensTheirUrl()
+    {
+        Credits credits = null;
+        Launch.Game(() =>
+        {
+            var last = Quick(1, Vector2.zero);
+            last.Icon.isFinalLevel = true;
+            last.Icon.finalLevelEffectPrefab = new GameObject("Final Level Effect");
+            credits = Scenes.Add<Credits>(new GameObject("Credits"));
+            credits.creditsPrefab = new GameObject("Credits Screen");
+            credits.creditsPrefab.SetActive(false);
+        });
+        bool won = false;
+        CallbackHandler.instance.OnFinalLevelWon += () => won = true;
+        UnityHost.OpenedUrls.Clear();
+
+        Win(false);
+        Assert.True(Program.Run("until", "map", "600"));
+        var screen = GameObject.Find("Credits Screen(Clone)");
+        Assert.True(won);
+        Assert.NotNull(screen);
+        Assert.False(MainScript.instance.MenuControllable);
+        Finger.Frames(620);                                    // the credits cannot be skipped for 10 s
+        Assert.Empty(UnityHost.OpenedUrls);
+
+        Finger.Touch(new Vector2(100, 650));                   // away from the icon
+        Finger.Frames(20);
+        Finger.Release();
+        Assert.Equal(new[] { credits.creditsUrl }, UnityHost.OpenedUrls);
+        Assert.False(screen.activeSelf);
+        Assert.True(MainScript.instance.MenuControllable);
+    }
+
+    [Fact]
+    public void TutorialLinesLeadToTheCollectableThenToTheOpenGate()
+    {
+        LaunchWith(() =>
+        {
+            var first = Scenes.AddLevel(1, "First", new Vector2(-10, 0), Vector2.zero);
+            Scenes.AddCollectable(first, new Vector2(-10, 5));
+            Scenes.AddEnemy(first, new Vector2(-4, -4), 1);
+            Scenes.AddGate(first, new Vector2(10, 0), 1);
+            Scenes.Add<Tutorial>(Scenes.Player.gameObject);
+        }, () => Scenes.MainScript.showTutorialLines = MainScript.TutorialLines.ShowInFirstLevel);
+        System.Func<string[]> targets = () => Object.FindObjectsOfType<ConnectionLine>().Select(l => l.b.name).OrderBy(n => n).ToArray();
+
+        int news = 0; Collectable.NewCollectableInstantiated += () => { news++; System.Console.WriteLine("DBG new at " + Time.frameCount + " lines " + Object.FindObjectsOfType<ConnectionLine>().Length); };
+        // The level's objects come back after a death, now with the tutorial running: a line to the collectable.
+        Program.Run("touchdot");
+        Finger.Frames(75);
+        Program.Run("move", "-4", "-4", "20");
+        Finger.Frames(10);
+        Finger.Release();
+        Launch.Until("Alive");
+        var tut = Object.FindObjectOfType<Tutorial>();
+        System.Console.WriteLine("DBG playing=" + typeof(Tutorial).GetField("tutorialPlaying", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(tut) + " deaths=" + SaveAndLoad.GetSaveEntry(1, true)?.numberOfDeaths + " cols=" + Object.FindObjectsOfType<Collectable>().Length + " latest=" + Collectable.latestCollectable?.GetInstanceID() + " news=" + news + " f=" + Time.frameCount + " lines=" + Object.FindObjectsOfType<ConnectionLine>().Length);
+        Assert.Equal(new[] { "Collectable1" }, targets());
+
+        // Collected, its line goes; the gate opens with lines to it and its two obstacles.
+        Program.Run("touchdot");
+        Finger.Frames(75);
+        Program.Run("move", "-10", "5", "30");
+        Finger.Frames(150);
+        Assert.Equal(new[] { "Gate", "Left Obstacle", "Right Obstacle" }, targets());
+    }
+}

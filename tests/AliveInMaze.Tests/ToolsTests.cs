@@ -1,0 +1,621 @@
+// Issue 10, items 5-8: tvOS navigation, recordings, debug and developer parts, and the remaining behaviours.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using EasyInput.Core;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class ToolsTests
+{
+    // ---- 5. tvOS navigation ----
+
+    [Fact]
+    public void TvosMenuHighlightsPlayMovesWithDpadAndSwipeAndTogglesPlay()
+    {
+        PlayLevelTwo(Resumed());
+        var tvos = Scenes.Add<PlayerTVOSController>(Scenes.Player.gameObject);
+        TVOSMenu menu = null;
+        UnityHost.Build(() =>
+        {
+            var go = Child("TVOS Menu", Scenes.Gui.transform);
+            menu = Scenes.Add<TVOSMenu>(go);
+            menu.icons.Add(Icon<SoundIcon>("Sound", go.transform));
+            menu.icons.Add(Icon<PlayIcon>("Play", go.transform));
+            menu.icons.Add(Icon<GamepadIcon>("Gamepad", go.transform));     // never shown: skipped
+        });
+        Finger.Frames(1);
+        Assert.Equal("Sound", menu.icons[menu.menuPosition].name);
+
+        Program.Run("touchdot");                    // the menu closes while the dot is held, opens on release
+        Finger.Frames(60);
+        Finger.Release();
+        Finger.Frames(60);
+        Assert.True(GUIContainer.mainGUIContainer.IsVisible);
+        Assert.Equal("Play", menu.icons[menu.menuPosition].name);
+        Assert.True(menu.icons[1].transform.Find("glow").gameObject.activeSelf);
+
+        Key(KeyCode.JoystickButton5);               // D-pad right: past Gamepad, round to Sound
+        Assert.Equal("Sound", menu.icons[menu.menuPosition].name);
+        EasyInputHelper.RaiseSwipe(new InputTouch { swipeType = EasyInputConstants.SWIPE_TYPE.Left });
+        Finger.Frames(1);
+        Assert.Equal("Play", menu.icons[menu.menuPosition].name);
+        Assert.False(menu.icons[0].transform.Find("glow").gameObject.activeSelf);
+
+        Key(KeyCode.JoystickButton15);              // Play/Pause
+        Assert.True(tvos.IsPressed());
+        Key(KeyCode.JoystickButton15);
+        Assert.False(tvos.IsPressed());
+    }
+
+    [Fact]
+    public void TvosMapCursorFollowsFullZoomOutAndEscapeQuits()
+    {
+        Resumed();
+        SpriteRenderer cursor = null, circle = null;
+        UnityHost.Build(() =>
+        {
+            Scenes.Add<PinchAndZoom>(Child("PinchAndZoom", null));
+            cursor = Art("Full Zoom Out Highlight", null);
+            Scenes.Add<FullZoomOutHighlight>(cursor.gameObject);
+            circle = Art("TVOS Highlight", Scenes.Map.transform);
+            Scenes.Add<TVOSHighlight>(circle.gameObject);
+        });
+        Finger.Frames(2);
+        Assert.False(cursor.gameObject.activeSelf);
+        Assert.Null(circle.transform.parent);       // unparented; switched off (isEnabled), so invisible
+        Assert.Equal(0, circle.color.a);
+
+        UnityHost.SetKey(KeyCode.T, true);          // zoom out the map until it is fully zoomed out
+        Finger.Frames(120);
+        UnityHost.SetKey(KeyCode.T, false);
+        Finger.Frames(120);
+        Assert.True(Scenes.Selection.FullyZoomedOut);
+        Assert.True(cursor.gameObject.activeSelf);
+        // It starts on the latest highlighted icon; the stick would move it, but not while the menu shows.
+        var at = MapSelection.instance.LatestHighlight.transform.position;
+        Assert.Equal(at, cursor.transform.position);
+        Assert.True(GUIContainer.mainGUIContainer.IsVisible);
+        UnityHost.SetAxis("Horizontal", 1);
+        Finger.Frames(5);
+        UnityHost.SetAxis("Horizontal", 0);
+        Assert.Equal(at, cursor.transform.position);
+
+        AndroidJavaObject.Calls.Clear();
+        Key(KeyCode.Escape);                        // at the top of the map Escape sends the app to the back
+        Assert.Contains("com.unity3d.player.UnityPlayer.currentActivity.moveTaskToBack(True)", AndroidJavaObject.Calls);
+    }
+
+    [Fact]
+    public void HandednessDotsAndPressAndHoldHint()
+    {
+        Launch.Game();
+        SelectHandedness select = null;
+        GameObject background = null;
+        UnityHost.Build(() =>
+        {
+            select = Scenes.Add<SelectHandedness>(Child("Select Handedness", null));
+            select.dotPrefab = Art("Dot", Prefabs().transform).gameObject;
+            select.background = background = Child("Background", select.transform);
+            background.SetActive(false);
+        });
+        var projection = Scenes.Camera.projectionMatrix;
+        Finger.Frames(70);
+        Assert.True(background.activeSelf);
+        Assert.Equal(2, select.GetComponentsInChildren<SpriteRenderer>().Length);
+        Finger.Touch(new Vector2(1280 * 0.25f, 360));
+        Finger.Frames(2);
+        Finger.Release();
+        Assert.False(select);
+        Assert.Equal(Handedness.LeftHanded, MainScript.instance.handedness);
+        Assert.Equal(-projection.m00, Scenes.Camera.projectionMatrix.m00, 4);
+
+        // Four short taps show the press-and-hold hint; four more make it visible over the paused game.
+        Scenes.Player.pressAndHoldPrefab = Child("Press And Hold", Prefabs().transform);
+        Scenes.Add<PressAndHold>(Art("Hint", Scenes.Player.pressAndHoldPrefab.transform).gameObject);
+        Scenes.Player.activePressAndHoldInfo = true;
+        for (int i = 0; i < 8; i++)
+        {
+            Program.Run("touchdot");
+            Finger.Frames(5);
+            Finger.Release();
+            Finger.Frames(5);
+        }
+        Finger.Frames(60);
+        var shown = Scenes.Player.GetComponentInChildren<PressAndHold>();
+        Assert.True(shown.isVisible);
+        Assert.True(shown.GetComponent<SpriteRenderer>().color.a > 0.5f);
+        Assert.Equal(Scenes.Player.GetActionCircleSize().x * shown.sizeMultiplier, shown.transform.localScale.x, 4);
+    }
+
+    // ---- 6. Recordings ----
+
+    [Fact]
+    public void RecordsThePathWritesItAndPlaysItBack()
+    {
+        var data = Launch.Game(() => { Scenes.Player.record = true; Scenes.DefaultContent(); });
+        var recorder = Scenes.Player.recordController;
+        Program.Run("touchdot");
+        Finger.Frames(75);
+        Program.Run("move", "-10", "-5", "30");
+        Finger.Frames(20);
+        var stored = recorder.store.Positions;
+        Assert.True(stored.Count > 40);
+        var last = stored[stored.Count - 1];
+        Assert.Equal(MainScript.instance.CurrentGameTime, last.z, 3);
+        Assert.True(Vector2.Distance(last, Scenes.Player.transform.position) < 0.2f);
+        Assert.True(stored[stored.Count - 1].z > stored[0].z);
+
+        Scenes.Player.SaveRecord();
+        var path = Path.Combine(data, "record1.xml");
+        Assert.True(File.Exists(path));
+        var loaded = XMLSaveAndLoad<XMLRecord>.Load(path);
+        Assert.Equal(1, loaded.level);
+        Assert.Equal(stored.Count, loaded.Positions.Count);
+        Assert.Equal(last, loaded.Positions[loaded.Positions.Count - 1]);
+
+        // Replay: the dot follows the record on its own, and a ghost (SimplePlayback) runs along it.
+        Finger.Release();
+        UnityHost.FrameDuration = 1f / 50f;         // a device's frames never fall on the recorded times
+        Scenes.Player.ShowRecord();
+        Launch.Until("Alive");
+        var ghost = new GameObject("Ghost");
+        Scenes.Add<PlayerRecordController>(ghost);
+        Scenes.Add<SimplePlayback>(ghost).rec = loaded;
+        float end = loaded.Positions[loaded.Positions.Count - 1].z;
+        for (int n = 0; n < 600 && MainScript.instance.CurrentGameTime < end * 0.8f; n++)
+            Finger.Frames(1);
+        float t = MainScript.instance.CurrentGameTime;
+        Assert.True(t >= end * 0.8f, "the record does not run the game");
+        var expected = Along(loaded, t);
+        Assert.True(Vector2.Distance(expected, ghost.transform.position) < 0.3f);
+        Assert.True(Vector2.Distance(expected, Scenes.Player.transform.position) < 1.5f);
+        Finger.Frames(120);
+        Assert.False(ghost);                        // the ghost is gone once its record has ended
+    }
+
+    static Vector2 Along(XMLRecord r, float t)
+    {
+        var p = r.Positions;
+        int i = p.FindIndex(v => v.z >= t);
+        if (i <= 0) return p[Math.Max(i, 0)];
+        return Vector2.Lerp(p[i - 1], p[i], (t - p[i - 1].z) / (p[i].z - p[i - 1].z));
+    }
+
+    // ---- 7. Debug and developer parts ----
+
+    [Fact]
+    public void DebugGesturesHotkeysAndUnlockAll()
+    {
+        var data = Resumed();
+        PlayLevelTwo(data);
+        var logs = new List<string>();
+        Application.LogCallback log = (text, trace, type) => logs.Add(text);
+        Application.logMessageReceived += log;
+        try
+        {
+            UnityHost.Build(() =>
+            {
+                var dev = Child("Developer", null);
+                Scenes.Add<SecretDebugMenuUnlock>(dev);
+                Scenes.Add<TestInputDifferences>(dev);
+                Scenes.Add<SettingsReader>(dev);
+                Scenes.Add<ReadManifest>(dev);
+                Scenes.Add<TVOSDebugMenu>(dev);
+            });
+            Finger.Frames(1);
+            Assert.Contains("Cannot read settings.txt because it doesn't exist", logs);
+
+            // A finger moved by (64, 36) px with no axis input: the logged difference is the normalised move.
+            Finger.Touch(new Vector2(640, 360));
+            Finger.Frames(1);
+            Finger.Touch(new Vector2(704, 396));
+            Finger.Frames(1);
+            Finger.Release();
+            Assert.Contains("Input diff: 0.1, 0.1", logs);
+
+            // The developer hotkeys belong to the Develop branch: on this one they do nothing.
+            Key(KeyCode.LeftControl);
+            Assert.Equal(0, Time.captureFramerate);
+
+            // Swiping up in the tvOS debug menu wraps to its last entry.
+            EasyInputHelper.RaiseSwipe(new InputTouch { swipeType = EasyInputConstants.SWIPE_TYPE.Up });
+            var dbg = UnityEngine.Object.FindObjectOfType<TVOSDebugMenu>();
+            Assert.Equal(18, (int)typeof(TVOSDebugMenu).GetField("menuPosition", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dbg));
+        }
+        finally
+        {
+            Application.logMessageReceived -= log;
+        }
+
+        // Two fingers at each edge, then release: the debug menu flag is set (and the developer settings on).
+        Touches(new Vector2(40, 300), new Vector2(60, 400), new Vector2(1240, 300), new Vector2(1230, 400));
+        UnityHost.SetTouches();
+        Finger.Frames(1);
+        Assert.True(MainScript.instance.showMenu);
+        Assert.True(MainScript.instance.developerSettings.enabled);
+
+        MainScript.instance.UnlockAllLevels();
+        Assert.All(Scenes.Selection.levelIcons.Values, i => Assert.Equal(IconState.Finished, i.iconState));
+
+        // Six fingers in the middle: the saves are deleted and the game starts over from scene 0.
+        Touches(Enumerable.Range(0, 6).Select(i => new Vector2(300 + 100 * i, 360)).ToArray());
+        UnityHost.SetTouches();
+        Assert.Equal(0, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Launch.Until("Alive", 900);
+        Assert.True(MainScript.instance.InFirstLevelForTheFirstTime);
+        Assert.DoesNotContain("SaveEntry level", File.ReadAllText(Path.Combine(data, "levels.xml")));
+    }
+
+    [Fact]
+    public void PhotostudioCameraWritesBothShotsWithXRay()
+    {
+        var data = Launch.Game();
+        SpriteRenderer xray = null;
+        PhotostudioCamera studio = null;
+        UnityHost.Build(() =>
+        {
+            var cam = Child("Photostudio Camera", null);
+            cam.AddComponent<Camera>().orthographic = true;
+            studio = Scenes.Add<PhotostudioCamera>(cam);
+            studio.path = Path.Combine(data, "test.png");
+            studio.pathAlpha = Path.Combine(data, "test-alpha.png");
+            studio.resolution = new Vector2(64, 32);
+            var holder = Child("XRay Holder", null);
+            Scenes.Add<CreateXRayMaterial>(holder);
+            xray = Art("XRay Child", holder.transform);
+        });
+        Finger.Frames(1);
+        Key(KeyCode.A);
+        Finger.Frames(1);
+        Assert.True(File.Exists(studio.path));
+        Assert.True(File.Exists(studio.pathAlpha));
+        Assert.Equal("Sprites/Main Glow XRay", xray.material.shader.name);
+        Assert.Null(studio.GetComponent<Camera>().targetTexture);
+    }
+
+    // ---- 8. The remaining behaviours ----
+
+    [Fact]
+    public void CameraFitting()
+    {
+        Launch.Game();
+        Camera fitted = null, stretched = null, adopter = null;
+        GameObject quad = null, locked = null;
+        UnityHost.SetScreen(1024, 768);             // a 4:3 screen: the 16:9 camera is letterboxed
+        UnityHost.Build(() =>
+        {
+            fitted = Child("Fitted Camera", null).AddComponent<Camera>();
+            Scenes.Add<CameraScript>(fitted.gameObject).scaleToTargetAspect = true;
+            stretched = Child("Stretched Camera", null).AddComponent<Camera>();
+            stretched.orthographicSize = 10;
+            Scenes.Add<StretchCamera>(stretched.gameObject);
+            adopter = Child("Adopting Camera", null).AddComponent<Camera>();
+            var a = Scenes.Add<Cameraadopter>(adopter.gameObject);
+            a.otherCamera = Scenes.Camera;
+            a.adoptPosition = true;
+            quad = Child("Fullscreen Quad", null);
+            Scenes.Add<FullscreenQuad>(quad).cam = Scenes.Camera;
+            locked = Child("Locked", null);
+            locked.transform.position = new Vector3(0, 0, 3);
+            Scenes.Add<LockToPlayer>(locked);
+        });
+        Program.Run("move", "-11", "-3", "20");
+        Finger.Frames(5);
+        Assert.Equal(new Rect(0, 0.125f, 1, 0.75f), fitted.rect);
+        Assert.Equal(1f / 16f, stretched.projectionMatrix.m00, 5);
+        Assert.Equal(Scenes.Camera.orthographicSize, adopter.orthographicSize);
+        Assert.Equal(Scenes.Camera.transform.position, adopter.transform.position);
+        Assert.Equal(new Vector3(Scenes.Camera.orthographicSize * 32f / 9f, Scenes.Camera.orthographicSize * 2, 0), quad.transform.localScale);
+        var p = Scenes.Player.transform.position;
+        Assert.Equal(new Vector3(p.x, p.y, 3), locked.transform.position);
+    }
+
+    [Fact]
+    public void TransparencyAdopters()
+    {
+        Launch.Game();
+        SpriteRenderer parent = null, child = null, reversed = null, shared = null;
+        MeshRenderer mesh = null;
+        ParticleSystemRenderer particles = null;
+        TextMesh text = null;
+        CanvasGroup canvas = null;
+        GameObject tiles = null;
+        UnityHost.Build(() =>
+        {
+            parent = Art("Parent", null);
+            parent.color = new Color(1, 1, 1, 0.4f);
+            child = Art("Child", parent.transform);
+            Scenes.Add<ParentTransparencyAdopter>(child.gameObject).multiplicator = 0.5f;
+            reversed = Art("Reversed", parent.transform);
+            Scenes.Add<ParentTransparencyAdopter>(reversed.gameObject).reverseTransparency = true;
+            shared = Art("Shared", parent.transform);
+            Scenes.Add<SharedMaterialAdopter>(shared.gameObject);
+            mesh = Child("Mesh", parent.transform).AddComponent<MeshRenderer>();
+            mesh.sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+            Scenes.Add<MeshRendererParentTransparencyAdopter>(mesh.gameObject).multiplicator = 2;
+            var ps = Child("Particles", parent.transform);
+            ps.AddComponent<ParticleSystem>();
+            particles = ps.GetComponent<ParticleSystemRenderer>();
+            Scenes.Add<ParticlesParentTransparencyAdopter>(ps);
+            text = Child("Text", parent.transform).AddComponent<TextMesh>();
+            Scenes.Add<TextApplyParentTransparency>(text.gameObject);
+            canvas = Child("Canvas", null).AddComponent<CanvasGroup>();
+            Scenes.Add<CanvasTransparencyAdopter>(canvas.gameObject).model = parent;
+            tiles = Child("Tiles", null);
+            tiles.transform.localScale = new Vector3(3.4f, 1, 1);
+            var tile = Art("Tile", null);
+            tile.sprite = Sprite.Create(new Texture2D(4, 4, TextureFormat.ARGB32, false), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f), 4);
+            Scenes.Add<UpdateUVs>(tiles).tileRenderer = tile;
+        });
+        Finger.Frames(2);
+        Assert.Equal(0.2f, child.color.a, 4);
+        Assert.Equal(0.6f, reversed.color.a, 4);
+        Assert.Same(parent.material, shared.sharedMaterial);
+        Assert.Equal(0.8f, mesh.material.color.a, 4);
+        Assert.Equal(0.4f, particles.material.color.a, 4);
+        Assert.Equal(0.4f, text.color.a, 4);
+        Assert.Equal(0.4f, canvas.alpha, 4);
+        Assert.Equal(3f, tiles.transform.localScale.x, 4);     // rounded to whole tiles
+    }
+
+    [Fact]
+    public void SmallPerFrameBehaviours()
+    {
+        Launch.Game();
+        GameObject rotating = null, spinner = null, emitter = null;
+        Image image = null;
+        CanvasGroup fade = null;
+        ParticleSystem burning = null;
+        UnityHost.Build(() =>
+        {
+            rotating = Child("Rotating", null);
+            Scenes.Add<RotatingObject>(rotating).includeGameSpeed = DependOnGameSpeed.None;
+            spinner = Art("Spinner", null).gameObject;
+            var s = Scenes.Add<LoadingScreenRotation>(spinner);
+            s.rotationCurve = AnimationCurve.Linear(0, 0, 1, 1);
+            s.scaleCurve = AnimationCurve.Linear(0, 1, 1, 1);
+            image = Child("Glow", null).AddComponent<Image>();
+            Scenes.Add<BlackToWhiteSinusCurve>(image.gameObject);
+            fade = Child("Fade", null).AddComponent<CanvasGroup>();
+            var f = Scenes.Add<UIFadeIn>(fade.gameObject);
+            f.waitTime = 0.5f;
+            f.fadeInTime = 0.5f;
+            emitter = Child("Burning", null);
+            var kill = Scenes.Add<KillAfterGameTimeSeconds>(emitter);
+            kill.gameTimeThreshold = 0.5f;
+            burning = Child("Flame", emitter.transform).AddComponent<ParticleSystem>();
+            burning.SetEmissionRate(10);
+        });
+        Finger.Frames(1);
+        Assert.Equal(0, fade.alpha);
+        Program.Run("touchdot");
+        Finger.Frames(74);
+        Assert.Equal(1, fade.alpha);
+        Assert.Equal(new Vector3(0, 0, 5 * 75f / 60f * 10 % 360), rotating.transform.eulerAngles, new Near(0.05f));
+        Assert.Equal(360 - LoadingScreenRotation.currentTime * 360, spinner.transform.eulerAngles.z, 2);
+        float g = Mathf.Sin(Time.time * 2) * 0.5f + 0.5f;
+        Assert.Equal(new Color(g, g, g, 1), image.color);
+        Assert.True(MainScript.instance.CurrentGameTime > 0.5f);
+        Assert.Equal(0, burning.GetEmissionRate());
+        Assert.False(emitter.GetComponent<KillAfterGameTimeSeconds>().enabled);
+    }
+
+    [Fact]
+    public void PoolsOrientationTextsAndPlatformCalls()
+    {
+        GameObject pooled = null;
+        var data = Launch.Game(() =>
+        {
+            pooled = Prefabs();
+            Child("Pooled Effect", pooled.transform);
+            pooled = pooled.transform.GetChild(0).gameObject;
+            UnityEngine.Object.FindObjectOfType<InstancePoolHandler>().pool = new[] { new InstancePoolHandler.PrefabPool { prefab = pooled, numberOfInstances = 2 } };
+            Scenes.DefaultContent();
+        });
+        var pool = InstancePoolHandler.instance;
+        Assert.Equal(2, pool.transform.childCount);
+        var got = pool.Instantiate(pooled, new Vector3(1, 2, 0), Quaternion.identity);
+        Assert.True(got.activeSelf);
+        Assert.Same(pool.transform, got.transform.parent);
+        Assert.Equal(new Vector3(1, 2, 0), got.transform.position);
+        pool.Instantiate(pooled);
+        pool.Instantiate(pooled);                   // the pool was empty: refilled
+        Assert.Equal(4, pool.transform.childCount);
+
+        var seen = new List<DeviceOrientation>();
+        DeviceOrientationHandler.Instance.OnDeviceOrientationChanged += seen.Add;
+        UnityHost.SetDeviceOrientation(DeviceOrientation.FaceUp);
+        Finger.Frames(1);
+        UnityHost.SetDeviceOrientation(DeviceOrientation.Portrait);
+        Finger.Frames(1);
+        Assert.Equal(new[] { DeviceOrientation.Portrait }, seen);
+
+        Text text = null;
+        GameObject loose = null;
+        UnityHost.Build(() =>
+        {
+            text = Child("Title", null).AddComponent<Text>();
+            Scenes.Add<TranslateText>(text.gameObject).textPieces = new[]
+            {
+                new TranslateText.TextPiece { language = SystemLanguage.German, text = "Hallo" },
+                new TranslateText.TextPiece { language = SystemLanguage.English, text = "Hello" },
+            };
+            loose = Child("Loose", Scenes.Gui.transform);
+            Scenes.Add<UnparentObject>(loose);
+            Scenes.Add<SearchForExistingSafes>(Child("Search For Saves", null));
+        });
+        Assert.Equal("Hello", text.text);
+        Assert.Null(loose.transform.parent);
+        Assert.False(File.Exists(Path.Combine(data, "id.txt")));   // no demo saves on this device
+
+        Globals.instance.pirateWarning = Child("Pirate Warning", Prefabs().transform);
+        NativeMessage.Show("Warning", "Pirated version.");
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<GameObject>(), o => o.name.StartsWith("Pirate Warning") && o.transform.parent == null);
+
+        // The end-of-demo screen (never shown while the demo flag is off) links to the full version on release.
+        Assert.False(LevelIcon.IsDemoBuild);
+        AndroidJavaObject.Calls.Clear();
+        var screen = Child("End Of Demo", null);
+        var glow = Scenes.Add<BlackToWhiteSinusCurve>(Child("Glow", screen.transform));
+        glow.gameObject.AddComponent<Image>();
+        Scenes.Add<LinkDemoOnTap>(screen).glow = glow;
+        Finger.Frames(100);
+        Assert.False(MainScript.instance.MenuControllable);
+        Finger.Touch(new Vector2(640, 360));
+        Finger.Frames(2);
+        Assert.True(glow.ForceMaximum);
+        Finger.Release();
+        Finger.Frames(1);
+        Assert.False(screen);
+        Assert.True(MainScript.instance.MenuControllable);
+        Assert.Contains(AndroidJavaObject.Calls, c => c.Contains("getLaunchIntentForPackage(com.RaldeTor.Ellipsis)"));
+        Assert.Contains(AndroidJavaObject.Calls, c => c.Contains("startActivity"));
+    }
+
+    [Fact]
+    public void RenderEffectsAndGeneratedLevel()
+    {
+        Launch.Game();
+        var blur = Scenes.MainScript.particleCamera;
+        Assert.Equal(blur.fadeSpeed, blur.material.GetFloat("_Fade"));
+        Assert.Equal(blur.capValue, blur.material.GetFloat("_Clamp"));
+        // The scene's trail is off; a trail camera as a scene with the trail on holds it renders at a quarter size.
+        Camera cam = null;
+        UnityHost.Build(() =>
+        {
+            cam = Child("Trail Camera", null).AddComponent<Camera>();
+            var rt = Scenes.Add<CustomBlurRenderTexture>(cam.gameObject);
+            rt.renderOutputObject = Child("Trail Quad", null);
+            rt.renderOutputObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+        });
+        Finger.Frames(1);
+        Assert.Equal(new[] { 320, 180 }, new[] { cam.targetTexture.width, cam.targetTexture.height });
+        UnityHost.SetScreen(1024, 768);
+        Finger.Frames(1);
+        Assert.Equal(new[] { 256, 192 }, new[] { cam.targetTexture.width, cam.targetTexture.height });
+
+        ParticleEmitter emitter = null;
+        UnityHost.Build(() =>
+        {
+            var go = Child("Particle Circle", null);
+            emitter = go.AddComponent<ParticleEmitter>();
+            emitter.particles = new[] { new Particle { position = new Vector3(3, 0, 0) } };
+            Scenes.Add<ParticleCircle>(go);
+        });
+        Assert.Equal(Mathf.Sin(Time.time) * Time.deltaTime, emitter.particles[0].position.y, 5);
+
+        // A random level: five collectables and enemies up to the target difficulty, each in its own grid cell.
+        var prefabs = Prefabs();
+        var collectables = Child("Collectables", prefabs.transform);
+        for (int i = 1; i <= 5; i++) Child("Collectable" + i, collectables.transform);
+        var enemy = Child("Enemy", prefabs.transform);
+        var level = Child("Random Level", null);
+        RandomizedLevelGenerator gen = null;
+        UnityHost.Build(() =>
+        {
+            gen = Scenes.Add<RandomizedLevelGenerator>(Child("Generator", null));
+            gen.randomLevels = new[] { new RandomizedLevelGenerator.Level { parent = level.transform, targetDifficulty = 8 } };
+            gen.resources = new RandomizedLevelGenerator.Resources
+            {
+                collectablesPrefab = collectables,
+                elements = new[]
+                {
+                    new RandomizedLevelGenerator.LevelElementType { name = "Collectable", enemy = false },
+                    new RandomizedLevelGenerator.LevelElementType { name = "Enemy", prefab = enemy, difficulty = 1 },
+                },
+            };
+        });
+        var l = gen.randomLevels[0];
+        Assert.Equal(8, l.actualDifficulty);
+        Assert.Equal(3, level.transform.childCount - 1);
+        var placed = level.GetComponentsInChildren<Transform>().Where(t => t.name.StartsWith("Enemy") || t.parent && t.parent.name.StartsWith("Collectables")).Select(t => t.position).ToList();
+        Assert.Equal(8, placed.Count);
+        Assert.Equal(8, placed.Distinct().Count());
+        Assert.All(placed, p => Assert.Equal(0, (p.x / 4 + 5) % 1, 4));
+        Assert.Equal(8, l.occupiedGrid.Cast<bool>().Count(b => b));
+    }
+
+    // ---- helpers ----
+
+    // Saves of an earlier session in which level 001 was won; the game resumes on the map.
+    static string Resumed()
+    {
+        var data = Path.Combine(Path.GetTempPath(), "aliveinmaze-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(data);
+        File.WriteAllText(Path.Combine(data, "levels.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><SaveEntryContainer><lastPlayedLevelIdVersionNumber>"
+            + VersionNumber.Version + "</lastPlayedLevelIdVersionNumber><versionNumber>" + VersionNumber.Version + "</versionNumber><soundActivated>true</soundActivated>"
+            + "<lastPlayedLevelId>1</lastPlayedLevelId><SaveEntries><SaveEntry level=\"1\"><winPoints>1</winPoints><time>3</time><versionNumber>" + VersionNumber.Version
+            + "</versionNumber><numberOfDeaths>0</numberOfDeaths><goldDots>0</goldDots></SaveEntry></SaveEntries><piracyChecked>true</piracyChecked></SaveEntryContainer>");
+        Scenes.Content = Scenes.DefaultContent;
+        Program.Launch(data);
+        Launch.Until("map", 900);
+        return data;
+    }
+
+    static void PlayLevelTwo(string data)
+    {
+        Program.Run("touchicon", "2");
+        Finger.Frames(10);
+        Finger.Release();
+        Launch.Until("Alive");
+    }
+
+    static void Key(KeyCode key)
+    {
+        UnityHost.SetKey(key, true);
+        Finger.Frames(1);
+        UnityHost.SetKey(key, false);
+        Finger.Frames(1);
+    }
+
+    static void Touches(params Vector2[] at)
+    {
+        UnityHost.SetTouches(at.Select((p, i) => new Touch { fingerId = i, position = p, phase = TouchPhase.Began }).ToArray());
+        UnityHost.Step(1);
+    }
+
+    static GameObject Child(string name, Transform parent)
+    {
+        var go = new GameObject(name);
+        if (parent) go.transform.parent = parent;
+        go.transform.localPosition = Vector3.zero;
+        return go;
+    }
+
+    static SpriteRenderer Art(string name, Transform parent)
+    {
+        var sr = Child(name, parent).AddComponent<SpriteRenderer>();
+        sr.sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+        return sr;
+    }
+
+    // An inactive holder: its children act as prefab assets.
+    static GameObject Prefabs()
+    {
+        var go = new GameObject("Prefabs");
+        go.SetActive(false);
+        return go;
+    }
+
+    // A pause-menu icon as the GUI holds it: sprite, collider, IconHandler and its MenuIcon.
+    static IconHandler Icon<T>(string name, Transform parent) where T : MenuIcon
+    {
+        var go = Art(name, parent).gameObject;
+        go.AddComponent<CircleCollider2D>().radius = 0.5f;
+        var handler = Scenes.Add<IconHandler>(go);
+        handler.settings.animCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        Scenes.Add<T>(go);
+        return handler;
+    }
+
+    class Near : IEqualityComparer<Vector3>
+    {
+        readonly float eps;
+        public Near(float eps) { this.eps = eps; }
+        public bool Equals(Vector3 a, Vector3 b) { return Vector3.Distance(a, b) < eps; }
+        public int GetHashCode(Vector3 v) { return 0; }
+    }
+}
