@@ -1,6 +1,7 @@
 // Issue 7: each kind of enemy and hazard does its job in a small level 001 built with the start's scene helpers
 // (player start at (-13,-6)); time runs while the finger is held on the dot.
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -179,12 +180,102 @@ public class EnemyTests
         Assert.True(MainScript.instance.CurrentLevelObject.GetComponentInChildren<Explosion>(), "no explosion killed the player");
     }
 
+    [Fact]
+    public void PatrolEnemiesFollowTheirWaypointsPathsAndChainAndStopBeforeAWall()
+    {
+        Play(l =>
+        {
+            var round = Patrol(l, "Round", new Vector2(-5, 6), new Vector2(5, 6));
+            round.patrolPause = 0.5f;
+            round.rotationSpeed = 2;
+            var shuttle = Patrol(l, "Shuttle", new Vector2(-10, 2), new Vector2(10, 2));
+            shuttle.closedPath = shuttle.looping = false;
+            shuttle.killAfterPathFinished = true;
+            shuttle.movementOffset = 0.5f;
+            var steered = Patrol(l, "Steered", new Vector2(-10, -2), new Vector2(-2, -2));
+            steered.movementType = MovementType.EulerBased;
+            steered.speedCurve = AnimationCurve.Linear(0, 1, 1, 1);
+            var car = Patrol(l, "Car", new Vector2(0, -8), new Vector2(14, -8));
+            car.obstacleWatch.stopIfObstacleUpfront = true;
+            car.soundScape = PatrolEnemy.SoundScape.Car;
+            Scenes.AddWall(l, new Vector2(7, -8), new Vector2(1, 3));
+            var chain = Scenes.Add<CattleChain>(Obj("Chain", l.Root.transform, Vector2.zero));
+            chain.numberOfChainLinks = 3;
+            chain.colors = new[] { Color.red, Color.blue };
+            var link = Patrol(l, "Link", new Vector2(-14, 9), new Vector2(14, 9)).gameObject;
+            link.transform.parent = chain.transform;
+            link.SetActive(false);
+        });
+        Transform round = Running("Round").transform, shuttle = Running("Shuttle").transform, steered = Running("Steered").transform, car = Running("Car").transform;
+        var links = Running("Chain").GetComponentsInChildren<PatrolEnemy>();
+        Assert.Equal(3, links.Length);
+        int honks = DarkTonic.MasterAudio.MasterAudio.PlayedSounds.Count(x => x == SoundEvents.carHonk);
+        Hold(30);
+        UntilGameTime(1);
+        Near(new Vector2(0, 6), round);
+        Near(new Vector2(5, 2), shuttle);
+        Near(new Vector2(-5, -2), steered);
+        Assert.Equal(2, links.Max(x => x.transform.position.x) - links.Min(x => x.transform.position.x), 1);
+        var glow = links[2].GetComponent<SpriteRenderer>().material.GetColor("_GlowColor");
+        UntilGameTime(2.2f);
+        Assert.Equal(new Vector3(5, 6, 0), round.position);
+        Assert.False(shuttle, "the open path did not end");
+        Near(new Vector2(-6.3f, -2), steered, 1);     // turned back near waypoint 2 at 1.46 s
+        Assert.True(steered.up.x < -0.99f);
+        Assert.NotEqual(glow, links[2].GetComponent<SpriteRenderer>().material.GetColor("_GlowColor"));
+        UntilGameTime(3.4f);
+        Assert.Equal(new Vector3(5, 6, 0), round.position);
+        Near(new Vector2(-6.5f, -2), steered, 1);     // and again near waypoint 1 at 2.78 s
+        Assert.True(steered.up.x > 0.99f);
+        UntilGameTime(5.3f);
+        Near(new Vector2(0, 6), round);
+        Assert.InRange(car.position.x, 3, 6.5f);
+        float x = car.position.x;
+        UntilGameTime(6);
+        Assert.Equal(x, car.position.x);
+        Assert.Equal(honks + 1, DarkTonic.MasterAudio.MasterAudio.PlayedSounds.Count(h => h == SoundEvents.carHonk));
+    }
+
+    [Fact]
+    public void ChargingEnemyTurnsToThePlayerThenChargesForItsAttackTimeWithEmissionFollowingSpeed()
+    {
+        Play(l =>
+        {
+            var charger = Enemy<ChargingEnemy>(l, "Charger", new Vector2(0, -6));
+            charger.enemyOptions.rotationSpeed = 2;
+            charger.enemyOptions.attackTime = 1.5f;
+            Scenes.Add<SimpleProximityBasedSound>(charger.gameObject);
+            Scenes.Add<EmissionDependingOnSpeed>(Obj("Trail", charger.transform, Vector2.zero).AddComponent<ParticleSystem>().gameObject);
+        });
+        var charger = Running("Charger").transform;
+        var trail = charger.GetComponentInChildren<ParticleSystem>();
+        Hold(30);
+        UntilGameTime(0.5f);
+        Near(new Vector2(0, -6), charger, 0.01f);
+        Assert.Equal(57, Turned(0, charger.eulerAngles.z), 5);      // 2 rad/s toward the player on its left
+        Assert.Equal(0, trail.GetEmissionRate());
+        UntilGameTime(1.5f);
+        Near(new Vector2(-3.6f, -6), charger, 0.3f);                // charging since 0.79 s at speed 5
+        Assert.Equal(50, trail.GetEmissionRate());
+
+        Program.Run("move", "-13", "4", "10");
+        UntilGameTime(2.2f);
+        Near(new Vector2(-7.1f, -6), charger, 0.3f);                // straight on, not after the player
+        UntilGameTime(2.5f);
+        var p = charger.position;
+        Program.Run("frames", "3");
+        Assert.Equal(p, charger.position);                          // attack time over: turning again
+        Assert.Equal(0, trail.GetEmissionRate());
+        Launch.Until("Dying", 300);
+    }
+
     // ---- level building (as a designer sets the inspector) ----
 
     static void Play(Action<Scenes.Level> build)
     {
         prefabs = null;
         Launch.Game(() => build(Scenes.AddLevel(1, "Enemies", new Vector2(-13, -6), Vector2.zero)));
+        Program.Run("frames", "40");    // the enemies fade in (real time) while the game is paused
     }
 
     // Holds the finger on the dot for n frames (the game speed rises to 1 within a second).
@@ -192,6 +283,24 @@ public class EnemyTests
     {
         Assert.True(Program.Run("touchdot"));
         Program.Run("frames", frames.ToString());
+    }
+
+    static void UntilGameTime(float t)
+    {
+        for (int i = 0; i < 900 && MainScript.instance.CurrentGameTime < t; i++) Program.Run("frames", "1");
+    }
+
+    static void Near(Vector2 expected, Transform t, float tolerance = 0.15f)
+    {
+        Assert.True(Vector2.Distance(expected, t.position) < tolerance, t.name + " at " + t.position + ", not near " + expected);
+    }
+
+    // A patrol enemy at its first waypoint with its Waypoint children.
+    static PatrolEnemy Patrol(Scenes.Level l, string name, params Vector2[] points)
+    {
+        var p = Enemy<PatrolEnemy>(l, name, points[0]);
+        foreach (var point in points) Obj("Waypoint", p.transform, point - points[0]).tag = "Waypoint";
+        return p;
     }
 
     // Degrees turned from angle a to angle b (-180..180).

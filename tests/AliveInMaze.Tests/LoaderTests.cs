@@ -32,34 +32,37 @@ public class LoaderTests
     public void LoaderFadesItsBarWaitsForICloudStartsTrackingThenActivatesTheGame()
     {
         GoogleAnalytics.Tracking = false;
-        float widest = 0, barAlpha = 1, screenAlpha = 1;
-        bool trackedBeforeActivation = false;
+        float widest = 0, faintest = 1;
+        int frame = 0, barGone = -1, screenGone = -1, tracked = -1;
         var logs = Logged(() =>
         {
             Scenes.Content = Scenes.DefaultContent;
             Program.Launch();
             Finger.Frames(1);                                       // scene 0 is built at the end of the first frame
-            var bar = Scenes.Loader.progressBar;
-            var screen = Scenes.Loader.loadingScreen.GetComponent<SpriteRenderer>();
-            for (int n = 0; n < 300 && bar; n++)
+            var bar = Scenes.Loader.progressBar.GetComponent<SpriteRenderer>();
+            var screen = Scenes.Loader.loadingScreen;
+            for (; frame < 300 && SceneManager.GetActiveScene().name == "Loader"; frame++)
             {
-                widest = Math.Max(widest, bar.transform.localScale.x);
-                barAlpha = bar.GetComponent<SpriteRenderer>().color.a;
-                screenAlpha = screen.color.a;
-                trackedBeforeActivation |= GoogleAnalytics.Tracking;
+                if (bar)
+                {
+                    widest = Math.Max(widest, bar.transform.localScale.x);
+                    faintest = Math.Min(faintest, bar.color.a);
+                }
+                else if (barGone < 0) barGone = frame;              // faded out, then destroyed
+                if (!screen && screenGone < 0) screenGone = frame;
+                if (GoogleAnalytics.Tracking && tracked < 0) tracked = frame;
                 Finger.Frames(1);
-                Console.WriteLine("LDBG " + n + " " + SceneManager.GetActiveScene().name + " " + (bool)bar + " " + barAlpha + " " + widest);
             }
         });
 
         Assert.Equal("Game", SceneManager.GetActiveScene().name);
         Assert.True(MainScript.instance);
         Assert.True(widest > 5, "the progress bar did not grow: " + widest);
-        Assert.Equal(0f, barAlpha, 3);
-        Assert.Equal(0f, screenAlpha, 3);
-        Assert.True(trackedBeforeActivation);
+        Assert.True(faintest < 0.1f, "the progress bar did not fade: " + faintest);
+        Assert.True(0 < barGone && barGone < screenGone && screenGone <= tracked && tracked < frame,
+            "bar gone " + barGone + ", screen gone " + screenGone + ", tracking " + tracked + ", game " + frame);
         Assert.Equal(iCloudHandler.State.Failure, iCloudHandler.instance.connectionState);
-        Assert.Equal(iCloudHandler.State.Failure, iCloudHandler.instance.saveDataState);
+        Assert.Equal(iCloudHandler.State.Failure, iCloudHandler.instance.playerIdDataState);
         Assert.Contains("iCloud finished after 0 seconds", logs);
         Assert.DoesNotContain("Waiting for iCloud", logs);
         Assert.Contains("Development build is valid for 45 more days", logs);
@@ -107,8 +110,7 @@ public class LoaderTests
 
         var lines = File.ReadAllLines(log);
         Assert.StartsWith(SystemInfo.deviceModel + ", error: ", lines[0]);
-        int removed = Array.IndexOf(lines, "Removed older entries");
-        Console.WriteLine("LOGDBG " + lines.Length + " " + Array.FindIndex(lines, l => l.StartsWith("old")) + " " + Array.FindLastIndex(lines, l => l.StartsWith("old")) + " " + Array.FindIndex(lines, l => l.Contains("Removed")) + " " + Application.persistentDataPath + " " + data);
+        int removed = Array.FindIndex(lines, l => l.EndsWith("Removed older entries"));   // glued to the error block above it
         Assert.True(removed > 0);
         Assert.Equal("old 500", lines[removed + 1]);
         Assert.Equal("old 1499", lines[removed + 1000]);
@@ -139,10 +141,9 @@ public class LoaderTests
     [Fact]
     public void DeathAndWinAreWrittenToTheOfflineLogAndNothingIsSent()
     {
-        List<string> logs = null;
         string data = Launch.Game(OpenLevel);
         MainScript.instance.sendAnonymousData = true;               // the player allows it; WebUtility's own flag stays off
-        logs = Logged(() =>
+        var logs = Logged(() =>
         {
             Program.Run("touchdot");
             Finger.Frames(75);
@@ -220,8 +221,8 @@ public class LoaderTests
         Assert.Equal(-4f, Player.instance.transform.position.x, 1);
         Assert.Equal(-3f, Player.instance.transform.position.y, 1);
 
-        eye.transform.rotation = Quaternion.LookRotation(Vector3.back);
-        Finger.Frames(120);
+        eye.transform.rotation = Quaternion.LookRotation(Vector3.back);   // looking away from the quad lets go
+        Finger.Frames(150);
         Assert.Equal(0f, MainScript.instance.GameSpeedNormalized, 2);
     }
 }

@@ -14,6 +14,18 @@ public class MapTests
         return l;
     }
 
+    [Fact]
+    public void TheMapIsBuiltFromTheScenesLevelIcons()
+    {
+        // Map mode: the scene's map moves under the menu and every MapLevel icon is registered by its level id.
+        Launch.Game();
+        var map = LevelSelectionCreator.Instance;
+        Assert.Same(map.menu.transform, Scenes.Map.transform.parent);
+        Assert.Equal(new[] { 1, 2 }, map.levelIcons.Keys.OrderBy(k => k).ToArray());
+        Assert.Same(Icon(2), map.levelIcons[2]);
+        Assert.False(map.menu.activeSelf);                                 // in a level, the menu is off
+    }
+
     // Plays the current level through its gate and runs until the map is ready for a tap.
     static void Win(bool toMap = true)
     {
@@ -262,7 +274,6 @@ public class MapTests
         }, () => Scenes.MainScript.showTutorialLines = MainScript.TutorialLines.ShowInFirstLevel);
         System.Func<string[]> targets = () => Object.FindObjectsOfType<ConnectionLine>().Select(l => l.b.name).OrderBy(n => n).ToArray();
 
-        int news = 0; Collectable.NewCollectableInstantiated += () => { news++; System.Console.WriteLine("DBG new at " + Time.frameCount + " lines " + Object.FindObjectsOfType<ConnectionLine>().Length); };
         // The level's objects come back after a death, now with the tutorial running: a line to the collectable.
         Program.Run("touchdot");
         Finger.Frames(75);
@@ -270,8 +281,7 @@ public class MapTests
         Finger.Frames(10);
         Finger.Release();
         Launch.Until("Alive");
-        var tut = Object.FindObjectOfType<Tutorial>();
-        System.Console.WriteLine("DBG playing=" + typeof(Tutorial).GetField("tutorialPlaying", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(tut) + " deaths=" + SaveAndLoad.GetSaveEntry(1, true)?.numberOfDeaths + " cols=" + Object.FindObjectsOfType<Collectable>().Length + " latest=" + Collectable.latestCollectable?.GetInstanceID() + " news=" + news + " f=" + Time.frameCount + " lines=" + Object.FindObjectsOfType<ConnectionLine>().Length);
+        Finger.Frames(5);
         Assert.Equal(new[] { "Collectable1" }, targets());
 
         // Collected, its line goes; the gate opens with lines to it and its two obstacles.
@@ -280,5 +290,73 @@ public class MapTests
         Program.Run("move", "-10", "5", "30");
         Finger.Frames(150);
         Assert.Equal(new[] { "Gate", "Left Obstacle", "Right Obstacle" }, targets());
+    }
+
+    static T Piece<T>(string name, Transform parent = null) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.parent = parent;
+        go.AddComponent<SpriteRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+        return Scenes.Add<T>(go);
+    }
+
+    [Fact]
+    public void TheMapShowsScorePointerAssetsMapObjectsAndAnimatedIconsAndSwitchesWorld()
+    {
+        Spin spin = null;
+        Launch.Game(() =>
+        {
+            var second = Quick(2, new Vector2(60, 0));
+            Scenes.Link(Quick(1, Vector2.zero), second);
+            spin = Piece<Spin>("Tower", second.Icon.transform);            // a map object revealed with level 2
+            spin.scaleCurve = spin.spinSpeedCurve = AnimationCurve.Linear(0, 1, 1, 1);
+            var tower = Scenes.Add<MapObject>(spin.gameObject);
+            tower.minInterval = tower.maxInterval = 0.2f;
+            var score = new GameObject("Score");
+            score.AddComponent<TextMesh>();
+            Scenes.Add<DisplayScoreNumber>(score);
+        });
+        var pointer = Piece<LevelIconPointer>("Pointer").GetComponent<SpriteRenderer>();
+        var assets = Piece<FixedMenuAssets>("Fixed Assets");
+        var assetChild = new GameObject("Fixed Child").AddComponent<SpriteRenderer>();
+        assetChild.transform.parent = assets.transform;
+        var world = Piece<WorldIcon>("World 2");
+        world.gameObject.AddComponent<CircleCollider2D>();
+        world.worldId = 2;
+        Assert.False(spin.gameObject.activeSelf);
+
+        Win();
+        var map = LevelSelectionCreator.Instance;
+        Assert.Equal(PurseDotCreator.instance.Score.ToString(), Object.FindObjectOfType<TextMesh>().text);
+        Assert.Equal(Icon(1).AchievedWinPoints, PurseDotCreator.instance.Score);
+        Assert.True(assets.transform.localScale.x > 2);
+        Assert.Equal(map.CameraZoomFactor, assetChild.color.a, 3);
+        Assert.True(spin.gameObject.activeInHierarchy);
+        var unfinished = Icon(2).GetComponentInChildren<IconAnimation>().GetComponent<SpriteRenderer>().material;
+        float glow = unfinished.GetFloat("_GlowStrength");
+        var turn = spin.transform.rotation;
+        Finger.Frames(30);
+        Assert.NotEqual(glow, unfinished.GetFloat("_GlowStrength"));
+        Assert.NotEqual(turn, spin.transform.rotation);
+
+        // Dragged away from the unfinished level 2, the arrow to it fades in.
+        Assert.True(pointer.color.a < 0.1f);
+        for (int i = 0; i < 3; i++)
+        {
+            Finger.Touch(new Vector2(1200, 600));
+            Finger.Frames(1);
+            Finger.Slide(new Vector2(100, 600), 10);
+            Finger.Release();
+            Finger.Frames(60);
+        }
+        Assert.True(pointer.color.a > 0.9f);
+
+        UnityHost.RegisterScene(2, "Wastelands", () => new GameObject("Wastelands Camera").AddComponent<Camera>());
+        float zoom = map.CameraZoomFactor;
+        world.LoadWorld();
+        Finger.Frames(5);
+        Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.Contains(2, WorldIcon.UnlockedWorlds);
+        Assert.Equal(zoom, SceneIndependentSettings.initialCameraZoomFactor);
     }
 }

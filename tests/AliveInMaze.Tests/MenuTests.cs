@@ -185,23 +185,219 @@ public class MenuTests
         Assert.False(ptc.CurrentlyUsingOffset);
         Assert.Equal(0f, MainScript.instance.GameSpeedNormalized);
     }
-}
-public class MenuExplore
-{
-    readonly Xunit.Abstractions.ITestOutputHelper o;
-    public MenuExplore(Xunit.Abstractions.ITestOutputHelper o) { this.o = o; }
+
     [Fact]
-    public void Explore()
+    public void RestartIconMovesThePlayerBackAndRestartsTheLevel()
     {
-        var m = typeof(MenuTests).GetMethod("InSecondLevel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-        m.Invoke(null, new object[] { null, null });
-        foreach (var c in new[] { "touchdot", "frames 75", "move -9 0 20", "frames 60", "move -3 0 30", "frames 10", "release" })
-            Program.Run(c.Split(' '));
-        for (int i = 0; i < 40; i++)
+        InSecondLevel();
+        Run("touchdot", "frames 75", "move -9 0 20", "move -9 5 20", "release", "frames 60");
+        Assert.Single(Player.instance.collectedCollectables);
+        Assert.True(Alpha("Restart") > 0);
+        MasterAudio.PlayedSounds.Clear();
+        Run("key R", "frames 1", "keyup R", "frames 120");         // the icon's key
+        Assert.Contains(SoundEvents.restartButton, MasterAudio.PlayedSounds);
+        Assert.Equal(new Vector3(-12, 0, 0), Player.instance.transform.position);
+        Assert.Empty(Player.instance.collectedCollectables);
+        Assert.NotNull(Scenes.InCurrentLevel("Collectable1"));
+        Assert.Equal(GameState.Alive, MainScript.instance.GameState);
+    }
+
+    [Fact]
+    public void HomeAndGearIconsWorkOnceTheirLevelsAreUnlocked()
+    {
+        FirstPlay();
+        Assert.False(GameObject.Find("Home").GetComponent<HomeIcon>().Unlocked);
+        Assert.False(GameObject.Find("Gear").GetComponent<GearIcon>().Condition());
+        InSecondLevel();
+        var settings = Scenes.Gui.subMenu;
+        OpenSettings();
+        Assert.Equal(1f, settings.GUIVisibility);
+        MasterAudio.PlayedSounds.Clear();
+        Tap("Gear");
+        Finger.Frames(40);
+        Assert.Equal(0f, settings.GUIVisibility);
+        Assert.Contains(SoundEvents.uiGearRotateDown, MasterAudio.PlayedSounds);
+
+        Tap("Home");
+        Launch.Until("map");
+        Assert.Equal(2, MainScript.instance.CurrentLevelId);
+    }
+
+    [Fact]
+    public void LeaderboardIconsShowTheLeaderboardAndTheAchievements()
+    {
+        FirstPlay();
+        Win(-10, -4, -6);
+        Launch.Until("map", 1800);
+        Tap("Purse");                                            // the total score, shown after the win points
+        Assert.Equal(1, Social.LeaderboardUIShown);
+        Run("touchicon 2", "frames 10", "release");
+        Launch.Until("Alive");
+        Run("frames 60");
+        OpenSettings();
+        Tap("Leaderboards");
+        Assert.Equal(2, Social.LeaderboardUIShown);
+        Tap("Game Center");
+        Assert.Equal(1, Social.AchievementsUIShown);
+    }
+
+    // GamepadIcon, ShareButton and ReplayKitButton are switched off in their Condition(); a scene holds them all the same.
+    [Fact]
+    public void SwitchedOffIconsStillFlipShareAndRecordThroughTheStandIns()
+    {
+        InSecondLevel();
+        var gamepad = Scenes.Icon<GamepadIcon>("Gamepad", Scenes.Gui.transform, new Vector3(4, 0, 0), GUIType.Both, Scenes.Gui);
+        var preview = new GameObject("Screenshot Preview");
+        var shot = Scenes.Add<ScreenshotPreview>(preview);
+        shot.quadRenderer = preview.AddComponent<MeshRenderer>();
+        shot.quadRenderer.sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+        shot.border = new GameObject("Border").AddComponent<SpriteRenderer>();
+        var share = Scenes.Icon<ShareButton>("Share", Scenes.Gui.transform, new Vector3(5, 0, 0), GUIType.Both, Scenes.Gui);
+        share.screenshotPreview = preview;
+        var replay = Scenes.Icon<ReplayKitButton>("ReplayKit", Scenes.Gui.transform, new Vector3(6, 0, 0), GUIType.Both, Scenes.Gui);
+        replay.recordIcon = new GameObject("Record");
+        replay.loadingCircle = new GameObject("Loading");
+        Finger.Frames(2);
+        Assert.False(gamepad.GetComponent<IconHandler>().IconClickable());
+
+        gamepad.ButtonClicked();
+        Assert.Equal("true", Saved("flipJoysticks"));
+        Assert.True(gamepad.transform.localScale.x < 0);
+
+        share.ButtonClicked();
+        string path = Application.persistentDataPath + "/user-screenshot.png";
+        Assert.True(System.IO.File.Exists(path));
+        Assert.Equal(path, Diffusion.instance.LastImagePath);
+        Assert.Contains(new[] { "shapegame.example", "Ellipsis - Touch. Explore. Survive.", "#EllipsisGame", "#PlayEllipsis" }, u => Diffusion.instance.LastMessage.Contains(u));
+
+        replay.ButtonClicked();
+        Finger.Frames(2);
+        Assert.True(ISN_ReplayKit.Instance.IsRecording);
+        Assert.True(replay.recordIcon.activeSelf);
+        replay.ButtonClicked();
+        Finger.Frames(2);
+        Assert.False(ISN_ReplayKit.Instance.IsRecording);
+        Assert.False(replay.recordIcon.activeSelf);
+    }
+
+    [Fact]
+    public void GameCenterSignsInSubmitsTheStarsAndReportsAchievements()
+    {
+        InSecondLevel(() =>
         {
-            var h = GameObject.Find("Restart").GetComponent<IconHandler>();
-            o.WriteLine(i * 10 + " " + MainScript.instance.GameState + " ingame " + MainScript.instance.InGame + " gui " + Scenes.Gui.GUIVisibility + " restart " + h.IconClickable() + " icon2 " + Scenes.LevelByNumber(2).Icon.iconState + " transp " + MainScript.instance.GameTransparency + " show " + IconHandler.showIcons);
-            Finger.Frames(10);
-        }
+            Scenes.LevelByNumber(1).Icon.achievementOnFinish = Scenes.LevelByNumber(1).Icon.achievementOnFinishAndroid = GameCenter.ACHIEVEMENT_FINISHED_FARM;
+            Scenes.AddLevel(GameCenter.FINAL_LEVEL_ID, "Final", new Vector2(-12, 0), new Vector2(60, 60));
+        });
+        Assert.True(GameCenter.instance.AuthenticationSuccessful);
+        Assert.Equal(100.0, Social.AchievementProgress[GameCenter.ACHIEVEMENT_FINISHED_FARM]);
+        Assert.Equal(GameCenter.LEADERBOARD_NUMBER_OF_STARS, Social.ReportedScores.Last().Key);
+
+        // a returning player: five stars in level 001 and 100 deaths there
+        var doc = XDocument.Load(SaveAndLoad.levelPath);
+        var entry = doc.Descendants("SaveEntry").Single(e => (string)e.Attribute("level") == "1");
+        entry.Element("winPoints").Value = "5";
+        entry.Element("numberOfDeaths").Value = "100";
+        doc.Save(SaveAndLoad.levelPath);
+        Social.ReportedScores.Clear();
+        Run("relaunch", "until map 900", "print");
+        Assert.Equal(5, Social.ReportedScores.Single().Value);
+        Assert.Equal(100, DeathCounter.TotalNumberOfDeaths);
+        foreach (var id in new[] { GameCenter.ACHIEVEMENT_FIRST_FIVE_STARS, GameCenter.ACHIEVEMENT_DIED_HUNDRED_TIMES, GameCenter.ACHIEVEMENT_FINISHED_ALL_LEVELS })
+            Assert.Equal(100.0, Social.AchievementProgress[id]);
+        Assert.False(Social.AchievementProgress.ContainsKey(GameCenter.ACHIEVEMENT_DIED_THOUSAND_TIMES));
+        Assert.False(Social.AchievementProgress.ContainsKey(GameCenter.ACHIEVEMENT_FINISHED_FIVE_LEVELS_WITH_FIVE_STARS));
+    }
+
+    [Fact]
+    public void AudioManagerPlaysThroughMasterAudioScalesBusesAndFadesTheMusic()
+    {
+        var bus = new GroupBus { busName = "Game", volume = 0.8f };
+        MasterAudio.FiredCustomEvents.Clear();
+        MasterAudio.PlaylistMasterVolume = 1;
+        FirstPlay(() =>
+        {
+            MasterAudio.GroupBuses.Add(bus);
+            GameObject.Find("Audio").GetComponent<AudioManager>().busesAffectedByGameSpeed = new[] { "Game" };
+        });
+        Scenes.Selection.zoomMusicFadeCurve = AnimationCurve.Linear(0, 1, 1, 0.25f);
+        Assert.Contains(SoundEvents.collectableAppear, MasterAudio.PlayedSounds);
+        Assert.Equal(0.8f, bus.volume);                          // game transparency 1
+
+        Win(-10, -4, -6);
+        Assert.Contains(SoundEvents.levelFinishedEvent, MasterAudio.FiredCustomEvents);
+        Launch.Until("map", 1800);
+        Assert.Equal(0f, MainScript.instance.GameTransparency);
+        Assert.Equal(0f, bus.volume);
+        Assert.Equal(0.25f, MasterAudio.PlaylistMasterVolume, 3);
+    }
+
+    [Fact]
+    public void SoundBehavioursFollowProximitySpeedAndWorld()
+    {
+        AudioSource enemySound = null;
+        FirstPlay(() =>
+        {
+            MasterAudio.CreateGroup("sfx_enemy_rotate_00", AudioClip.Create("rotate", 44100, 1, 44100, false));
+            var enemy = Scenes.AddEnemy(Scenes.LevelByNumber(1), new Vector2(-10, 3), 1);
+            Scenes.Add<SimpleProximityBasedSound>(enemy).audioGroup = "sfx_enemy_rotate_00";
+            Scenes.LevelByNumber(2).Icon.world = Worlds.Wastelands;
+        });
+        var listener = new GameObject("AudioListener");         // as the scene holds them
+        var lowPass = listener.AddComponent<AudioLowPassFilter>();
+        var filter = Scenes.Add<FilterDependingOnPlayerSpeed>(listener);
+        var ambient = Scenes.Add<AmbientSounds>(new GameObject("Ambient Sounds"));
+        ambient.wind = ambient.gameObject.AddComponent<AudioSource>();
+        ambient.wind.clip = AudioClip.Create("wind", 44100, 1, 44100, false);
+        var layer = new GameObject("Music Layer").AddComponent<AudioSource>();
+        layer.clip = AudioClip.Create("layer", 44100, 1, 44100, false);
+        layer.volume = 0.6f;
+        Scenes.Add<MultiplyVolumeWithGameSpeed>(layer.gameObject);
+        Scenes.Add<JukeBox>(listener);
+        Run("frames 2");
+        enemySound = Scenes.InCurrentLevel("Enemy 1").GetComponent<AudioSource>();
+        Assert.False(layer.enabled);                              // paused
+        Assert.True(lowPass.enabled);                             // Time Labyrinth
+
+        Run("touchdot", "frames 75");
+        Assert.Equal(0.6f, layer.volume, 3);
+        Assert.True(layer.isPlaying);
+        float far = enemySound.volume;
+        Assert.True(far > 0);
+        Run("move -12 -2 30");
+        Assert.True(lowPass.cutoffFrequency > filter.minValue);  // moving
+        Run("frames 30");
+        Assert.True(enemySound.volume > far);                    // closer
+
+        Run("move -10 -6 20", "frames 60", "move -4 -6 30", "frames 10", "release");
+        Launch.Until("map", 1800);
+        Run("touchicon 2", "frames 10", "release");
+        Launch.Until("Alive");
+        Assert.True(ambient.wind.isPlaying);                     // Wastelands: wind, no filter
+        Assert.False(lowPass.enabled);
+        Run("touchdot", "frames 75");
+        Assert.Equal(ambient.windVolume, ambient.wind.volume, 3);
+
+        MasterAudio.PlayedSounds.Clear();
+        Run("key V", "frames 1", "keyup V");
+        Assert.Contains(SoundEvents.patrolEnemyChangeDirection, MasterAudio.PlayedSounds);
+    }
+
+    [Fact]
+    public void HapticEffectsFollowTheVibrationStrength()
+    {
+        InSecondLevel();
+        // Low: the collectable, the gate reached, the tap on the map icon
+        Assert.Equal(new[] { 101, 41, 11 }, TouchSense.instance.PlayedEffects);
+        OpenSettings();
+        Tap("Vibration");                                        // now High
+        Tap("Gear");
+        Assert.Equal(new[] { 101, 41, 11, 11, 11, 10 }, TouchSense.instance.PlayedEffects);
+        Finger.Frames(40);
+        OpenSettings();
+        Tap("Vibration");                                        // now Off
+        Tap("Gear");
+        Run("touchdot", "frames 75", "move 12 -6 40", "frames 10", "release", "frames 60");   // killed by the enemy
+        Assert.Equal(GameState.Dying, MainScript.instance.GameState);
+        Assert.Equal(new[] { 101, 41, 11, 11, 11, 10, 10, 10 }, TouchSense.instance.PlayedEffects);
     }
 }

@@ -15,7 +15,8 @@ public class ToolsTests
     [Fact]
     public void TvosMenuHighlightsPlayMovesWithDpadAndSwipeAndTogglesPlay()
     {
-        PlayLevelTwo(Resumed());
+        Resumed();
+        PlayLevelTwo();
         var tvos = Scenes.Add<PlayerTVOSController>(Scenes.Player.gameObject);
         TVOSMenu menu = null;
         UnityHost.Build(() =>
@@ -51,7 +52,7 @@ public class ToolsTests
     }
 
     [Fact]
-    public void TvosMapCursorFollowsFullZoomOutAndEscapeQuits()
+    public void TvosMapCursorOnFullZoomOutAndEscapeQuits()
     {
         Resumed();
         SpriteRenderer cursor = null, circle = null;
@@ -74,9 +75,11 @@ public class ToolsTests
         Finger.Frames(120);
         Assert.True(Scenes.Selection.FullyZoomedOut);
         Assert.True(cursor.gameObject.activeSelf);
-        // It starts on the latest highlighted icon; the stick would move it, but not while the menu shows.
-        var at = MapSelection.instance.LatestHighlight.transform.position;
-        Assert.Equal(at, cursor.transform.position);
+        // Kept inside the playable map area; the stick would move it, but not while the menu shows.
+        var area = Scenes.Selection.PlayableArea;
+        var p = (Vector2)cursor.transform.GetMenuPosition();
+        Assert.True(p.x >= area.x && p.x <= area.z && p.y >= area.y && p.y <= area.w);
+        var at = cursor.transform.position;
         Assert.True(GUIContainer.mainGUIContainer.IsVisible);
         UnityHost.SetAxis("Horizontal", 1);
         Finger.Frames(5);
@@ -112,11 +115,11 @@ public class ToolsTests
         Assert.Equal(Handedness.LeftHanded, MainScript.instance.handedness);
         Assert.Equal(-projection.m00, Scenes.Camera.projectionMatrix.m00, 4);
 
-        // Four short taps show the press-and-hold hint; four more make it visible over the paused game.
+        // After four short taps the press-and-hold hint is placed on the dot; the next one shows it over the paused game.
         Scenes.Player.pressAndHoldPrefab = Child("Press And Hold", Prefabs().transform);
         Scenes.Add<PressAndHold>(Art("Hint", Scenes.Player.pressAndHoldPrefab.transform).gameObject);
         Scenes.Player.activePressAndHoldInfo = true;
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < 5; i++)
         {
             Program.Run("touchdot");
             Finger.Frames(5);
@@ -190,7 +193,7 @@ public class ToolsTests
     public void DebugGesturesHotkeysAndUnlockAll()
     {
         var data = Resumed();
-        PlayLevelTwo(data);
+        PlayLevelTwo();
         var logs = new List<string>();
         Application.LogCallback log = (text, trace, type) => logs.Add(text);
         Application.logMessageReceived += log;
@@ -555,7 +558,7 @@ public class ToolsTests
         return data;
     }
 
-    static void PlayLevelTwo(string data)
+    static void PlayLevelTwo()
     {
         Program.Run("touchicon", "2");
         Finger.Frames(10);

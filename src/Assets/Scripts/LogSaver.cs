@@ -55,7 +55,7 @@ public class LogSaver : MonoBehaviour {
 			Debug.Log("Save log too long. Removing old entries");
 			string[] shortenedLog = new string[maxNumberOfLines + 1];
 			shortenedLog[0] = "Removed older entries";
-			System.Array.Copy(allLines, allLines.Length-1 - maxNumberOfLines, shortenedLog, 1, maxNumberOfLines);
+			System.Array.Copy(allLines, allLines.Length - maxNumberOfLines, shortenedLog, 1, maxNumberOfLines);
 			System.IO.File.WriteAllLines (logPath, shortenedLog);
 		}
 		Debug.Log("Register callbacks for the log saver!");
