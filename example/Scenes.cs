@@ -371,6 +371,7 @@ public static class Scenes
         icon.world = Worlds.TimeLabyrinth;
         icon.showLevelPreview = false;
         icon.colorLerpCurve = Curve();
+        icon.levelIconFullPoints = Mat("Level Icon Full Points", 0);
         icon.iconUnlockedEffect = Prefab("Icon Unlocked Effect");
         icon.levelClickEffect = Prefab("Level Click Effect");
         var touch = New("Touch Collider", go.transform);

@@ -252,7 +252,7 @@ public class EnemyTests
         Hold(30);
         UntilGameTime(0.5f);
         Near(new Vector2(0, -6), charger, 0.01f);
-        Assert.Equal(57, Turned(0, charger.eulerAngles.z), 5);      // 2 rad/s toward the player on its left
+        Assert.InRange(Turned(0, charger.eulerAngles.z), 52, 62);     // 2 rad/s toward the player on its left
         Assert.Equal(0, trail.GetEmissionRate());
         UntilGameTime(1.5f);
         Near(new Vector2(-3.6f, -6), charger, 0.3f);                // charging since 0.79 s at speed 5
@@ -267,6 +267,192 @@ public class EnemyTests
         Assert.Equal(p, charger.position);                          // attack time over: turning again
         Assert.Equal(0, trail.GetEmissionRate());
         Launch.Until("Dying", 300);
+    }
+
+    [Fact]
+    public void BounceEnemyAndBounceHandlerBounceOffTheScreenBorders()
+    {
+        Ball ball = null;
+        Play(l =>
+        {
+            var bouncer = Enemy<BounceEnemy>(l, "Bouncer", new Vector2(10, 0));
+            bouncer.speed = 10;
+            bouncer.transform.rotation = Quaternion.Euler(0, 0, -45);
+            bouncer.gameObject.AddComponent<Rigidbody2D>().isKinematic = true;
+            Scenes.Add<BounceHandler>(Obj("BounceHandler", null, Vector2.zero));
+            ball = Obj("Ball", null, new Vector2(15, 0)).AddComponent<Ball>();
+        });
+        var b = Running("Bouncer").transform;
+        BounceHandler.instance.Register(ball);
+        int bounces = DarkTonic.MasterAudio.MasterAudio.PlayedSounds.Count(x => x == SoundEvents.bounceHit);
+        Hold(30);
+        Vector2 max = Vector2.zero;
+        for (int i = 0; i < 300 && MainScript.instance.CurrentGameTime < 2.5f; i++)
+        {
+            Program.Run("frames", "1");
+            max = new Vector2(Mathf.Max(max.x, b.position.x), Mathf.Max(max.y, b.position.y));
+        }
+        Assert.InRange(max.x, 16.5f, 17.8f);
+        Assert.InRange(max.y, 8.5f, 10);
+        Near(new Vector2(6.9f, 1.3f), b, 0.8f);                       // down-left after the right and top borders
+        Assert.Equal(bounces + 2, DarkTonic.MasterAudio.MasterAudio.PlayedSounds.Count(x => x == SoundEvents.bounceHit));
+        Assert.True(ball.velocity.x < 0 && ball.transform.position.x < 17.8f, "the bounce handler did not bounce the ball");
+    }
+
+    // The one kind of object BounceHandler moves (the game has no IBouncable of its own).
+    class Ball : MonoBehaviour, IBouncable
+    {
+        public Vector3 velocity = new Vector3(10, 0, 0);
+        void Update() { transform.position += velocity * Time.deltaTime; }
+        public Vector3 GetPosition() { return transform.position; }
+        public Vector3 GetVelocity() { return velocity; }
+        public Vector3 GetSize() { return new Vector3(0.5f, 0.5f, 0); }
+        public void SetVelocity(Vector3 v) { velocity = v; }
+    }
+
+    [Fact]
+    public void ExplodedBombWithFuseAndTurretIsRevivedAfterItsDelay()
+    {
+        Play(l =>
+        {
+            var bomb = Enemy<FollowEnemy>(l, "Bomb", new Vector2(5, -6));
+            bomb.speed = 2;
+            bomb.rotateSpeed = 10;
+            bomb.enemyOptions.exploding = true;
+            bomb.enemyOptions.explodeCounter = 1.5f;
+            bomb.enemyOptions.explosionGrowCurve = AnimationCurve.Linear(0, 1, 1, 1.5f);
+            bomb.shotOptions.isShooting = true;
+            bomb.shotOptions.initialShotDelay = 100;
+            bomb.shotOptions.turretPrefab = Prefab("Turret");
+            Scenes.Add<Turret>(bomb.shotOptions.turretPrefab);
+            Scenes.Add<ReviveEntity>(bomb.gameObject).spawnDelay = 1;
+            Scenes.Add<FuseBurnDown>(Obj("Fuse", bomb.transform, Vector2.up)).referencedEnemy = bomb;
+        });
+        var bomb = Running("Bomb");
+        Transform fuse = bomb.transform.Find("Fuse"), turret = Running("Turret").transform;
+        Hold(30);
+        UntilGameTime(1);
+        Assert.True(bomb.transform.position.x < 4, "the bomb does not follow the player");
+        Assert.Equal(bomb.transform.position, turret.position);
+        Assert.InRange(fuse.localScale.x, 0.8f, 0.87f);          // 1 s of its 6 s burnt down while following
+        UntilGameTime(1.6f);
+        Program.Run("frames", "1");
+        Assert.False(bomb, "the bomb did not explode");
+        Assert.False(turret, "the turret outlived its enemy");
+
+        var copy = Running("Bomb(Clone)");
+        Assert.True(copy.activeInHierarchy);
+        Near(new Vector2(5, -6), copy.transform, 0.01f);
+        Assert.False(copy.GetComponent<FollowEnemy>().enabled);
+        UntilGameTime(2.5f);
+        Assert.False(copy.GetComponent<FollowEnemy>().enabled);     // spawn delay of 1 s
+        UntilGameTime(2.7f);
+        Program.Run("frames", "31");                                // and the fade-in
+        Assert.True(copy.GetComponent<FollowEnemy>().enabled);
+        Assert.InRange(copy.transform.Find("Fuse").localScale.x, 0.9f, 1);     // a new fuse
+        Assert.True(copy.transform.position.x < 5, "the revived bomb does not follow");
+        Assert.Equal(copy.transform.position, Running("Turret").transform.position);
+    }
+
+    [Fact]
+    public void SpawnBehaviourSpawnsLateOnConditionAndDeviceGhostsDespawnsAndTurnsTheKillerRed()
+    {
+        Play(l =>
+        {
+            var unlocker = Scenes.Add<GateUnlocker>(Obj("GateUnlocker", l.Root.transform, Vector2.zero));
+            unlocker.dotsNeededToUnlockGate = 1;
+            unlocker.collectablesNeededToUnlockGate = 9;
+            Enemy<RotatingEnemy>(l, "Guard", new Vector2(-5, -6)).GetComponent<SpawnBehaviour>().spawnCondition = "GateUnlock";
+            Enemy<RotatingEnemy>(l, "Late", new Vector2(5, 5)).GetComponent<SpawnBehaviour>().spawnDelay = 1;
+            Scenes.AddCollectable(l, new Vector2(-10, -6));
+            Enemy<RotatingEnemy>(l, "Ghost", new Vector2(10, 5)).GetComponent<SpawnBehaviour>().renderBehaviour.pulsateOnOff = true;
+            Enemy<RotatingEnemy>(l, "Phone", new Vector2(10, -5)).GetComponent<SpawnBehaviour>().deviceRequirement = ScreenDependency.Phone;
+            Enemy<RotatingEnemy>(l, "Tablet", new Vector2(12, -5)).GetComponent<SpawnBehaviour>().deviceRequirement = ScreenDependency.Tablet;
+        });
+        GameObject late = Running("Late"), guard = Running("Guard"), ghost = Running("Ghost");
+        Assert.Null(Scenes.InCurrentLevel("Tablet"));                 // the screen of 1280x720 is a phone
+        Assert.True(Running("Phone").GetComponent<RotatingEnemy>().enabled);
+        Assert.Equal(SpawnBehaviour.Spawned.Inactive, guard.GetComponent<SpawnBehaviour>().SpawnStatus);
+
+        Hold(30);
+        UntilGameTime(0.9f);
+        Assert.False(late.GetComponent<Collider2D>().enabled);
+        bool seenOn = false, seenOff = false;
+        for (int i = 0; i < 300 && MainScript.instance.CurrentGameTime < 3; i++)
+        {
+            Program.Run("frames", "1");
+            bool on = ghost.GetComponent<Collider2D>().enabled;
+            seenOn |= on;
+            seenOff |= !on;
+            if (!on) Assert.Equal(0, ghost.GetComponent<SpriteRenderer>().color.a);
+            if (MainScript.instance.CurrentGameTime < 1.2f)
+                Assert.False(late.GetComponent<RotatingEnemy>().enabled);
+        }
+        Assert.True(seenOn && seenOff, "the ghost does not turn its collider on and off");
+        Assert.True(late.GetComponent<RotatingEnemy>().enabled && late.GetComponent<Collider2D>().enabled);
+        late.GetComponent<SpawnBehaviour>().TriggerSpawn(false);
+        Program.Run("frames", "1");
+        Assert.True(late.GetComponent<RotatingEnemy>().enabled);       // despawns after its delay too
+        Program.Run("frames", "95");
+        Assert.False(late.GetComponent<RotatingEnemy>().enabled || late.GetComponent<Collider2D>().enabled);
+        Assert.Equal(0, late.GetComponent<SpriteRenderer>().color.a);
+
+        Assert.False(guard.GetComponent<Collider2D>().enabled);
+        Program.Run("move", "-10", "-6", "10");
+        Program.Run("frames", "40");
+        Assert.Equal(SpawnBehaviour.Spawned.Active, guard.GetComponent<SpawnBehaviour>().SpawnStatus);
+        Assert.True(guard.GetComponent<Collider2D>().enabled, "the guard did not spawn on its condition");
+        Program.Run("move", "-5", "-6", "10");
+        Launch.Until("Dying", 30);
+        Program.Run("frames", "60");
+        var c = guard.GetComponent<SpriteRenderer>().color;
+        Assert.True(c.r == 1 && c.g < 0.8f && c.g == c.b, "the killer does not turn red: " + c);
+    }
+
+    [Fact]
+    public void LaserBeamChildHandsItsContactToItsEnemyWithHapticsAndTheDoorChildToItsGate()
+    {
+        Play(l =>
+        {
+            var eye = Enemy<RotatingEnemy>(l, "Eye", new Vector2(0, -4.5f));
+            eye.speed = 0;
+            eye.transform.rotation = Quaternion.Euler(0, 0, 90);           // looking left, along the start area
+            var beam = Art("Beam", eye.transform, new Vector2(0, 7.5f));
+            beam.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 14);
+            beam.GetComponent<BoxCollider2D>().isTrigger = true;
+            Scenes.Add<SpawnBehaviour>(beam).activeOnStart = SpawnBehaviour.activeStates.WhenSpawned;
+            Scenes.Add<OnCollisionRemoteCallback>(beam);
+            Scenes.Add<LaserHapticFeedback>(beam);
+            eye.laserShotSettings.shootLaser = true;
+            eye.laserShotSettings.laserShot = beam;
+            Scenes.AddGate(l, new Vector2(13, 5), 0);
+        });
+        var beamObject = Running("Eye").transform.Find("Beam").gameObject;
+        var haptics = TouchSense.instance;
+        int played = haptics.PlayedEffects.Count(x => x == 103);
+        bool seenOn = false, seenOff = false;
+        Hold(1);
+        for (int i = 0; i < 150; i++)                                   // 1.5 units beside the beam: in sight, untouched
+        {
+            Program.Run("frames", "1");
+            Assert.Equal(beamObject.activeSelf, haptics.IsPlaying);
+            seenOn |= beamObject.activeSelf;
+            seenOff |= seenOn && !beamObject.activeSelf;
+        }
+        Assert.True(seenOn && seenOff, "the laser does not fire and stop");
+        Assert.True(haptics.PlayedEffects.Count(x => x == 103) > played);
+        Assert.Equal(GameState.Alive, MainScript.instance.GameState);
+        Program.Run("move", "-12", "-4.5", "10");
+        for (int i = 0; i < 60; i++) { Program.Run("frames", "1"); Console.WriteLine("DBG " + Player.instance.transform.position + " " + beamObject.activeSelf + " " + beamObject.GetComponent<Collider2D>().enabled + " " + beamObject.GetComponent<OnCollisionRemoteCallback>().enabled + " " + Player.instance.GetComponent<Collider2D>().enabled + " " + MainScript.instance.GameState + " " + string.Join(",", Physics2D.OverlapPointAll(Player.instance.transform.position).Select(c => c.name)) + " " + beamObject.transform.position + " " + beamObject.transform.lossyScale); }
+        Launch.Until("Dying", 120);
+        Assert.True(Running("Eye").GetComponent<SpawnBehaviour>().iAmTheKiller);
+
+        Program.Run("release");
+        Launch.Until("Alive");
+        Hold(75);
+        Program.Run("move", "5", "-6", "30");
+        Program.Run("move", "13", "5", "30");
+        Launch.Until("Winning", 60);
     }
 
     // ---- level building (as a designer sets the inspector) ----

@@ -54,8 +54,7 @@ public class MapTests
     [Fact]
     public void FinishingALevelUnlocksItsLinksAndALaunchRestoresThem()
     {
-        LevelIcon held = null;
-        string data = Launch.Game(() =>
+        Launch.Game(() =>
         {
             var first = Quick(1, Vector2.zero);
             var next = Quick(2, new Vector2(60, 0));
@@ -64,8 +63,7 @@ public class MapTests
             Scenes.Link(first, next);
             Scenes.Link(first, blocked);
             first.Icon.goldUnlockLevels.Add(gold.Icon);
-            held = blocked.Icon;
-            held.requiredFinishedLevels = new[] { gold.Icon };
+            blocked.Icon.requiredFinishedLevels = new[] { gold.Icon };
         });
         Assert.Equal(IconState.Locked, Icon(2).iconState);
 
@@ -118,7 +116,7 @@ public class MapTests
         Launch.Game(() =>
         {
             var first = Quick(1, Vector2.zero);
-            var far = new Scenes.Level { Root = new GameObject("002__Far") };
+            var far = new Scenes.Level { Root = new GameObject("002__Far") };     // only names the icon: no level here
             far.Icon = Scenes.AddIcon(far, new Vector2(60, 0));
             far.Icon.referencedLevel = null;
             far.Icon.world = Worlds.Wastelands;

@@ -321,9 +321,11 @@ public class MenuTests
         });
         Scenes.Selection.zoomMusicFadeCurve = AnimationCurve.Linear(0, 1, 1, 0.25f);
         Assert.Contains(SoundEvents.collectableAppear, MasterAudio.PlayedSounds);
-        Assert.Equal(0.8f, bus.volume);                          // game transparency 1
+        Run("touchdot", "frames 75");
+        Assert.Equal(1f, MainScript.instance.GameTransparency);
+        Assert.Equal(0.8f, bus.volume);
 
-        Win(-10, -4, -6);
+        Run("move -10 -6 20", "frames 60", "move -4 -6 30", "frames 10", "release");
         Assert.Contains(SoundEvents.levelFinishedEvent, MasterAudio.FiredCustomEvents);
         Launch.Until("map", 1800);
         Assert.Equal(0f, MainScript.instance.GameTransparency);
@@ -345,10 +347,11 @@ public class MenuTests
         var listener = new GameObject("AudioListener");         // as the scene holds them
         var lowPass = listener.AddComponent<AudioLowPassFilter>();
         var filter = Scenes.Add<FilterDependingOnPlayerSpeed>(listener);
+        var layer = new GameObject("Music Layer").AddComponent<AudioSource>();
         var ambient = Scenes.Add<AmbientSounds>(new GameObject("Ambient Sounds"));
         ambient.wind = ambient.gameObject.AddComponent<AudioSource>();
         ambient.wind.clip = AudioClip.Create("wind", 44100, 1, 44100, false);
-        var layer = new GameObject("Music Layer").AddComponent<AudioSource>();
+        ambient.wind.loop = layer.loop = true;
         layer.clip = AudioClip.Create("layer", 44100, 1, 44100, false);
         layer.volume = 0.6f;
         Scenes.Add<MultiplyVolumeWithGameSpeed>(layer.gameObject);
