@@ -215,7 +215,8 @@ public class EnemyTests
         Near(new Vector2(0, 6), round);
         Near(new Vector2(5, 2), shuttle);
         Near(new Vector2(-5, -2), steered);
-        Assert.Equal(2, links.Max(x => x.transform.position.x) - links.Min(x => x.transform.position.x), 1);
+        var xs = links.Select(x => x.transform.position.x).OrderBy(x => x).ToArray();
+        Assert.True(Mathf.Abs(xs[1] - xs[0] - 2) < 0.1f && Mathf.Abs(xs[2] - xs[1] - 2) < 0.1f, "links not 10 x 0.2 units apart: " + string.Join(", ", xs));
         var glow = links[2].GetComponent<SpriteRenderer>().material.GetColor("_GlowColor");
         UntilGameTime(2.2f);
         Assert.Equal(new Vector3(5, 6, 0), round.position);
@@ -244,6 +245,7 @@ public class EnemyTests
             var charger = Enemy<ChargingEnemy>(l, "Charger", new Vector2(0, -6));
             charger.enemyOptions.rotationSpeed = 2;
             charger.enemyOptions.attackTime = 1.5f;
+            charger.GetComponent<Collider2D>().isTrigger = false;           // solid: it kills on collision
             Scenes.Add<SimpleProximityBasedSound>(charger.gameObject);
             Scenes.Add<EmissionDependingOnSpeed>(Obj("Trail", charger.transform, Vector2.zero).AddComponent<ParticleSystem>().gameObject);
         });
@@ -267,6 +269,7 @@ public class EnemyTests
         Assert.Equal(p, charger.position);                          // attack time over: turning again
         Assert.Equal(0, trail.GetEmissionRate());
         Launch.Until("Dying", 300);
+        Assert.True(charger.GetComponent<SpawnBehaviour>().iAmTheKiller);
     }
 
     [Fact]
@@ -443,7 +446,6 @@ public class EnemyTests
         Assert.True(haptics.PlayedEffects.Count(x => x == 103) > played);
         Assert.Equal(GameState.Alive, MainScript.instance.GameState);
         Program.Run("move", "-12", "-4.5", "10");
-        for (int i = 0; i < 60; i++) { Program.Run("frames", "1"); Console.WriteLine("DBG " + Player.instance.transform.position + " " + beamObject.activeSelf + " " + beamObject.GetComponent<Collider2D>().enabled + " " + beamObject.GetComponent<OnCollisionRemoteCallback>().enabled + " " + Player.instance.GetComponent<Collider2D>().enabled + " " + MainScript.instance.GameState + " " + string.Join(",", Physics2D.OverlapPointAll(Player.instance.transform.position).Select(c => c.name)) + " " + beamObject.transform.position + " " + beamObject.transform.lossyScale); }
         Launch.Until("Dying", 120);
         Assert.True(Running("Eye").GetComponent<SpawnBehaviour>().iAmTheKiller);
 
@@ -512,6 +514,7 @@ public class EnemyTests
         var go = new GameObject(name);
         if (parent) go.transform.parent = parent;
         go.transform.localPosition = position;
+        go.transform.localRotation = Quaternion.identity;
         return go;
     }
 

@@ -1,6 +1,7 @@
 // The in-game menu bar (GUIContainer with IconHandler + MenuIcon pairs, built in Scenes.BuildMenu), the settings it
 // saves in levels.xml, and the sound, haptics and leaderboard services behind it (issue 9).
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using DarkTonic.MasterAudio;
@@ -128,7 +129,7 @@ public class MenuTests
     [Fact]
     public void SoundIconTogglesSoundSavesItAndTheNextLaunchRestoresIt()
     {
-        string data = InSecondLevel();
+        InSecondLevel();
         OpenSettings();
         var on = SpriteOf("Sound");
         Tap("Sound");
@@ -290,7 +291,8 @@ public class MenuTests
         });
         Assert.True(GameCenter.instance.AuthenticationSuccessful);
         Assert.Equal(100.0, Social.AchievementProgress[GameCenter.ACHIEVEMENT_FINISHED_FARM]);
-        Assert.Equal(GameCenter.LEADERBOARD_NUMBER_OF_STARS, Social.ReportedScores.Last().Key);
+        int stars = XDocument.Load(SaveAndLoad.levelPath).Descendants("winPoints").Select(e => (int)e).Where(v => v >= 0).Sum();
+        Assert.Equal(new KeyValuePair<string, long>(GameCenter.LEADERBOARD_NUMBER_OF_STARS, stars), Social.ReportedScores.Last());
 
         // a returning player: five stars in level 001 and 100 deaths there
         var doc = XDocument.Load(SaveAndLoad.levelPath);
@@ -299,7 +301,8 @@ public class MenuTests
         entry.Element("numberOfDeaths").Value = "100";
         doc.Save(SaveAndLoad.levelPath);
         Social.ReportedScores.Clear();
-        Run("relaunch", "until map 900", "print");
+        Run("relaunch");
+        Launch.Until("map", 900);
         Assert.Equal(5, Social.ReportedScores.Single().Value);
         Assert.Equal(100, DeathCounter.TotalNumberOfDeaths);
         foreach (var id in new[] { GameCenter.ACHIEVEMENT_FIRST_FIVE_STARS, GameCenter.ACHIEVEMENT_DIED_HUNDRED_TIMES, GameCenter.ACHIEVEMENT_FINISHED_ALL_LEVELS })
@@ -336,7 +339,6 @@ public class MenuTests
     [Fact]
     public void SoundBehavioursFollowProximitySpeedAndWorld()
     {
-        AudioSource enemySound = null;
         FirstPlay(() =>
         {
             MasterAudio.CreateGroup("sfx_enemy_rotate_00", AudioClip.Create("rotate", 44100, 1, 44100, false));
@@ -357,7 +359,7 @@ public class MenuTests
         Scenes.Add<MultiplyVolumeWithGameSpeed>(layer.gameObject);
         Scenes.Add<JukeBox>(listener);
         Run("frames 2");
-        enemySound = Scenes.InCurrentLevel("Enemy 1").GetComponent<AudioSource>();
+        var enemySound = Scenes.InCurrentLevel("Enemy 1").GetComponent<AudioSource>();
         Assert.False(layer.enabled);                              // paused
         Assert.True(lowPass.enabled);                             // Time Labyrinth
 

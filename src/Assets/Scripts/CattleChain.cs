@@ -36,7 +36,7 @@ public class CattleChain : MonoBehaviour
             links.Add(renderer);
 
             PatrolEnemy patrol = extraChainLink.GetComponent<PatrolEnemy>();
-            patrol.movementOffsetInUnits = linkDistance * i;
+            patrol.movementOffsetInUnits = linkDistance * (i + 1);
             extraChainLink.SetActive(true);
         }
         baseChainLink.SetActive(true);
