@@ -182,7 +182,10 @@ public static class Scenes
         Selection.levelSelection.levelIconUnfinished = IconPrefab("Level Icon Unfinished", true);
         Selection.levelSelection.levelIconFinishedGold = IconPrefab("Level Icon Finished Gold", false);
         Selection.levelSelection.levelIconUnfinishedGold = IconPrefab("Level Icon Unfinished Gold", true);
-        Selection.levelSelection.levelIcon = IconPrefab("Level Icon", false);
+        // Standard mode's icon for each level: a LevelIcon with no level yet (tag MapLevel: AdaptMap skips it), saved
+        // inactive so that a copy wakes only when CreateSquareMenu activates it with its level set.
+        Selection.levelSelection.levelIcon = IconParts(Prefab("Level Icon")).gameObject;
+        Selection.levelSelection.levelIcon.SetActive(false);
         Selection.winPointSettings.prefab = IconPrefab("Map Win Point", false);
         Selection.winPointSettings.outline = IconPrefab("Map Win Point Outline", false);
 
@@ -361,13 +364,18 @@ public static class Scenes
     // MapSelection looks for, and the VR progress child its Awake switches off.
     public static LevelIcon AddIcon(Level l, Vector2 mapPosition)
     {
-        var go = New(l.Root.name, Map.transform, mapPosition);
+        var icon = IconParts(New(l.Root.name, Map.transform, mapPosition));
+        icon.referencedLevel = l.Root;
+        icon.levelInstanceId = l.Root.GetLevelInstanceId();
+        return icon;
+    }
+
+    static LevelIcon IconParts(GameObject go)
+    {
         go.tag = "MapLevel";
         Art(go, 1);
         go.AddComponent<CircleCollider2D>().radius = 4;
         var icon = Add<LevelIcon>(go);
-        icon.referencedLevel = l.Root;
-        icon.levelInstanceId = l.Root.GetLevelInstanceId();
         icon.world = Worlds.TimeLabyrinth;
         icon.showLevelPreview = false;
         icon.colorLerpCurve = Curve();

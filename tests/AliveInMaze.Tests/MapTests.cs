@@ -24,6 +24,21 @@ public class MapTests
         Assert.Equal(new[] { 1, 2 }, map.levelIcons.Keys.OrderBy(k => k).ToArray());
         Assert.Same(Icon(2), map.levelIcons[2]);
         Assert.False(map.menu.activeSelf);                                 // in a level, the menu is off
+
+        // Standard mode: a SquareSort grid of levelSelection.levelIcon copies, one per level in id order, registered
+        // by its level's id, each unlocking the next; the first level's copy is unlocked and it is played.
+        LaunchWith(Scenes.DefaultContent, () => Scenes.Selection.menuType = LevelSelectionCreator.MenuType.Standard);
+        map = LevelSelectionCreator.Instance;
+        Assert.Equal(new[] { 1, 2 }, map.levelIcons.Keys.OrderBy(k => k).ToArray());
+        LevelIcon one = map.levelIcons[1], two = map.levelIcons[2];
+        Assert.Same(Scenes.LevelByNumber(2).Root, two.referencedLevel);
+        Assert.All(new[] { one, two }, i => Assert.Same(map.menu.transform, i.transform.parent));
+        Assert.NotNull(map.menu.transform.Find("Sqs").GetComponent<SquareSort>());
+        Assert.Equal(map.levelSelection.standardItemSize, two.transform.localPosition.x - one.transform.localPosition.x);
+        Assert.Equal(new[] { two }, one.unlockLevels);
+        Assert.Equal(IconState.Unlocked, one.iconState);
+        Assert.Equal(IconState.Locked, two.iconState);
+        Assert.Same(one, MainScript.instance.CurrentLevelIcon);
     }
 
     // Plays the current level through its gate and runs until the map is ready for a tap.

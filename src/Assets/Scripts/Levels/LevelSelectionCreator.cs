@@ -280,13 +280,14 @@ public class LevelSelectionCreator : MonoBehaviour
         LevelIcon previousIcon = null;
         for (int i = MainScript.instance.levels.Count - 1; i >= 0; i--)
         {
-            GameObject level = MainScript.instance.levels[i];
+            GameObject level = MainScript.instance.levels.OrderBy(l => l.Key).ElementAt(i).Value;
             List<LevelIcon> unlockedLevels = new List<LevelIcon>();
             if (previousIcon)
             {
                 unlockedLevels.Add(previousIcon);
             }
             LevelIcon icon = CreateLevelIcon(level, unlockedLevels);
+            icon.gameObject.SetActive(true);
             if (i == 0)
             {
                 icon.SetIconState(IconState.Unlocked, false);
@@ -306,6 +307,7 @@ public class LevelSelectionCreator : MonoBehaviour
             iconObj.transform.parent = menu.transform;
             levelIcon = iconObj.GetComponent<LevelIcon>();
             levelIcon.referencedLevel = referencedLevel;
+            levelIcon.UpdateLevelInstanceId();
             levelIcon.unlockLevels.AddRange(unlockedLevels);
         }
         else
