@@ -17,6 +17,13 @@ public static class Launch
         return data;
     }
 
+    // Runs input-file commands (one per string, words split by spaces) as the start does; fails on one that cannot run.
+    public static void Run(params string[] commands)
+    {
+        foreach (var c in commands)
+            Assert.True(Program.Run(c.Split(' ')), c);
+    }
+
     // Runs frames until the start's condition (a GameState name, "ingame" or "map") holds; fails after MAX frames.
     public static void Until(string what, int max = 600)
     {

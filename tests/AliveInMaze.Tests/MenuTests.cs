@@ -44,22 +44,16 @@ public class MenuTests
         data = FirstPlay(extra, data);
         Win(-10, -4, -6);
         Launch.Until("map", 1800);
-        Run("touchicon 2", "frames 10", "release");
+        Launch.Run("touchicon 2", "frames 10", "release");
         Launch.Until("Alive");
-        Run("frames 60");
+        Launch.Run("frames 60");
         return data;
     }
 
     // Picks up the collectable at (X1, Y) and runs through the gate at (X2, Y).
     static void Win(float x1, float x2, float y)
     {
-        Run("touchdot", "frames 75", "move " + x1 + " " + y + " 20", "frames 60", "move " + x2 + " " + y + " 30", "frames 10", "release");
-    }
-
-    static void Run(params string[] commands)
-    {
-        foreach (var c in commands)
-            Assert.True(Program.Run(c.Split(' ')), c);
+        Launch.Run("touchdot", "frames 75", "move " + x1 + " " + y + " 20", "frames 60", "move " + x2 + " " + y + " 30", "frames 10", "release");
     }
 
     static void Tap(string icon)
@@ -95,26 +89,26 @@ public class MenuTests
     public void MenuBarOpensWhenPausedDodgesThePlayerAndRunsATappedIcon()
     {
         FirstPlay();
-        Run("touchdot", "frames 75", "release", "frames 60");
+        Launch.Run("touchdot", "frames 75", "release", "frames 60");
         Assert.False(Scenes.Gui.IsVisible);                    // first play of the first level: no menu
         Assert.Equal(0f, Alpha("Restart"));
 
         Win(-10, -4, -6);
         Launch.Until("map", 1800);
-        Run("touchicon 2", "frames 10", "release");
+        Launch.Run("touchicon 2", "frames 10", "release");
         Launch.Until("Alive");
-        Run("frames 60");
+        Launch.Run("frames 60");
         Assert.Equal(1f, Scenes.Gui.GUIVisibility);            // paused: the bar is open
         Assert.Equal(new Vector3(0, 8.5f, 0), Scenes.Gui.transform.localPosition);
         float gear = Alpha("Gear");
         Assert.InRange(gear, 0.2f, 0.9f);                       // fading in
         Assert.Equal(0f, Alpha("Restart"));                     // its Condition: no game time yet
 
-        Run("touchdot", "frames 60", "move 0 9 40", "frames 20");
+        Launch.Run("touchdot", "frames 60", "move 0 9 40", "frames 20");
         Assert.Equal(0f, Scenes.Gui.GUIVisibility);            // steering: the bar is closed
         Assert.True(Alpha("Gear") < gear);
 
-        Run("release", "frames 60");                            // the player under the bar: it opens at the bottom
+        Launch.Run("release", "frames 60");                            // the player under the bar: it opens at the bottom
         Assert.True(Scenes.Gui.placedAtTop);
         Assert.Equal(-8.5f, Scenes.Gui.transform.localPosition.y, 3);
         Assert.True(Alpha("Restart") > 0);
@@ -141,7 +135,7 @@ public class MenuTests
         Tap("Gear");
         Assert.Empty(MasterAudio.PlayedSounds);                 // muted
 
-        Run("relaunch");
+        Launch.Run("relaunch");
         Launch.Until("map", 900);
         Assert.False(AudioManager.instance.playSound);
         Assert.Equal(0f, AudioListener.volume);
@@ -177,12 +171,12 @@ public class MenuTests
         Assert.Equal("Offset On", SpriteOf("Offset").name);
         Tap("Gear");
 
-        Run("touchworld 0 -6", "frames 90", "move 3 -4 20", "release", "frames 30");   // far from the dot: steering with an offset
+        Launch.Run("touchworld 0 -6", "frames 90", "move 3 -4 20", "release", "frames 30");   // far from the dot: steering with an offset
         Assert.True(ptc.CurrentlyUsingOffset);
         Assert.Equal(1f, MainScript.instance.GameSpeedNormalized);                // released, it keeps running
         Assert.True(Alpha("pause") > 0);
         Tap("pause");
-        Run("frames 200");
+        Launch.Run("frames 200");
         Assert.False(ptc.CurrentlyUsingOffset);
         Assert.Equal(0f, MainScript.instance.GameSpeedNormalized);
     }
@@ -191,11 +185,11 @@ public class MenuTests
     public void RestartIconMovesThePlayerBackAndRestartsTheLevel()
     {
         InSecondLevel();
-        Run("touchdot", "frames 75", "move -9 0 20", "move -9 5 20", "release", "frames 60");
+        Launch.Run("touchdot", "frames 75", "move -9 0 20", "move -9 5 20", "release", "frames 60");
         Assert.Single(Player.instance.collectedCollectables);
         Assert.True(Alpha("Restart") > 0);
         MasterAudio.PlayedSounds.Clear();
-        Run("key R", "frames 1", "keyup R", "frames 120");         // the icon's key
+        Launch.Run("key R", "frames 1", "keyup R", "frames 120");         // the icon's key
         Assert.Contains(SoundEvents.restartButton, MasterAudio.PlayedSounds);
         Assert.Equal(new Vector3(-12, 0, 0), Player.instance.transform.position);
         Assert.Empty(Player.instance.collectedCollectables);
@@ -232,9 +226,9 @@ public class MenuTests
         Launch.Until("map", 1800);
         Tap("Purse");                                            // the total score, shown after the win points
         Assert.Equal(1, Social.LeaderboardUIShown);
-        Run("touchicon 2", "frames 10", "release");
+        Launch.Run("touchicon 2", "frames 10", "release");
         Launch.Until("Alive");
-        Run("frames 60");
+        Launch.Run("frames 60");
         OpenSettings();
         Tap("Leaderboards");
         Assert.Equal(2, Social.LeaderboardUIShown);
@@ -301,7 +295,7 @@ public class MenuTests
         entry.Element("numberOfDeaths").Value = "100";
         doc.Save(SaveAndLoad.levelPath);
         Social.ReportedScores.Clear();
-        Run("relaunch");
+        Launch.Run("relaunch");
         Launch.Until("map", 900);
         Assert.Equal(5, Social.ReportedScores.Single().Value);
         Assert.Equal(100, DeathCounter.TotalNumberOfDeaths);
@@ -324,11 +318,11 @@ public class MenuTests
         });
         Scenes.Selection.zoomMusicFadeCurve = AnimationCurve.Linear(0, 1, 1, 0.25f);
         Assert.Contains(SoundEvents.collectableAppear, MasterAudio.PlayedSounds);
-        Run("touchdot", "frames 75");
+        Launch.Run("touchdot", "frames 75");
         Assert.Equal(1f, MainScript.instance.GameTransparency);
         Assert.Equal(0.8f, bus.volume);
 
-        Run("move -10 -6 20", "frames 60", "move -4 -6 30", "frames 10", "release");
+        Launch.Run("move -10 -6 20", "frames 60", "move -4 -6 30", "frames 10", "release");
         Assert.Contains(SoundEvents.levelFinishedEvent, MasterAudio.FiredCustomEvents);
         Launch.Until("map", 1800);
         Assert.Equal(0f, MainScript.instance.GameTransparency);
@@ -358,32 +352,32 @@ public class MenuTests
         layer.volume = 0.6f;
         Scenes.Add<MultiplyVolumeWithGameSpeed>(layer.gameObject);
         Scenes.Add<JukeBox>(listener);
-        Run("frames 2");
+        Launch.Run("frames 2");
         var enemySound = Scenes.InCurrentLevel("Enemy 1").GetComponent<AudioSource>();
         Assert.False(layer.enabled);                              // paused
         Assert.True(lowPass.enabled);                             // Time Labyrinth
 
-        Run("touchdot", "frames 75");
+        Launch.Run("touchdot", "frames 75");
         Assert.Equal(0.6f, layer.volume, 3);
         Assert.True(layer.isPlaying);
         float far = enemySound.volume;
         Assert.True(far > 0);
-        Run("move -12 -2 30");
+        Launch.Run("move -12 -2 30");
         Assert.True(lowPass.cutoffFrequency > filter.minValue);  // moving
-        Run("frames 30");
+        Launch.Run("frames 30");
         Assert.True(enemySound.volume > far);                    // closer
 
-        Run("move -10 -6 20", "frames 60", "move -4 -6 30", "frames 10", "release");
+        Launch.Run("move -10 -6 20", "frames 60", "move -4 -6 30", "frames 10", "release");
         Launch.Until("map", 1800);
-        Run("touchicon 2", "frames 10", "release");
+        Launch.Run("touchicon 2", "frames 10", "release");
         Launch.Until("Alive");
         Assert.True(ambient.wind.isPlaying);                     // Wastelands: wind, no filter
         Assert.False(lowPass.enabled);
-        Run("touchdot", "frames 75");
+        Launch.Run("touchdot", "frames 75");
         Assert.Equal(ambient.windVolume, ambient.wind.volume, 3);
 
         MasterAudio.PlayedSounds.Clear();
-        Run("key V", "frames 1", "keyup V");
+        Launch.Run("key V", "frames 1", "keyup V");
         Assert.Contains(SoundEvents.patrolEnemyChangeDirection, MasterAudio.PlayedSounds);
     }
 
@@ -401,7 +395,7 @@ public class MenuTests
         OpenSettings();
         Tap("Vibration");                                        // now Off
         Tap("Gear");
-        Run("touchdot", "frames 75", "move 12 -6 40", "frames 10", "release", "frames 60");   // killed by the enemy
+        Launch.Run("touchdot", "frames 75", "move 12 -6 40", "frames 10", "release", "frames 60");   // killed by the enemy
         Assert.Equal(GameState.Dying, MainScript.instance.GameState);
         Assert.Equal(new[] { 101, 41, 11, 11, 11, 10, 10, 10 }, TouchSense.instance.PlayedEffects);
     }

@@ -14,7 +14,7 @@ public class StartTests
 
     static void Run(params object[] words)
     {
-        Assert.True(Program.Run(words.Select(w => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", w)).ToArray()));
+        Launch.Run(string.Join(" ", words.Select(w => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", w))));
     }
 
     // Finger on the dot, held until the player is born and time runs.
