@@ -1,4 +1,3 @@
-// The git branch this build was made from.
 public static class Branch
 {
     public static GitBranch gitBranch = GitBranch.Release;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-// Counts the player's deaths over all levels from the save entries (each entry keeps the deaths in its level) and
-// reports the death achievements (100 and 1000 deaths) through GameCenter.
 public static class DeathCounter
 {
     public static int TotalNumberOfDeaths

@@ -14,8 +14,6 @@ public static class Extensions2D
     // Renderers whose Glow is running.
     public static HashSet<SpriteRenderer> glowingRenderers = new HashSet<SpriteRenderer>();
 
-    private static HashSet<Transform> pingingTransforms = new HashSet<Transform>();
-
     #region Transparency
 
     public static void SetTransparency(this SpriteRenderer renderer, float transparency)
@@ -280,22 +278,14 @@ public static class Extensions2D
     // Scales up by the curve (1 + value) over duration and back.
     public static IEnumerator DoScalePing(this Transform transform, float duration, AnimationCurve curve, bool dependOnGameSpeed = false)
     {
-        if (pingingTransforms.Contains(transform))
-            yield break;
-        pingingTransforms.Add(transform);
-
         Vector3 initialScale = transform.localScale;
         for (float time = 0f; time < duration; time += DeltaTime(dependOnGameSpeed))
         {
             if (!transform)
-            {
-                pingingTransforms.Remove(transform);
                 yield break;
-            }
             transform.localScale = initialScale * (1f + curve.Evaluate(time / duration));
             yield return null;
         }
-        pingingTransforms.Remove(transform);
         if (transform)
             transform.localScale = initialScale;
     }

@@ -1,4 +1,3 @@
-// The game's analytics events, handed to GoogleAnalytics as (category, action, label, value).
 public static class GoogleAnalyticsHandler
 {
     const string Purchase = "Purchase", Button = "Button", Level = "Level", Install = "Install";

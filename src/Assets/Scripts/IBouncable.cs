@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// An object that BounceHandler bounces off the screen borders.
 public interface IBouncable
 {
     Vector3 GetPosition();

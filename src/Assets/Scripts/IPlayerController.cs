@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// What Player needs from whatever steers it (touch, mouse, tilt, VR, tvOS remote, a recording, the gate).
 public interface IPlayerController
 {
     bool IsPressed();

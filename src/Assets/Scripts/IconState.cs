@@ -1,4 +1,3 @@
-// Compared as ints: a level icon only moves up (Locked < Unlocked < Finished).
 public enum IconState
 {
     Locked = 0,

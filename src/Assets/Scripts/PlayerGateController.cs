@@ -1,8 +1,5 @@
 using UnityEngine;
 
-// The player's controller while it enters the gate after a won level (Gate.DoGateTransition adds it and calls Start).
-// It holds the player where it touched the gate; once gateTransitionEnabled is set it draws the player into the
-// gate's centre over `duration` seconds of real time (the game speed is 0 while winning).
 public class PlayerGateController : MonoBehaviour, IPlayerController
 {
     public float duration = 1;

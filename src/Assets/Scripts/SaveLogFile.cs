@@ -3,9 +3,7 @@ using System;
 using System.Globalization;
 using System.IO;
 
-// The offline twin of WebUtility.SendInformationToServer (used when MainScript.savePlayerDataOffline is set): appends one
-// line per call to persistentDataPath/offline_log.txt with time, user, level, event and the level's save entry
-// (win points; completion time; deaths), separated by ';'. Save() logs a death in the current level, Save(entry) a win.
+// The offline twin of WebUtility.SendInformationToServer: one line per event in offline_log.txt.
 public static class SaveLogFile
 {
     public const string fileName = "offline_log.txt";

@@ -1,10 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-// The speed points: a ring of dots around the player that rewards a fast finish. A level starts with
-// maxNumberOfSpeedPoints; while the player is alive one is lost every secondsPerSpeedPoint of game time.
-// WinPoint.Calculate adds current / max to the stars, and after a win the remaining dots fly to the stars as
-// GateEmissionDots (Gate enables them). The dots live in SpeedPointsContainer, which follows the player.
+// The ring of dots around the player, lost one by one over game time; those left add to the stars.
 public class SpeedPoints : MonoBehaviour
 {
     public static SpeedPoints instance;
@@ -24,7 +21,7 @@ public class SpeedPoints : MonoBehaviour
         instance = this;
         if (!SpeedPointsContainer)
             SpeedPointsContainer = new GameObject("SpeedPointsContainer");
-        CurrentMaxNumberOfSpeedPoints = Mathf.Max(1, maxNumberOfSpeedPoints);
+        CurrentMaxNumberOfSpeedPoints = maxNumberOfSpeedPoints;
         CurrentNumberOfSpeedPoints = CurrentMaxNumberOfSpeedPoints;
     }
 
@@ -44,7 +41,7 @@ public class SpeedPoints : MonoBehaviour
         }
         CurrentSpeedPoints.Clear();
 
-        CurrentMaxNumberOfSpeedPoints = Mathf.Max(1, maxNumberOfSpeedPoints);
+        CurrentMaxNumberOfSpeedPoints = maxNumberOfSpeedPoints;
         CurrentNumberOfSpeedPoints = CurrentMaxNumberOfSpeedPoints;
         if (!speedPointPrefab)
             return;

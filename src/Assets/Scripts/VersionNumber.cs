@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 
-// Version of this build. Saves made by another main build (major.minor) do not count.
 public static class VersionNumber
 {
     public const string Version = "1.3.2";

@@ -1,41 +1,38 @@
 using UnityEngine;
 
-// An explosion (of an exploding FollowEnemy or a Shot): a circle that grows to maxRadius in `duration` seconds of game
-// time (or of player speed, with multiplicateSpeedWithPlayerSpeed) and kills the player within it, then vanishes.
-// Its object scales up from nothing to its own size as it grows.
 public class Explosion : MonoBehaviour
 {
-    public float maxRadius = 3;
-    public float duration = 0.5f;
-    public bool multiplicateSpeedWithPlayerSpeed;
+	public float maxRadius = 3;
+	public float duration = 0.5f;
+	public bool multiplicateSpeedWithPlayerSpeed;
 
-    public float Radius { get; private set; }
+	public float Radius { get; private set; }
 
-    Vector3 initialScale;
-    float progress;
+	Vector3 initialScale;
+	float progress;
 
-    void Start()
-    {
-        initialScale = transform.localScale;
-        transform.localScale = Vector3.zero;
-        AudioManager.instance.PlaySound3D(SoundEvents.bombExplode, transform.position);
-        HapticFeedback.Explosion();
-    }
+	void Start()
+	{
+		initialScale = transform.localScale;
+		transform.localScale = Vector3.zero;
+		AudioManager.instance.PlaySound3D(SoundEvents.bombExplode, transform.position);
+		HapticFeedback.Explosion();
+	}
 
-    void Update()
-    {
-        float dt = MainScript.instance.CurrentDeltaTime;
-        if (multiplicateSpeedWithPlayerSpeed)
-            dt *= Player.instance.SmoothSpeed.magnitude / Enemy.playerSpeedTimeDivision;
+	void Update()
+	{
+		float dt = MainScript.instance.CurrentDeltaTime;
+		if (multiplicateSpeedWithPlayerSpeed)
+			dt *= Player.instance.SmoothSpeed.magnitude / Enemy.playerSpeedTimeDivision;
 
-        progress = duration > 0 ? Mathf.Min(1, progress + dt / duration) : 1;
-        Radius = maxRadius * progress;
-        transform.localScale = initialScale * progress;
+		progress = duration > 0 ? Mathf.Min(1, progress + dt / duration) : 1;
+		Radius = maxRadius * progress;
+		transform.localScale = initialScale * progress;
 
-        if (Utility.State(GameState.Alive) && Vector3.Distance(transform.position, Player.instance.transform.position) < Radius)
-            Player.instance.Kill(transform.position);
+		if (Utility.State(GameState.Alive) && Vector3.Distance(transform.position, Player.instance.transform.position) < Radius)
+			Player.instance.Kill(transform.position);
 
-        if (progress >= 1)
-            Destroy(gameObject);
-    }
+		if (progress >= 1)
+			Destroy(gameObject);
+	}
 }

@@ -1,5 +1,5 @@
 public enum MovementType
 {
-    EulerBased = 0,
-    FunctionBased = 1
+	EulerBased = 0,
+	FunctionBased = 1
 }

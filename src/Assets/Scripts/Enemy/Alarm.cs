@@ -1,7 +1,6 @@
 using UnityEngine;
 
-// An alarm that an enemy sets off when it starts chasing the player (FollowEnemy). It is a Switch that jumps to
-// Progress 1, so every enemy linked to it wakes up: with switchInfluence.triggerFollow it follows the player too.
+// Set off by an enemy that starts chasing the player; wakes every enemy linked to it.
 public class Alarm : Switch
 {
     public void Trigger(GameObject source)

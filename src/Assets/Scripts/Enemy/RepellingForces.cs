@@ -1,8 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-// Keeps registered enemies (FollowEnemy, ChargingEnemy) apart: every frame, two of them that are closer than
-// `distance` are pushed away from each other, by at most `strength` units per second of game time.
+// Pushes registered enemies apart while they are closer than distance.
 public class RepellingForces : MonoBehaviour
 {
     public static RepellingForces instance;

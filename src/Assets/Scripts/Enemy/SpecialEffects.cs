@@ -1,7 +1,6 @@
 using UnityEngine;
 
-// Particle effects of an object (e.g. the growing object of an exploding FollowEnemy, which enables this while it grows):
-// the child particle systems emit while this component is enabled and play at the game speed, or at the player's speed.
+// Plays the child particle systems, at game or player speed, while enabled.
 public class SpecialEffects : MonoBehaviour
 {
     public bool multiplicateSpeedWithPlayerSpeed;

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-// Lets the glow colour (_GlowColor) of the object's material drift slightly back and forth towards shiftColor.
-// It shifts around whatever colour others set (FollowEnemy changes it as it wakes up and disables this when chasing).
 public class SubtleColorShifter : MonoBehaviour
 {
     public Color shiftColor = Color.white;

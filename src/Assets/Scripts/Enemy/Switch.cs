@@ -1,8 +1,6 @@
 using UnityEngine;
 
-// A switch in a level: while the player hovers over its trigger collider, Progress fills from 0 to 1 in
-// activationDuration seconds of game time; once full it stays on. Enemies linked to it (Enemy.switchLink) move with
-// Progress as a speed factor, die at 1 (causeDeath) or start following the player at 1 (triggerFollow).
+// Fills Progress to 1 while the player is over it; the enemies linked to it act on Progress.
 public class Switch : MonoBehaviour
 {
     public float activationDuration = 1;

@@ -3,9 +3,6 @@ using UnityEngine.SceneManagement;
 using System.Collections;
 using System.Collections.Generic;
 
-// Loads the scene of a world (build index = world id) additively, each scene once; the scene that holds the loader is
-// never loaded again. yieldsAsyncLoading is true while a load runs. When a scene is in, MainScript's level list is
-// refilled so that the world's levels can be played.
 public class AdditiveLevelLoader : MonoBehaviour
 {
     public static AdditiveLevelLoader instance;

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections;
 
-// The pick-up animation of a collectable (started by Collectable.Die): over sizeChangeDuration it scales by
-// sizeChangeOnPickup and fades by fadeCurveOnPickup (without curves: shrinks and fades out linearly), then the units it
-// triggers appear and the object is destroyed.
 public partial class Collectable
 {
     IEnumerator DoDestruct()
