@@ -17,6 +17,8 @@
 //   touchicon N        the same at the map icon of level N
 //   move X Y N         slide finger 0 to world point X Y over N frames (runs them)
 //   release            finger up: one frame with phase Ended, then no touch
+//   pinch D1 D2 N      fingers 0 and 1 on the screen's middle row, D1 pixels apart around its centre, slide to D2
+//                      pixels apart over N frames (runs them), then lift (together: zoom out; apart: zoom in)
 //   key NAME           hold key NAME (a UnityEngine.KeyCode);  keyup NAME releases it
 //   print              print the game state
 //   relaunch           quit and start the game again (same saves), as a second launch of the app
@@ -109,6 +111,7 @@ public static class Program
             case "touch":
             case "touchworld": return w.Length == 3 && num(1) && num(2);
             case "move": return w.Length == 4 && num(1) && num(2) && int.TryParse(w[3], out n);
+            case "pinch": return w.Length == 4 && num(1) && num(2) && int.TryParse(w[3], out n);
             case "touchicon": return w.Length == 2 && int.TryParse(w[1], out n);
             case "key":
             case "keyup": return w.Length == 2 && Enum.TryParse(w[1], out k);
@@ -149,6 +152,7 @@ public static class Program
                 Finger.Slide(Scenes.ScreenPoint(new Vector3(F(w[1]), F(w[2]), 0)), Math.Max(1, int.Parse(w[3])));
                 break;
             case "release": Finger.Release(); break;
+            case "pinch": Finger.Pinch(F(w[1]), F(w[2]), Math.Max(1, int.Parse(w[3]))); break;
             case "key": UnityHost.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]), true); break;
             case "keyup": UnityHost.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]), false); break;
             case "print": Print(); break;
@@ -268,6 +272,22 @@ public static class Finger
     public static void Reset()
     {
         down = began = ended = false;
+    }
+
+    // Two fingers (0 and 1) on the middle row, from d1 to d2 pixels apart over n frames, then lifted.
+    public static void Pinch(float d1, float d2, int n)
+    {
+        Vector2 c = new Vector2(Screen.width / 2f, Screen.height / 2f), last = new Vector2(d1 / 2, 0);
+        for (int i = 0; i <= n + 1; i++)
+        {
+            var half = new Vector2(Mathf.Lerp(d1, d2, (float)Math.Min(i, n) / n) / 2, 0);
+            var phase = i == 0 ? TouchPhase.Began : i > n ? TouchPhase.Ended : TouchPhase.Moved;
+            UnityHost.SetTouches(new UnityEngine.Touch { fingerId = 0, position = c - half, deltaPosition = last - half, phase = phase },
+                new UnityEngine.Touch { fingerId = 1, position = c + half, deltaPosition = half - last, phase = phase });
+            last = half;
+            UnityHost.Step(1);
+        }
+        UnityHost.SetTouches();
     }
 
     public static void Frames(int n)

@@ -105,13 +105,13 @@ public static class Scenes
         audioManager.logEvents = false;
         New("sfx_player_ramp_001", audio.transform).AddComponent<AudioSource>();
 
-        var guiGo = New("GUI", null, new Vector3(0, 8.5f, 0));
+        var guiGo = New("GUI", camGo.transform, new Vector3(0, 8.5f, 0));      // under the camera: InMenu compares with its local position
         Gui = Add<GUIContainer>(guiGo);
         Gui.isMainGUIContainer = true;
         Gui.offset = new Vector3(0, 3, 0);
         Gui.popupCurve = Curve();
         Gui.blackMask = Art("GUI Black Mask", guiGo.transform, Vector3.zero, 0);
-        guiGo.AddComponent<BoxCollider2D>().size = new Vector2(3, 1.5f);
+        guiGo.AddComponent<BoxCollider2D>().size = new Vector2(4, 2.5f);     // InMenu: local position ± size, the bar and the settings row
         Gui.repositionIfOverlappingWithPlayer = true;
         BuildMenu(Gui);
 
@@ -169,7 +169,7 @@ public static class Scenes
         MainScript.developerSettings.enabled = false;
         MainScript.developerSettings.deleteSaves = false;
         MainScript.sendAnonymousData = false;
-        MainScript.showTutorialLines = global::MainScript.TutorialLines.Disabled;
+        MainScript.showTutorialLines = global::MainScript.TutorialLines.ShowInFirstLevel;
         MainScript.black = Blank;
 
         Selection.menuType = LevelSelectionCreator.MenuType.Map;
@@ -194,12 +194,52 @@ public static class Scenes
         var shot = Add<ScreenshotCamera>(shotGo);
         shot.mask = Art("Screenshot Mask", shotGo.transform, new Vector3(0, 0, 5), 1).gameObject;
         shot.mask.SetActive(false);
+
+        BuildMapAndSoundObjects(camGo);
+    }
+
+    // What the map, menu and sound scripts look for in the scene; after Main, as they read MainScript when they wake.
+    static void BuildMapAndSoundObjects(GameObject camGo)
+    {
+        Add<PinchAndZoom>(Main);
+        Add<Tutorial>(Player.gameObject);
+        Add<LevelIconPointer>(Art("Level Icon Pointer", null, Vector3.zero, 0).gameObject);      // moves itself under the map's menu
+        Add<FullZoomOutHighlight>(Art("Full Zoom Out Highlight", null, Vector3.zero, 0).gameObject);
+        var fixedAssets = New("Fixed Menu Assets", camGo.transform, new Vector3(0, 0, 10));
+        Add<FixedMenuAssets>(fixedAssets);
+        Art("Fixed Menu Asset", fixedAssets.transform, Vector3.zero, 0);
+
+        var score = New("Score", GameObject.Find("Purse").transform, new Vector3(0, -0.8f, 0));
+        score.AddComponent<TextMesh>();
+        Add<DisplayScoreNumber>(score);
+
+        var credits = Add<Credits>(New("Credits"));
+        credits.creditsPrefab = Prefab("Credits Screen");
+        Art(credits.creditsPrefab, 1);
+
+        var goldDot = Prefab("Map Gold Dot");
+        Art(goldDot, 1);
+        foreach (var l in Levels)
+            if (l.Icon) l.Icon.mapGoldDotPrefab = goldDot;
+        Selection.levelSelection.levelIcon.GetComponent<LevelIcon>().mapGoldDotPrefab = goldDot;
+
+        var windmill = New("Windmill", Map.transform, new Vector2(30, -15));      // a map object that spins now and then
+        Art(windmill, 1);
+        var spin = Add<Spin>(windmill);
+        spin.scaleCurve = AnimationCurve.Linear(0, 1, 1, 1);
+        spin.spinSpeedCurve = Curve();
+        Add<MapObject>(windmill);
+
+        var listener = New("AudioListener", camGo.transform);
+        listener.AddComponent<AudioLowPassFilter>();
+        Add<FilterDependingOnPlayerSpeed>(listener);
     }
 
     static Player BuildPlayer()
     {
         var go = New("Player");
         go.tag = "Player";
+        go.layer = 2;                       // Ignore Raycast: the dot's own casts do not hit its collider
         Art(go, 1);
         go.AddComponent<CircleCollider2D>().radius = 0.5f;
         go.AddComponent<Rigidbody2D>();
@@ -216,7 +256,7 @@ public static class Scenes
         return p;
     }
 
-    // The levels of a fresh game: 001 and 002, linked on the map.
+    // The levels of a fresh game: 001 and 002, then the levels that open the menu's icons, each linked to the next.
     public static void DefaultContent()
     {
         var first = AddLevel(1, "First Steps", new Vector2(-13, -6), new Vector2(0, 0));
@@ -236,6 +276,41 @@ public static class Scenes
         AddGate(second, new Vector2(12, 5), 3);
 
         Link(first, second);
+
+        // Each win unlocks the next: 882 shows the home icon, 883 the gear and its settings, 839 allows the full
+        // zoom-out; 1092 (GameCenter.FINAL_LEVEL_ID) is the final level, whose win shows the credits.
+        var home = AddLevel(882, "Way Home", new Vector2(-13, 0), new Vector2(120, 0));
+        AddWall(home, new Vector2(-4, 2), new Vector2(1, 8));
+        AddEnemy(home, new Vector2(6, 3), 1.2f);
+        AddCollectable(home, new Vector2(-9, 6));
+        AddCollectable(home, new Vector2(0, -6));
+        AddGate(home, new Vector2(12, -4), 2);
+
+        var gear = AddLevel(883, "Settings", new Vector2(-13, 5), new Vector2(180, 20));
+        AddEnemy(gear, new Vector2(-3, -1), 1.2f);
+        AddCollectable(gear, new Vector2(-2, 5));
+        AddCollectable(gear, new Vector2(5, -5));
+        AddGate(gear, new Vector2(13, 4), 2);
+
+        var far = AddLevel(839, "Far View", new Vector2(-13, -6), new Vector2(240, 0));
+        AddWall(far, new Vector2(0, 0), new Vector2(12, 1));
+        AddCollectable(far, new Vector2(-6, 4));
+        AddCollectable(far, new Vector2(8, 4));
+        AddGate(far, new Vector2(13, -5), 2);
+
+        var last = AddLevel(GameCenter.FINAL_LEVEL_ID, "The End", new Vector2(-13, -4), new Vector2(300, 20));
+        AddEnemy(last, new Vector2(0, 0), 1.5f);
+        AddCollectable(last, new Vector2(-6, 5));
+        AddCollectable(last, new Vector2(6, 5));
+        AddCollectable(last, new Vector2(6, -5));
+        AddGate(last, new Vector2(13, 0), 3);
+        last.Icon.isFinalLevel = true;
+        last.Icon.finalLevelEffectPrefab = Prefab("Final Level Effect");
+
+        Link(second, home);
+        Link(home, gear);
+        Link(gear, far);
+        Link(far, last);
     }
 
     // A level template named "NNN__title" (tag Level, LevelAttributes, inactive as MainScript expects) with its start

@@ -64,6 +64,16 @@ namespace UnityEngine
         }
 
         internal static bool HasLogCallback { get { return logMessageReceived != null; } }
+
+        // Unsubscribes the handlers of destroyed objects (UnityHost.Reset: their scenes are gone).
+        internal static void DropDestroyedLogCallbacks()
+        {
+            if (logMessageReceived == null)
+                return;
+            foreach (LogCallback handler in logMessageReceived.GetInvocationList())
+                if (handler.Target is Object && ((Object)handler.Target).m_Destroyed)
+                    logMessageReceived -= handler;
+        }
     }
 
     public enum LogType

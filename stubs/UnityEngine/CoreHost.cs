@@ -92,6 +92,7 @@ namespace UnityEngine
             inFrame = false;
             foreach (GameObject go in objects)
                 go.m_Destroyed = true;
+            Application.DropDestroyedLogCallbacks();
             objects.Clear();
             behaviours.Clear();
             unstarted.Clear();

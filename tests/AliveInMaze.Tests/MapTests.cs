@@ -21,7 +21,7 @@ public class MapTests
         Launch.Game();
         var map = LevelSelectionCreator.Instance;
         Assert.Same(map.menu.transform, Scenes.Map.transform.parent);
-        Assert.Equal(new[] { 1, 2 }, map.levelIcons.Keys.OrderBy(k => k).ToArray());
+        Assert.Equal(new[] { 1, 2, 839, 882, 883, GameCenter.FINAL_LEVEL_ID }, map.levelIcons.Keys.OrderBy(k => k).ToArray());
         Assert.Same(Icon(2), map.levelIcons[2]);
         Assert.False(map.menu.activeSelf);                                 // in a level, the menu is off
 
@@ -29,7 +29,7 @@ public class MapTests
         // by its level's id, each unlocking the next; the first level's copy is unlocked and it is played.
         LaunchWith(Scenes.DefaultContent, () => Scenes.Selection.menuType = LevelSelectionCreator.MenuType.Standard);
         map = LevelSelectionCreator.Instance;
-        Assert.Equal(new[] { 1, 2 }, map.levelIcons.Keys.OrderBy(k => k).ToArray());
+        Assert.Equal(new[] { 1, 2, 839, 882, 883, GameCenter.FINAL_LEVEL_ID }, map.levelIcons.Keys.OrderBy(k => k).ToArray());
         LevelIcon one = map.levelIcons[1], two = map.levelIcons[2];
         Assert.Same(Scenes.LevelByNumber(2).Root, two.referencedLevel);
         Assert.All(new[] { one, two }, i => Assert.Same(map.menu.transform, i.transform.parent));
@@ -243,16 +243,13 @@ public class MapTests
     [Fact]
     public void WinningTheFinalLevelShowsTheCreditsAndATapOpensTheirUrl()
     {
-        Credits credits = null;
         Launch.Game(() =>
         {
             var last = Quick(1, Vector2.zero);
             last.Icon.isFinalLevel = true;
             last.Icon.finalLevelEffectPrefab = new GameObject("Final Level Effect");
-            credits = Scenes.Add<Credits>(new GameObject("Credits"));
-            credits.creditsPrefab = new GameObject("Credits Screen");
-            credits.creditsPrefab.SetActive(false);
         });
+        var credits = Object.FindObjectOfType<Credits>();        // the scene's, with its credits screen
         bool won = false;
         CallbackHandler.instance.OnFinalLevelWon += () => won = true;
         UnityHost.OpenedUrls.Clear();
@@ -283,7 +280,6 @@ public class MapTests
             Scenes.AddCollectable(first, new Vector2(-10, 5));
             Scenes.AddEnemy(first, new Vector2(-4, -4), 1);
             Scenes.AddGate(first, new Vector2(10, 0), 1);
-            Scenes.Add<Tutorial>(Scenes.Player.gameObject);
         }, () => Scenes.MainScript.showTutorialLines = MainScript.TutorialLines.ShowInFirstLevel);
         System.Func<string[]> targets = () => Object.FindObjectsOfType<ConnectionLine>().Select(l => l.b.name).OrderBy(n => n).ToArray();
 

@@ -65,7 +65,7 @@ public class StartTests
         Assert.Equal(1, Main.CurrentLevelId);
         Assert.Equal("First Steps", Main.CurrentLevelName);
         Assert.True(Main.CurrentLevelObject.activeInHierarchy);
-        Assert.Equal(new[] { 1, 2 }, LevelSelectionCreator.Instance.levelIcons.Keys.OrderBy(k => k));
+        Assert.Equal(new[] { 1, 2, 839, 882, 883, GameCenter.FINAL_LEVEL_ID }, LevelSelectionCreator.Instance.levelIcons.Keys.OrderBy(k => k));
         Assert.Equal(Path.Combine(Path.GetFullPath(data), "levels.xml"), SaveAndLoad.levelPath);
         Assert.Equal(new Vector3(-13, -6, 0), Dot);
         Assert.Equal(0, Main.GameSpeedNormalized);

@@ -241,7 +241,7 @@ public class ToolsTests
         Assert.True(MainScript.instance.developerSettings.enabled);
 
         MainScript.instance.UnlockAllLevels();
-        Assert.All(Scenes.Selection.levelIcons.Values, i => Assert.Equal(IconState.Finished, i.iconState));
+        Assert.All(Scenes.Selection.levelIcons.Values.Where(i => !i.isFinalLevel), i => Assert.Equal(IconState.Finished, i.iconState));   // all but the final level
 
         // Six fingers in the middle: the saves are deleted and the game starts over from scene 0.
         Touches(Enumerable.Range(0, 6).Select(i => new Vector2(300 + 100 * i, 360)).ToArray());
