@@ -84,6 +84,8 @@ public static class Program
         UnityHost.SetPersistentDataPath(Path.GetFullPath(data));
         UnityHost.SetScreen(1280, 720);
         UnityHost.FrameDuration = 1f / 60f;
+        // The achievements as the Play console holds them: the ids of GameCenter's ACHIEVEMENT_ constants.
+        GooglePlayGames.PlayGamesPlatform.Achievements = typeof(GameCenter).GetFields().Where(f => f.Name.StartsWith("ACHIEVEMENT_")).Select(f => (string)f.GetValue(null)).ToArray();
 
         Scenes.Register();
         UnityHost.LoadFirstScene();

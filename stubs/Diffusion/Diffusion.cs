@@ -11,16 +11,12 @@ public class Diffusion
         set { current = value; }
     }
 
-    public int ShareCount { get; private set; }
     public string LastMessage { get; private set; }
-    public string LastUrl { get; private set; }
     public string LastImagePath { get; private set; }
 
     public void Share(string message, string url, string imagePath)
     {
-        ShareCount++;
         LastMessage = message;
-        LastUrl = url;
         LastImagePath = imagePath;
     }
 }

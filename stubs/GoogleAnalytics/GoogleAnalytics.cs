@@ -1,6 +1,5 @@
 // Stand-in for the Google Analytics service (not rebuilt): StartTracking switches tracking on; every event is logged via
-// Debug.Log and kept in Events, tracked or not (Event.Tracked says which).
-using System.Collections.Generic;
+// Debug.Log, marked when not tracked.
 using UnityEngine;
 
 public static class GoogleAnalytics
@@ -9,7 +8,6 @@ public static class GoogleAnalytics
     {
         public string Category, Action, Label;
         public long Value;
-        public bool Tracked;
 
         public override string ToString()
         {
@@ -18,7 +16,6 @@ public static class GoogleAnalytics
     }
 
     public static bool Tracking;
-    public static readonly List<Event> Events = new List<Event>();
 
     public static void StartTracking()
     {
@@ -28,8 +25,7 @@ public static class GoogleAnalytics
 
     public static void LogEvent(string category, string action, string label, long value)
     {
-        Event e = new Event { Category = category, Action = action, Label = label, Value = value, Tracked = Tracking };
-        Events.Add(e);
+        Event e = new Event { Category = category, Action = action, Label = label, Value = value };
         Debug.Log("Google Analytics event: " + e + (Tracking ? "" : " (not tracking)"));
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the Google Play Games plugin for Unity (namespace GooglePlayGames): signs in through the
-// stand-in's Social local user, so the scores and achievements the game reports land in Social's lists.
+// stand-in's Social local user, so the scores and achievements the game reports land in Social's lists,
+// and answers Social.LoadAchievements with the achievements the host hands it.
 using System;
 using UnityEngine;
 
@@ -10,12 +11,13 @@ namespace GooglePlayGames
         public static bool DebugLogEnabled;
         public static readonly PlayGamesPlatform Instance = new PlayGamesPlatform();
 
-        // True once Activate was called (the plugin would then be Social's platform).
-        public static bool Activated { get; private set; }
+        // The game's achievement ids as the Play console holds them; the host hands them over.
+        public static string[] Achievements = new string[0];
 
+        // Makes the plugin Social's platform: LoadAchievements answers with Achievements.
         public static PlayGamesPlatform Activate()
         {
-            Activated = true;
+            Social.definedAchievements = Achievements;
             return Instance;
         }
 

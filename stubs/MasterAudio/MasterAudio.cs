@@ -1,7 +1,7 @@
 // Stand-in for the Master Audio asset (Dark Tonic, namespace DarkTonic.MasterAudio): sound groups, buses
 // and playlists. Nothing is heard. A sound group is a GameObject with a MasterAudioGroup and one variation
 // child (SoundGroupVariation + AudioSource); groups are made on the first play of a name, or beforehand by
-// the host with CreateGroup. What was played, faded and fired is kept in public static lists.
+// the host with CreateGroup. What was played and fired is kept in public static lists.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -15,7 +15,6 @@ namespace DarkTonic.MasterAudio
         }
 
         public static readonly List<string> PlayedSounds = new List<string>();
-        public static readonly List<string> FadedOutSounds = new List<string>();
         public static readonly List<string> FiredCustomEvents = new List<string>();
         public static float PlaylistMasterVolume = 1f;
         public static readonly List<GroupBus> GroupBuses = new List<GroupBus>();
@@ -63,7 +62,6 @@ namespace DarkTonic.MasterAudio
         // Stops every variation of the group (the fade itself is not heard here).
         public static void FadeOutAllOfSound(string sType, float fadeTime)
         {
-            FadedOutSounds.Add(sType);
             AudioGroupInfo info;
             if (AudioSourcesBySoundType.TryGetValue(sType, out info) && info.Group)
             {

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Application (folders, licence check, URLs, log callback),
 // SystemLanguage and LogType.
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -12,7 +11,6 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
 
         internal static string persistentPath;
-        internal static readonly List<string> capturedScreenshots = new List<string>();
 
         // A real folder: the host's (UnityHost.SetPersistentDataPath) or <temp>/AliveInMaze.
         public static string persistentDataPath
@@ -50,10 +48,9 @@ namespace UnityEngine
             Debug.Log("OpenURL: " + url);
         }
 
-        // Nothing is drawn, so no image is written: the requested path is recorded.
+        // Nothing is drawn, so no image is written.
         public static void CaptureScreenshot(string filename, int superSize)
         {
-            capturedScreenshots.Add(filename);
         }
 
         internal static void CallLogCallback(string condition, string stackTrace, LogType type)

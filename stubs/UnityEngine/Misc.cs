@@ -36,13 +36,11 @@ namespace UnityEngine
     {
     }
 
+    // No request is sent, so the fields are not kept.
     public class WWWForm
     {
-        readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
-
         public void AddField(string fieldName, string value)
         {
-            fields.Add(new KeyValuePair<string, string>(fieldName, value));
         }
 
         public void AddField(string fieldName, int i)

@@ -56,12 +56,6 @@ namespace UnityEngine
                 get { return new MinMaxCurve(system.emissionRate); }
                 set { system.emissionRate = value.constantMax; }
             }
-
-            public MinMaxCurve rateOverTime
-            {
-                get { return rate; }
-                set { rate = value; }
-            }
         }
 
         // Constant mode only: constant and constantMax are the same value, as in Unity.

@@ -74,10 +74,13 @@ namespace UnityEngine
             callback(user.authenticated);
         }
 
-        // The achievements with reported progress, as Game Center answers.
+        // The achievement ids the platform defines; Play Games sets them when activated.
+        internal static string[] definedAchievements = new string[0];
+
+        // Every achievement the platform defines with its reported progress (0 where none), as Play Games answers.
         public static void LoadAchievements(Action<IAchievement[]> callback)
         {
-            callback(AchievementProgress.Select(p => (IAchievement)new Achievement { id = p.Key, percentCompleted = p.Value }).ToArray());
+            callback(definedAchievements.Select(id => (IAchievement)new Achievement { id = id, percentCompleted = AchievementProgress.GetValueOrDefault(id) }).ToArray());
         }
 
         // The platform's own screens: none here; how often each was asked for is counted.

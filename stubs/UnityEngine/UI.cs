@@ -23,11 +23,6 @@ namespace UnityEngine
         {
             this.alpha = alpha;
         }
-
-        public float GetAlpha()
-        {
-            return alpha;
-        }
     }
 
     // Immediate-mode GUI: nothing is shown, so no button is ever pressed.

@@ -115,11 +115,6 @@ public class CK_Record
         Type = type;
     }
 
-    public void SetObject(string key, string value)
-    {
-        values[key] = value;
-    }
-
     // A key never set reads as null.
     public string GetObject(string key)
     {

@@ -306,6 +306,14 @@ public class MenuTests
     }
 
     [Fact]
+    public void AFreshLaunchLoadsPlayGamesAchievementsAndTestsThemAtSignIn()
+    {
+        string data = FirstPlay(() => Scenes.AddLevel(GameCenter.FINAL_LEVEL_ID, "Final", new Vector2(-12, 0), new Vector2(60, 60)));
+        Assert.Contains("Got 19 achievements", System.IO.File.ReadAllLines(System.IO.Path.Combine(data, "log.txt")));
+        Assert.Equal(100.0, Social.AchievementProgress[GameCenter.ACHIEVEMENT_FINISHED_ALL_LEVELS]);
+    }
+
+    [Fact]
     public void AudioManagerPlaysThroughMasterAudioScalesBusesAndFadesTheMusic()
     {
         var bus = new GroupBus { busName = "Game", volume = 0.8f };
