@@ -182,12 +182,15 @@ public static class Scenes
         Selection.levelSelection.levelIconUnfinished = IconPrefab("Level Icon Unfinished", true);
         Selection.levelSelection.levelIconFinishedGold = IconPrefab("Level Icon Finished Gold", false);
         Selection.levelSelection.levelIconUnfinishedGold = IconPrefab("Level Icon Unfinished Gold", true);
-        // Standard mode's icon for each level: a LevelIcon with no level yet (tag MapLevel: AdaptMap skips it), saved
-        // inactive so that a copy wakes only when CreateSquareMenu activates it with its level set.
+        // Standard mode's icon for each level: a LevelIcon with no level yet (tag MapLevel: AdaptMap skips it); its touch
+        // collider is smaller than half the grid spacing, so that a tap hits one icon of the grid.
         Selection.levelSelection.levelIcon = IconParts(Prefab("Level Icon")).gameObject;
-        Selection.levelSelection.levelIcon.SetActive(false);
+        Selection.levelSelection.levelIcon.GetComponent<LevelIcon>().touchCollider.GetComponent<CircleCollider2D>().radius = 2;
         Selection.winPointSettings.prefab = IconPrefab("Map Win Point", false);
         Selection.winPointSettings.outline = IconPrefab("Map Win Point Outline", false);
+        // The picture of the whole world shown while the map is fully zoomed out.
+        var zoomedOut = Add<LoadRenderTextureForFullyZoomedOutVersion>(New("LoadRenderTextureForFullyZoomedOutVersion"));
+        zoomedOut.fullyZoomedOutVersion = Art("Fully Zoomed Out Version", zoomedOut.transform, Vector3.zero, 1).gameObject;
 
         var shotGo = New("Screenshot Camera", camGo.transform, Vector3.zero);
         shotGo.AddComponent<Camera>().orthographic = true;

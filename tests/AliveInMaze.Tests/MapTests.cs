@@ -29,8 +29,10 @@ public class MapTests
         // by its level's id, each unlocking the next; the first level's copy is unlocked and it is played.
         LaunchWith(Scenes.DefaultContent, () => Scenes.Selection.menuType = LevelSelectionCreator.MenuType.Standard);
         map = LevelSelectionCreator.Instance;
-        Assert.Equal(new[] { 1, 2 }, map.levelIcons.Keys.OrderBy(k => k).ToArray());
+        // The copies wake before their level is set: the first one made (level 2's) also stays under the prefab's id 0.
+        Assert.Equal(new[] { 0, 1, 2 }, map.levelIcons.Keys.OrderBy(k => k).ToArray());
         LevelIcon one = map.levelIcons[1], two = map.levelIcons[2];
+        Assert.Same(two, map.levelIcons[0]);
         Assert.Same(Scenes.LevelByNumber(2).Root, two.referencedLevel);
         Assert.All(new[] { one, two }, i => Assert.Same(map.menu.transform, i.transform.parent));
         Assert.NotNull(map.menu.transform.Find("Sqs").GetComponent<SquareSort>());
@@ -371,5 +373,41 @@ public class MapTests
         Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
         Assert.Contains(2, WorldIcon.UnlockedWorlds);
         Assert.Equal(zoom, SceneIndependentSettings.initialCameraZoomFactor);
+    }
+
+    [Fact]
+    public void ATapOnTheFullyZoomedOutMapZoomsBackInThere()
+    {
+        Launch.Game(() => Scenes.Link(Quick(1, Vector2.zero), Quick(2, new Vector2(60, 0))));
+        Scenes.Add<PinchAndZoom>(Scenes.Main);
+        Win();
+        var map = LevelSelectionCreator.Instance;
+        Launch.Run("key T", "frames 90", "keyup T", "frames 120");             // T: PinchAndZoom's closing fingers
+        Assert.True(map.FullyZoomedOut);
+
+        Launch.Run("touch 640 360", "frames 3", "release", "frames 2");
+        Launch.Until("map");
+        Assert.Equal(LevelSelectionCreator.ZoomLevels.MapDrag, map.currentZoomLevel);
+        Assert.Equal(map.zoomLevels[1], map.CameraZoomFactor);
+        Assert.False(LoadRenderTextureForFullyZoomedOutVersion.instance.Shown);
+
+        float x = map.CurrentCameraPosition.x;
+        Launch.Run("frames 1", "touch 1100 300", "frames 1", "touch 900 300", "frames 1", "touch 700 300", "frames 1", "release", "frames 60");
+        Assert.NotEqual(x, map.CurrentCameraPosition.x);
+        Launch.Run("touchicon 2", "frames 10", "release");
+        Launch.Until("Alive", 900);
+        Assert.Equal(2, MainScript.instance.CurrentLevelId);
+    }
+
+    [Fact]
+    public void TheArrowAtTheScreenBorderPointsAtTheUnfinishedLevel()
+    {
+        Launch.Game(() => Scenes.Link(Quick(1, Vector2.zero), Quick(2, new Vector2(60, 0))));
+        var pointer = Piece<LevelIconPointer>("Pointer").transform;
+        Win();
+        for (int i = 0; i < 2; i++)                                               // the finger downwards: level 2 falls below the screen
+            Launch.Run("frames 1", "touch 640 700", "frames 1", "touch 640 450", "frames 1", "touch 640 200", "frames 1", "touch 640 20", "frames 1", "release", "frames 60");
+        Assert.True(pointer.GetComponent<SpriteRenderer>().color.a > 0.9f);
+        Assert.Equal(0, Vector2.Angle(pointer.up, Icon(2).transform.position - pointer.position), 1);
     }
 }

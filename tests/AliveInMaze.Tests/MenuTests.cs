@@ -399,4 +399,18 @@ public class MenuTests
         Assert.Equal(GameState.Dying, MainScript.instance.GameState);
         Assert.Equal(new[] { 101, 41, 11, 11, 11, 10, 10, 10 }, TouchSense.instance.PlayedEffects);
     }
+
+    [Fact]
+    public void DuringAWinTheRestartIconShowsAndATapUnlocksTheNextLevel()
+    {
+        FirstPlay();
+        Win(-10, -4, -6);
+        Launch.Run("frames 240");
+        Assert.Equal(GameState.Winning, MainScript.instance.GameState);
+        Assert.True(Alpha("Restart") > 0.9f);
+        Tap("Restart");
+        Launch.Until("Alive");
+        Assert.Equal(1, MainScript.instance.CurrentLevelId);
+        Assert.Equal(IconState.Unlocked, LevelSelectionCreator.Instance.levelIcons[2].iconState);
+    }
 }

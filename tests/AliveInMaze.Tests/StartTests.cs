@@ -210,4 +210,29 @@ public class StartTests
         Launch.Until("Alive");
         Assert.Equal(2, Main.CurrentLevelId);
     }
+
+    // Enemy 1 waits for the GateUnlocker's condition (1 dot); the collectable gives it, Enemy 2 kills.
+    [Fact]
+    public void AfterADeathTheEnemyWaitingForTheGateConditionWaitsAgain()
+    {
+        Launch.Game(() =>
+        {
+            var l = Scenes.AddLevel(1, "Guarded", new Vector2(-10, 0), Vector2.zero);
+            Scenes.AddCollectable(l, new Vector2(-10, 5));
+            Scenes.AddGate(l, new Vector2(10, 0), 3);
+            l.Unlocker.dotsNeededToUnlockGate = 1;
+            Scenes.AddEnemy(l, new Vector2(0, -6), 1).GetComponent<SpawnBehaviour>().spawnCondition = "GateUnlock";
+            Scenes.AddEnemy(l, new Vector2(-4, 5), 1);
+        });
+        System.Func<SpawnBehaviour.Spawned> guarded = () => Scenes.InCurrentLevel("Enemy 1").GetComponent<SpawnBehaviour>().SpawnStatus;
+        Hold();
+        Run("move", -10, 5, 30);
+        Run("frames", 60);
+        Assert.Equal(SpawnBehaviour.Spawned.Active, guarded());
+        Run("move", -4, 5, 20);
+        Run("frames", 10);
+        Run("release");
+        Launch.Until("Alive");
+        Assert.Equal(SpawnBehaviour.Spawned.Inactive, guarded());
+    }
 }

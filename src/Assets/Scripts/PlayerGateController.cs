@@ -32,7 +32,7 @@ public class PlayerGateController : MonoBehaviour, IPlayerController
 
     public bool IsPressed()
     {
-        return started && isEnabled;
+        return started && isEnabled && transitionTime < duration;
     }
 
     public bool IsInvincible()

@@ -34,10 +34,10 @@ public class LevelIconPointer : MonoBehaviour {
 				transform.position = MainScript.instance.mainCam.transform.position;
 				Vector3 diff2 = latestIconPosition - transform.position;
 				transform.position = MainScript.instance.mainCam.transform.position + diff2;
-				transform.LookAt2D(latestIconPosition);
 				Vector2 screenBorder = Vector2.zero;
 				screenBorder = diff2.GetScreenBorder();
 			transform.position = screenBorder;
+				transform.LookAt2D(latestIconPosition);
 			}
             Extensions2D.SetTransparency(renderer2D, Mathf.Lerp(renderer2D.color.a, targetTransparency, Time.deltaTime * fadeSpeed));
 		}

@@ -287,7 +287,6 @@ public class LevelSelectionCreator : MonoBehaviour
                 unlockedLevels.Add(previousIcon);
             }
             LevelIcon icon = CreateLevelIcon(level, unlockedLevels);
-            icon.gameObject.SetActive(true);
             if (i == 0)
             {
                 icon.SetIconState(IconState.Unlocked, false);
@@ -979,7 +978,7 @@ public class LevelSelectionCreator : MonoBehaviour
 		ZoomOutToLevelSelectionCallback(pos, 1, zoomFactor);
     }
 
-    public void ZoomOutToLevelSelectionCallback(Vector3 worldPos, int zoomStep = 1, float overrideZoomPercentage = -1)
+    public void ZoomOutToLevelSelectionCallback(Vector3 worldPos, int zoomStep = -1, float overrideZoomPercentage = -1)
     {
         if(currentZoomLevel == ZoomLevels.InGame || currentZoomLevel == ZoomLevels.CurrentWorldFullyVisible)
         {

@@ -562,6 +562,7 @@ public class MainScript : MonoBehaviour
 
 		CheckLevelForSanity(levels[CurrentLevelId]);
 
+		Player.instance.collectedDots.Clear();
 		tempCopy = Instantiate(levels[CurrentLevelId]);
 
 		tempCopy.name = temporaryLevelCopyName;
@@ -599,7 +600,6 @@ public class MainScript : MonoBehaviour
 		GameState = GameState.Alive;
 
 		Player.instance.SetPlayerToStartPosition();
-		Player.instance.collectedDots.Clear();
 
 		if (CurrentLevelIcon)
 			Player.instance.numberOfCollectedGoldDots = CurrentLevelIcon.AchievedGoldDots;
