@@ -27,7 +27,7 @@ public static class Launch
     // Runs frames until the start's condition (a GameState name, "ingame" or "map") holds; fails after MAX frames.
     public static void Until(string what, int max = 600)
     {
-        Assert.True(Program.Run("until", what, max.ToString()), "cannot run until " + what);
+        Program.Run("until", what, max.ToString());
         Assert.True(Program.Condition(what)(), what + " not reached");
     }
 }

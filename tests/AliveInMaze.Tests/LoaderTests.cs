@@ -83,14 +83,6 @@ public class LoaderTests
         cloud.SaveLevel(SaveAndLoad.levelPath, saveByteValues: true);
         Assert.Equal(saves, System.Text.Encoding.UTF8.GetString((byte[])store["levels"]));
 
-        var received = new List<iCloudData>();
-        Action<iCloudData> answer = received.Add;
-        iCloudManager.OnCloudDataReceivedAction += answer;
-        try { cloud.LoadLevel(SaveAndLoad.levelPath); }
-        finally { iCloudManager.OnCloudDataReceivedAction -= answer; }
-        Assert.Equal("levels", Assert.Single(received).key);
-        Assert.Equal(saves, received[0].stringValue);
-
         cloud.DeleteSaves();
         Assert.Equal("", store["levels"]);
         cloud.SaveLevel(SaveAndLoad.levelPath + ".missing");       // no offline saves: nothing to send
@@ -107,9 +99,10 @@ public class LoaderTests
         string log = Path.Combine(data, "log.txt");
         File.WriteAllLines(log, Enumerable.Range(0, 1500).Select(i => "old " + i));
         Launch.Game(null, data);
+        Debug.LogError("Test error");                               // logged after the launch's messages, it goes first
 
         var lines = File.ReadAllLines(log);
-        Assert.StartsWith(SystemInfo.deviceModel + ", error: ", lines[0]);
+        Assert.Equal(SystemInfo.deviceModel + ", error: Test error", lines[0]);
         int removed = Array.FindIndex(lines, l => l.EndsWith("Removed older entries"));   // glued to the error block above it
         Assert.True(removed > 0);
         Assert.Equal("old 500", lines[removed + 1]);

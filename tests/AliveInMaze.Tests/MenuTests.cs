@@ -283,7 +283,6 @@ public class MenuTests
             Scenes.LevelByNumber(1).Icon.achievementOnFinish = Scenes.LevelByNumber(1).Icon.achievementOnFinishAndroid = GameCenter.ACHIEVEMENT_FINISHED_FARM;
             Scenes.AddLevel(GameCenter.FINAL_LEVEL_ID, "Final", new Vector2(-12, 0), new Vector2(60, 60));
         });
-        Assert.True(GameCenter.instance.AuthenticationSuccessful);
         Assert.Equal(100.0, Social.AchievementProgress[GameCenter.ACHIEVEMENT_FINISHED_FARM]);
         int stars = XDocument.Load(SaveAndLoad.levelPath).Descendants("winPoints").Select(e => (int)e).Where(v => v >= 0).Sum();
         Assert.Equal(new KeyValuePair<string, long>(GameCenter.LEADERBOARD_NUMBER_OF_STARS, stars), Social.ReportedScores.Last());

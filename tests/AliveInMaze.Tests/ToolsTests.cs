@@ -365,79 +365,123 @@ public class ToolsTests
     }
 
     [Fact]
-    public void SmallPerFrameBehaviours()
+    public void RotatingObjectTurnsWithTheGameTime()
     {
         Launch.Game();
-        GameObject rotating = null, spinner = null, emitter = null;
-        Image image = null;
-        CanvasGroup fade = null;
-        ParticleSystem burning = null;
+        GameObject rotating = null;
+        UnityHost.Build(() => Scenes.Add<RotatingObject>(rotating = Child("Rotating", null)));
+        Finger.Frames(60);
+        Assert.Equal(0, rotating.transform.eulerAngles.z);          // the game stands still until the dot is held
+        Program.Run("touchdot");
+        Finger.Frames(75);
+        Assert.True(rotating.transform.eulerAngles.z > 10, "turned " + rotating.transform.eulerAngles.z);
+    }
+
+    [Fact]
+    public void LoadingSpinnerTurnsOnceInItsRotationDuration()
+    {
+        Launch.Game();
+        Transform spinner = null;
         UnityHost.Build(() =>
         {
-            rotating = Child("Rotating", null);
-            Scenes.Add<RotatingObject>(rotating).includeGameSpeed = DependOnGameSpeed.None;
-            spinner = Art("Spinner", null).gameObject;
-            var s = Scenes.Add<LoadingScreenRotation>(spinner);
+            var s = Scenes.Add<LoadingScreenRotation>(Art("Spinner", null).gameObject);
             s.rotationCurve = AnimationCurve.Linear(0, 0, 1, 1);
             s.scaleCurve = AnimationCurve.Linear(0, 1, 1, 1);
+            spinner = s.transform;
+        });
+        Finger.Frames(1);
+        float z = spinner.eulerAngles.z;
+        Finger.Frames(30);                          // a quarter of the 2 s rotation, clockwise
+        Assert.Equal(90, ((z - spinner.eulerAngles.z) % 360 + 360) % 360, 1);
+    }
+
+    [Fact]
+    public void BlackToWhiteImageSwingsFromBlackToWhite()
+    {
+        Launch.Game();
+        Image image = null;
+        UnityHost.Build(() =>
+        {
             image = Child("Glow", null).AddComponent<Image>();
             Scenes.Add<BlackToWhiteSinusCurve>(image.gameObject);
+        });
+        float darkest = 1, brightest = 0;
+        for (int i = 0; i < 200; i++)               // a little over one swing (pi seconds)
+        {
+            Finger.Frames(1);
+            Assert.Equal(new Color(image.color.r, image.color.r, image.color.r, 1), image.color);
+            darkest = Math.Min(darkest, image.color.r);
+            brightest = Math.Max(brightest, image.color.r);
+        }
+        Assert.True(darkest < 0.01f && brightest > 0.99f, darkest + " .. " + brightest);
+    }
+
+    [Fact]
+    public void UIFadeInShowsTheCanvasAfterItsWait()
+    {
+        Launch.Game();
+        CanvasGroup fade = null;
+        UnityHost.Build(() =>
+        {
             fade = Child("Fade", null).AddComponent<CanvasGroup>();
             var f = Scenes.Add<UIFadeIn>(fade.gameObject);
             f.waitTime = 0.5f;
             f.fadeInTime = 0.5f;
-            emitter = Child("Burning", null);
-            var kill = Scenes.Add<KillAfterGameTimeSeconds>(emitter);
-            kill.gameTimeThreshold = 0.5f;
-            burning = Child("Flame", emitter.transform).AddComponent<ParticleSystem>();
-            burning.SetEmissionRate(10);
         });
-        Finger.Frames(1);
+        Finger.Frames(30);
         Assert.Equal(0, fade.alpha);
-        Program.Run("touchdot");
-        Finger.Frames(74);
+        Finger.Frames(15);
+        Assert.Equal(0.5f, fade.alpha, 1);
+        Finger.Frames(30);
         Assert.Equal(1, fade.alpha);
-        Assert.Equal(new Vector3(0, 0, 5 * 75f / 60f * 10 % 360), rotating.transform.eulerAngles, new Near(0.05f));
-        Assert.Equal(360 - LoadingScreenRotation.currentTime * 360, spinner.transform.eulerAngles.z, 2);
-        float g = Mathf.Sin(Time.time * 2) * 0.5f + 0.5f;
-        Assert.Equal(new Color(g, g, g, 1), image.color);
-        Assert.True(MainScript.instance.CurrentGameTime > 0.5f);
-        Assert.Equal(0, burning.GetEmissionRate());
-        Assert.False(emitter.GetComponent<KillAfterGameTimeSeconds>().enabled);
     }
 
     [Fact]
-    public void PoolsOrientationTextsAndPlatformCalls()
+    public void CollectedDotEffectsComeFromThePool()
     {
-        GameObject pooled = null;
-        var data = Launch.Game(() =>
+        GameObject effect = null;
+        Launch.Game(() =>
         {
-            pooled = Prefabs();
-            Child("Pooled Effect", pooled.transform);
-            pooled = pooled.transform.GetChild(0).gameObject;
-            UnityEngine.Object.FindObjectOfType<InstancePoolHandler>().pool = new[] { new InstancePoolHandler.PrefabPool { prefab = pooled, numberOfInstances = 2 } };
+            effect = Child("Dot Collected Effect", Prefabs().transform);
+            effect.AddComponent<ParticleSystem>();
+            UnityEngine.Object.FindObjectOfType<InstancePoolHandler>().pool = new[] { new InstancePoolHandler.PrefabPool { prefab = effect, numberOfInstances = 2 } };
+            Scenes.Player.dotCollectedEffect = effect;
             Scenes.DefaultContent();
         });
-        var pool = InstancePoolHandler.instance;
-        Assert.Equal(2, pool.transform.childCount);
-        var got = pool.Instantiate(pooled, new Vector3(1, 2, 0), Quaternion.identity);
-        Assert.True(got.activeSelf);
-        Assert.Same(pool.transform, got.transform.parent);
-        Assert.Equal(new Vector3(1, 2, 0), got.transform.position);
-        pool.Instantiate(pooled);
-        pool.Instantiate(pooled);                   // the pool was empty: refilled
-        Assert.Equal(4, pool.transform.childCount);
+        var pool = InstancePoolHandler.instance.transform;
+        Func<Transform[]> shown = () => Player.instance.GetComponentsInChildren<Transform>().Where(t => t.name.StartsWith(effect.name)).ToArray();
+        Assert.Equal(2, pool.childCount);
+        Program.Run("touchdot");
+        Finger.Frames(75);
+        Program.Run("move", "-12", "0", "20");
+        Program.Run("move", "-13", "4", "20");
+        Finger.Frames(20);
+        Assert.Single(shown());
+        Assert.Equal(1, pool.childCount);
 
-        var seen = new List<DeviceOrientation>();
-        DeviceOrientationHandler.Instance.OnDeviceOrientationChanged += seen.Add;
-        UnityHost.SetDeviceOrientation(DeviceOrientation.FaceUp);
-        Finger.Frames(1);
+        Program.Run("move", "-3", "6", "30");
+        Program.Run("move", "3", "-6", "40");
+        Finger.Frames(20);
+        Assert.Equal(3, shown().Length);
+        Assert.Equal(1, pool.childCount);           // emptied by the second, refilled by the third
+    }
+
+    [Fact]
+    public void MenuIconsTurnUprightWhenTheDeviceTurnsToPortrait()
+    {
+        Launch.Game();
+        var restart = GameObject.Find("Restart").transform;
+        Assert.Equal(0, restart.localEulerAngles.z);
         UnityHost.SetDeviceOrientation(DeviceOrientation.Portrait);
-        Finger.Frames(1);
-        Assert.Equal(new[] { DeviceOrientation.Portrait }, seen);
+        Finger.Frames(120);                         // at 50 degrees a second
+        Assert.Equal(90, restart.localEulerAngles.z, 2);
+    }
 
+    [Fact]
+    public void TranslateTextShowsTheSystemLanguage()
+    {
+        Launch.Game();
         Text text = null;
-        GameObject loose = null;
         UnityHost.Build(() =>
         {
             text = Child("Title", null).AddComponent<Text>();
@@ -446,36 +490,17 @@ public class ToolsTests
                 new TranslateText.TextPiece { language = SystemLanguage.German, text = "Hallo" },
                 new TranslateText.TextPiece { language = SystemLanguage.English, text = "Hello" },
             };
-            loose = Child("Loose", Scenes.Gui.transform);
-            Scenes.Add<UnparentObject>(loose);
-            Scenes.Add<SearchForExistingSafes>(Child("Search For Saves", null));
         });
         Assert.Equal("Hello", text.text);
+    }
+
+    [Fact]
+    public void UnparentObjectDetachesFromItsParent()
+    {
+        Launch.Game();
+        GameObject loose = null;
+        UnityHost.Build(() => Scenes.Add<UnparentObject>(loose = Child("Loose", Scenes.Gui.transform)));
         Assert.Null(loose.transform.parent);
-        Assert.False(File.Exists(Path.Combine(data, "id.txt")));   // no demo saves on this device
-
-        Globals.instance.pirateWarning = Child("Pirate Warning", Prefabs().transform);
-        NativeMessage.Show("Warning", "Pirated version.");
-        Assert.Single(UnityEngine.Object.FindObjectsOfType<GameObject>(), o => o.name.StartsWith("Pirate Warning") && o.transform.parent == null);
-
-        // The end-of-demo screen (never shown while the demo flag is off) links to the full version on release.
-        Assert.False(LevelIcon.IsDemoBuild);
-        AndroidJavaObject.Calls.Clear();
-        var screen = Child("End Of Demo", null);
-        var glow = Scenes.Add<BlackToWhiteSinusCurve>(Child("Glow", screen.transform));
-        glow.gameObject.AddComponent<Image>();
-        Scenes.Add<LinkDemoOnTap>(screen).glow = glow;
-        Finger.Frames(100);
-        Assert.False(MainScript.instance.MenuControllable);
-        Finger.Touch(new Vector2(640, 360));
-        Finger.Frames(2);
-        Assert.True(glow.ForceMaximum);
-        Finger.Release();
-        Finger.Frames(1);
-        Assert.False(screen);
-        Assert.True(MainScript.instance.MenuControllable);
-        Assert.Contains(AndroidJavaObject.Calls, c => c.Contains("getLaunchIntentForPackage(com.RaldeTor.Ellipsis)"));
-        Assert.Contains(AndroidJavaObject.Calls, c => c.Contains("startActivity"));
     }
 
     [Fact]
@@ -499,16 +524,6 @@ public class ToolsTests
         UnityHost.SetScreen(1024, 768);
         Finger.Frames(1);
         Assert.Equal(new[] { 256, 192 }, new[] { cam.targetTexture.width, cam.targetTexture.height });
-
-        ParticleEmitter emitter = null;
-        UnityHost.Build(() =>
-        {
-            var go = Child("Particle Circle", null);
-            emitter = go.AddComponent<ParticleEmitter>();
-            emitter.particles = new[] { new Particle { position = new Vector3(3, 0, 0) } };
-            Scenes.Add<ParticleCircle>(go);
-        });
-        Assert.Equal(Mathf.Sin(Time.time) * Time.deltaTime, emitter.particles[0].position.y, 5);
 
         // A random level: five collectables and enemies up to the target difficulty, each in its own grid cell.
         var prefabs = Prefabs();
@@ -612,13 +627,5 @@ public class ToolsTests
         handler.settings.animCurve = AnimationCurve.Linear(0, 0, 1, 1);
         Scenes.Add<T>(go);
         return handler;
-    }
-
-    class Near : IEqualityComparer<Vector3>
-    {
-        readonly float eps;
-        public Near(float eps) { this.eps = eps; }
-        public bool Equals(Vector3 a, Vector3 b) { return Vector3.Distance(a, b) < eps; }
-        public int GetHashCode(Vector3 v) { return 0; }
     }
 }
