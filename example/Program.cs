@@ -1,10 +1,12 @@
 // Starts the game as Unity would on a device: registers the two scenes (Scenes.cs), loads scene 0, runs frames
 // at 60 per second and feeds finger 0 from an input file. Everything else is the game's own code.
 //
-//   dotnet run --project example -- <input file> [--data DIR]
+//   dotnet run --project example -- <input file> [--data DIR] [--control Tilt|VR] [--tvos]
 //
 // --data DIR (or the environment variable ALIVEINMAZE_DATA) sets Application.persistentDataPath, where
-// levels.xml is kept; without it a new temporary folder is used.
+// levels.xml is kept; without it a new temporary folder is used. --control builds scene 1 with that
+// Player.controlType (Touch when not given; VR adds the headset's eye and screen). --tvos runs on the tvOS
+// platform with the Siri Remote connected, scene 1 as a tvOS scene holds it (TVOSMenu on the menu bar).
 //
 // Input file: one command per line; '#' starts a comment. Screen coordinates are pixels of a 1280x720 screen,
 // world coordinates are units of the game camera (the level is 35.6 x 20 units around 0,0).
@@ -17,8 +19,19 @@
 //   touchicon N        the same at the map icon of level N
 //   move X Y N         slide finger 0 to world point X Y over N frames (runs them)
 //   release            finger up: one frame with phase Ended, then no touch
-//   key NAME           hold key NAME (a UnityEngine.KeyCode);  keyup NAME releases it
-//   print              print the game state
+//   key NAME           hold key NAME (a UnityEngine.KeyCode);  keyup NAME releases it;  press NAME holds it
+//                      for one frame, then one frame up. Remote and gamepad buttons: JoystickButton15 Play/Pause,
+//                      JoystickButton14 A, JoystickButton5 / 7 D-pad right / left
+//   accel X Y Z        the accelerometer reads X Y Z (in g; Tilt steers with X Y)
+//   gaze X Y           VR: the head turns to the point of its screen that shows world point X Y in a level
+//   gazeicon N         VR: the head turns to the point of its screen that shows the map icon of level N
+//   trigger            VR: the viewer's trigger down (a touch at the screen's centre); release lifts it
+//   remote X Y         tvOS: a finger on the Siri Remote's touch surface, or moved, at X Y (-1..1 each)
+//   remoteup           lifts it (one frame)
+//   swipe DIR [N]      tvOS: a finger slides across the remote's surface (left, right, up or down) over N frames
+//                      (default 10) and lifts; Easy Input reports the touches and the swipe
+//   stick X Y          a connected MFi gamepad's left stick at X Y (-1..1 each; connects the gamepad)
+//   print              print the game state (on tvOS with TVOSMenu's icons: [highlighted], (skipped: hidden))
 //   relaunch           quit and start the game again (same saves), as a second launch of the app
 // A touch is Began on its first frame, Moved when its position changed since the last frame, Stationary
 // otherwise and Ended on release; deltaPosition is the change since the last frame.
@@ -34,9 +47,13 @@ public static class Program
     static int Main(string[] args)
     {
         string file = null, data = Environment.GetEnvironmentVariable("ALIVEINMAZE_DATA");
+        var options = new List<string>();
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
+            else if (args[i] == "--control" && i + 1 < args.Length && (args[i + 1] == "Tilt" || args[i + 1] == "VR"))
+                options.AddRange(new[] { args[i], args[++i] });
+            else if (args[i] == "--tvos") options.Add(args[i]);
             else if (file == null) file = args[i];
             else return Usage();
         }
@@ -59,7 +76,7 @@ public static class Program
         }
         if (!ok) return 2;
 
-        Launch(data);
+        Launch(data, options.ToArray());
         foreach (var (line, w) in commands)
         {
             Console.WriteLine("> " + string.Join(" ", w) + "   (line " + line + ")");
@@ -74,16 +91,23 @@ public static class Program
         return 0;
     }
 
-    // Launches the game as the device would: saves in DATA (a new temporary folder when empty), scene 0 first.
-    public static string Launch(string data = null)
+    // Launches the game as the device would: saves in DATA (a new temporary folder when empty), scene 0 first;
+    // OPTIONS are those of the command line (--control C, --tvos).
+    public static string Launch(string data = null, params string[] options)
     {
         if (string.IsNullOrEmpty(data)) data = Path.Combine(Path.GetTempPath(), "aliveinmaze-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(data);
         UnityHost.Reset();
         Finger.Reset();
+        Remote.Reset();
         UnityHost.SetPersistentDataPath(Path.GetFullPath(data));
         UnityHost.SetScreen(1280, 720);
         UnityHost.FrameDuration = 1f / 60f;
+        int control = Array.IndexOf(options, "--control");
+        Scenes.Control = control >= 0 ? (Player.Controller)Enum.Parse(typeof(Player.Controller), options[control + 1]) : Player.Controller.Touch;
+        bool tvos = options.Contains("--tvos");
+        UnityHost.SetPlatform(tvos ? RuntimePlatform.tvOS : RuntimePlatform.IPhonePlayer);
+        UnityHost.SetJoystickNames(tvos ? new[] { "Siri Remote" } : new string[0]);
 
         Scenes.Register();
         UnityHost.LoadFirstScene();
@@ -92,7 +116,7 @@ public static class Program
 
     static int Usage()
     {
-        Console.Error.WriteLine("usage: dotnet run --project example -- <input file> [--data DIR]");
+        Console.Error.WriteLine("usage: dotnet run --project example -- <input file> [--data DIR] [--control Tilt|VR] [--tvos]");
         return 1;
     }
 
@@ -107,13 +131,22 @@ public static class Program
             case "frames": return w.Length == 2 && int.TryParse(w[1], out n);
             case "until": return (w.Length == 2 || w.Length == 3 && int.TryParse(w[2], out n)) && Condition(w[1]) != null;
             case "touch":
-            case "touchworld": return w.Length == 3 && num(1) && num(2);
+            case "touchworld":
+            case "gaze":
+            case "remote":
+            case "stick": return w.Length == 3 && num(1) && num(2);
+            case "accel": return w.Length == 4 && num(1) && num(2) && num(3);
+            case "swipe": return (w.Length == 2 || w.Length == 3 && int.TryParse(w[2], out n)) && Swipes.ContainsKey(w[1]);
             case "move": return w.Length == 4 && num(1) && num(2) && int.TryParse(w[3], out n);
-            case "touchicon": return w.Length == 2 && int.TryParse(w[1], out n);
+            case "touchicon":
+            case "gazeicon": return w.Length == 2 && int.TryParse(w[1], out n);
             case "key":
-            case "keyup": return w.Length == 2 && Enum.TryParse(w[1], out k);
+            case "keyup":
+            case "press": return w.Length == 2 && Enum.TryParse(w[1], out k);
             case "touchdot":
             case "release":
+            case "trigger":
+            case "remoteup":
             case "print":
             case "relaunch": return w.Length == 1;
         }
@@ -130,7 +163,8 @@ public static class Program
     public static bool Run(params string[] w)
     {
         if ((w[0] == "touchdot" || w[0] == "move") && !Player.instance) return false;
-        if (w[0] == "touchicon" && (Scenes.LevelByNumber(int.Parse(w[1])) == null || !Scenes.LevelByNumber(int.Parse(w[1])).Icon)) return false;
+        if ((w[0] == "touchicon" || w[0] == "gazeicon") && (Scenes.LevelByNumber(int.Parse(w[1])) == null || !Scenes.LevelByNumber(int.Parse(w[1])).Icon)) return false;
+        if (w[0].StartsWith("gaze") && (!GameObject.Find("VRCamera") || !GameObject.Find("VR Quad"))) return false;
         switch (w[0])
         {
             case "frames": Finger.Frames(int.Parse(w[1])); break;
@@ -151,14 +185,51 @@ public static class Program
             case "release": Finger.Release(); break;
             case "key": UnityHost.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]), true); break;
             case "keyup": UnityHost.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]), false); break;
+            case "press":
+                UnityHost.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]), true);
+                Finger.Frames(1);
+                UnityHost.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]), false);
+                Finger.Frames(1);
+                break;
+            case "accel": UnityHost.SetAcceleration(new Vector3(F(w[1]), F(w[2]), F(w[3]))); break;
+            // PlayerVRController reads its screen's point (u,v) as world ((u-.5)*30*1.92/1.08, (v-.5)*30); on the map as the viewport point.
+            case "gaze": Gaze(new Vector2(F(w[1]) * 1.08f / 1.92f / 30 + 0.5f, F(w[2]) / 30 + 0.5f)); break;
+            case "gazeicon": Gaze(Camera.main.WorldToViewportPoint(Scenes.LevelByNumber(int.Parse(w[1])).Icon.touchCollider.transform.position)); break;
+            case "trigger": Finger.Touch(new Vector2(Screen.width / 2f, Screen.height / 2f)); break;
+            case "remote": Remote.Touch(new Vector2(F(w[1]), F(w[2]))); break;
+            case "remoteup": Remote.Release(); break;
+            case "swipe":
+                Remote.Touch(-Swipes[w[1]] / 2);
+                Finger.Frames(1);
+                Remote.Slide(Swipes[w[1]] / 2, w.Length == 3 ? Math.Max(1, int.Parse(w[2])) : 10);
+                Remote.Release();
+                break;
+            case "stick":
+                if (!Input.GetJoystickNames().Contains(Gamepad)) UnityHost.SetJoystickNames(Input.GetJoystickNames().Append(Gamepad).ToArray());
+                UnityHost.SetAxis("Horizontal", F(w[1]));
+                UnityHost.SetAxis("Vertical", F(w[2]));
+                break;
             case "print": Print(); break;
             case "relaunch":
                 Finger.Reset();
+                Remote.Reset();
                 UnityHost.Reset();
                 UnityHost.LoadFirstScene();
                 break;
         }
         return true;
+    }
+
+    static readonly Dictionary<string, Vector2> Swipes = new Dictionary<string, Vector2>
+        { { "left", new Vector2(-1, 0) }, { "right", new Vector2(1, 0) }, { "up", new Vector2(0, 1) }, { "down", new Vector2(0, -1) } };
+    const string Gamepad = "MFi Gamepad";
+
+    // Turns the VR head (its centre eye) to the point (u,v) of its screen, 0..1 across it.
+    static void Gaze(Vector2 uv)
+    {
+        var eye = GameObject.Find("VRCamera").transform;
+        var point = GameObject.Find("VR Quad").transform.TransformPoint(new Vector3(uv.x - 0.5f, uv.y - 0.5f, 0));
+        eye.rotation = Quaternion.LookRotation(point - eye.position);
     }
 
     public static Func<bool> Condition(string what)
@@ -194,7 +265,10 @@ public static class Program
             + ", black mask " + (m.blackMask.enabled ? "on" : "off") + (m.InTransition ? ", in transition" : ""));
         Console.WriteLine("   current level: " + m.CurrentLevelId + " \"" + m.CurrentLevelName + "\"");
         Console.WriteLine("   player: " + V(p.transform.position) + (p.born ? ", born" : ", not born") + ", dots " + p.collectedDots.Count + ", collectables " + p.collectedCollectables.Count
-            + (Finger.IsDown ? ", finger at " + V(m.mainCam.ScreenToWorldPoint(Finger.Position)) : ""));
+            + (Finger.IsDown ? ", finger at " + V(m.mainCam.ScreenToWorldPoint(Finger.Position)) : "") + ", " + p.PlayerController.GetType().Name);
+        if (TVOSMenu.instance)
+            Console.WriteLine("   tvOS menu: " + string.Join(" ", TVOSMenu.instance.icons.Select((icon, i) => i == TVOSMenu.instance.menuPosition ? "[" + icon.name + "]"
+                : icon.GetComponent<MenuIcon>().Condition() ? icon.name : "(" + icon.name + ")")) + (GUIContainer.mainGUIContainer.IsVisible ? ", bar shown" : ", bar hidden"));
         var gate = Gate.currentInstance;
         if (gate && gate.gameObject.activeInHierarchy)
             Console.WriteLine("   gate: " + gate.GetComponent<SpawnBehaviour>().SpawnStatus + " at " + V(gate.transform.position)
@@ -288,7 +362,58 @@ public static class Finger
             }
             else
                 UnityHost.SetTouches();
+            Remote.Feed();
             UnityHost.Step(1);
         }
+    }
+}
+
+// A finger on the Siri Remote's touch surface (tvOS; -1..1 on each axis), reported to Easy Input every frame it is on it.
+public static class Remote
+{
+    static bool down, ended;
+    static Vector2 position;
+
+    public static void Touch(Vector2 at)
+    {
+        down = true;
+        position = at;
+    }
+
+    // Lifts the finger: one frame ends the stroke.
+    public static void Release()
+    {
+        if (!down) return;
+        down = false;
+        ended = true;
+        Finger.Frames(1);
+    }
+
+    // Slides the finger to a point over n frames (runs them).
+    public static void Slide(Vector2 to, int n)
+    {
+        Vector2 from = position;
+        for (int i = 1; i <= n; i++)
+        {
+            Touch(Vector2.Lerp(from, to, (float)i / n));
+            Finger.Frames(1);
+        }
+    }
+
+    // Ends a stroke left on the surface (no frame runs).
+    public static void Reset()
+    {
+        if (down || ended) EasyInput.Core.EasyInputHelper.RemoteTouchEnd();
+        down = ended = false;
+    }
+
+    // Called by Finger.Frames before each frame.
+    internal static void Feed()
+    {
+        if (down)
+            EasyInput.Core.EasyInputHelper.RemoteTouch(position);
+        else if (ended)
+            EasyInput.Core.EasyInputHelper.RemoteTouchEnd();
+        ended = false;
     }
 }

@@ -11,6 +11,7 @@ public static class Scenes
     // Options read when scene 1 is built (a test may change them before loading the scene).
     public static bool ImmediateTransition = false;     // ImmediateLevelTransition instead of zooming out to the map after a win
     public static Action Content = DefaultContent;      // builds the levels, their map icons and links
+    public static Player.Controller Control = global::Player.Controller.Touch;     // the player's controlType (--control)
 
     // Objects of the last built scenes.
     public static LevelLoader Loader;
@@ -143,6 +144,7 @@ public static class Scenes
         blurRt.black = Mat("Black", 0);
         blurRt.renderOutputObject = ppQuad;
 
+        if (Control == global::Player.Controller.VR) BuildVRView();
         Player = BuildPlayer();
 
         var mapHolder = New("Map Holder");      // inactive: the icons wake when LevelSelectionCreator moves the map under its menu
@@ -204,7 +206,7 @@ public static class Scenes
         go.AddComponent<CircleCollider2D>().radius = 0.5f;
         go.AddComponent<Rigidbody2D>();
         var p = Add<Player>(go);
-        p.controlType = global::Player.Controller.Touch;
+        p.controlType = Control;
         p.actionCircle = Art("Action Circle", go.transform, Vector3.zero, 1).gameObject;
         p.actionCircleInactive = Art("Action Circle Inactive", go.transform, Vector3.zero, 1).gameObject;
         p.actionCircleInactiveInnerEffect = Art("Action Circle Inner Effect", go.transform, Vector3.zero, 1).gameObject;
@@ -214,6 +216,17 @@ public static class Scenes
         p.transparencyCurve = Curve();
         p.dotAttractionCurve = Curve();
         return p;
+    }
+
+    // The VR headset's view: its centre eye (named "VRCamera", as PlayerVRController looks for it) facing the quad that
+    // shows the game's picture (layer 14, which its gaze ray hits), away from the 2D world.
+    static void BuildVRView()
+    {
+        New("VRCamera", null, new Vector3(200, 0, -5));
+        var quad = New("VR Quad", null, new Vector3(200, 0, 0));
+        quad.layer = 14;
+        quad.transform.localScale = new Vector3(1.92f, 1.08f, 1);
+        quad.AddComponent<MeshCollider>();
     }
 
     // The levels of a fresh game: 001 and 002, linked on the map.
@@ -445,14 +458,23 @@ public static class Scenes
         return go;
     }
 
-    // The menu bar's icons (IconHandler + MenuIcon, layer 5), the gear's settings sub-menu below it, and the pause
-    // icon of offset steering in the corner (named "pause", as PlayerTouchController looks for it).
+    // The menu bar's icons (IconHandler + MenuIcon, layer 5; "Play" named as TVOSMenu looks for it), the gear's settings
+    // sub-menu below it, and the pause icon of offset steering in the corner (named "pause", as PlayerTouchController
+    // looks for it). On tvOS the bar also holds TVOSMenu, which steps through the bar's icons.
     static void BuildMenu(GUIContainer bar)
     {
         Icon<RestartIcon>("Restart", bar.transform, new Vector3(-2.4f, 0, 0), GUIType.Game, bar).GetComponent<IconHandler>().key = KeyCode.R;
         Icon<HomeIcon>("Home", bar.transform, new Vector3(-0.8f, 0, 0), GUIType.Both, bar);
         var gear = Icon<GearIcon>("Gear", bar.transform, new Vector3(0.8f, 0, 0), GUIType.Both, bar);
         Icon<PurseIcon>("Purse", bar.transform, new Vector3(2.4f, 0, 0), GUIType.LevelSelection, bar);
+        Icon<PlayIcon>("Play", bar.transform, new Vector3(4f, 0, 0), GUIType.Both, bar);
+        if (Application.platform == RuntimePlatform.tvOS)
+        {
+            var menu = Add<TVOSMenu>(bar.gameObject);
+            foreach (Transform icon in bar.transform)
+                if (icon.GetComponent<MenuIcon>()) menu.icons.Add(icon.GetComponent<IconHandler>());
+            menu.homeIcon = bar.transform.Find("Home").GetComponent<IconHandler>();
+        }
 
         var subGo = New("Settings", bar.transform, new Vector3(0, -2, 0));
         var sub = Add<GUIContainer>(subGo);

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): Application (folders, licence check, URLs, log callback),
-// SystemLanguage and LogType.
+// Stand-in for the Unity engine (UnityEngine): Application (folders, licence check, platform, URLs, log callback),
+// SystemLanguage, LogType and RuntimePlatform.
 using System.Collections.Generic;
 using System.IO;
 
@@ -41,6 +41,9 @@ namespace UnityEngine
         public static bool genuine { get { return false; } }
         public static bool genuineCheckAvailable { get { return true; } }
 
+        // The device the game runs on: the host's (UnityHost.SetPlatform), an iPhone until it sets one.
+        public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.IPhonePlayer;
+
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static int targetFrameRate { get; set; } = -1;
 
@@ -73,6 +76,12 @@ namespace UnityEngine
         Warning = 2,
         Log = 3,
         Exception = 4
+    }
+
+    public enum RuntimePlatform
+    {
+        IPhonePlayer = 8,
+        tvOS = 31
     }
 
     public enum SystemLanguage

@@ -8,12 +8,11 @@ namespace UnityEngine
     public static class Input
     {
         internal static Touch[] fedTouches = new Touch[0];
-        internal static Vector3 fedMousePosition;
-        internal static bool fedMouseButton;
         internal static readonly HashSet<KeyCode> fedKeys = new HashSet<KeyCode>();
         internal static readonly Dictionary<string, float> fedAxes = new Dictionary<string, float>();
         internal static Vector3 fedAcceleration;
         internal static DeviceOrientation fedOrientation = DeviceOrientation.Unknown;
+        internal static string[] fedJoysticks = new string[0];
 
         static HashSet<KeyCode> keysNow = new HashSet<KeyCode>(), keysBefore = new HashSet<KeyCode>();
         static bool mouseNow, mouseBefore;
@@ -27,14 +26,13 @@ namespace UnityEngine
             keysNow.Clear();
             keysNow.UnionWith(fedKeys);
             mouseBefore = mouseNow;
-            mouseNow = fedMouseButton || simulateMouseWithTouches && System.Array.Exists(fedTouches, t => t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled);
+            mouseNow = simulateMouseWithTouches && System.Array.Exists(fedTouches, t => t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled);
         }
 
         internal static void Clear()
         {
             fedTouches = new Touch[0];
-            fedMousePosition = Vector3.zero;
-            fedMouseButton = mouseNow = mouseBefore = false;
+            mouseNow = mouseBefore = false;
             fedKeys.Clear();
             keysNow.Clear();
             keysBefore.Clear();
@@ -48,7 +46,7 @@ namespace UnityEngine
 
         public static Touch[] touches { get { return (Touch[])fedTouches.Clone(); } }
         public static int touchCount { get { return fedTouches.Length; } }
-        public static Vector3 mousePosition { get { return simulateMouseWithTouches && fedTouches.Length > 0 ? (Vector3)fedTouches[0].position : fedMousePosition; } }
+        public static Vector3 mousePosition { get { return simulateMouseWithTouches && fedTouches.Length > 0 ? (Vector3)fedTouches[0].position : Vector3.zero; } }
         public static Vector3 acceleration { get { return fedAcceleration; } }
         public static DeviceOrientation deviceOrientation { get { return fedOrientation; } }
 
@@ -69,8 +67,8 @@ namespace UnityEngine
 
         public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
-        // No joysticks are connected to the stand-in.
-        public static string[] GetJoystickNames() { return new string[0]; }
+        // The controllers the host connected (UnityHost.SetJoystickNames).
+        public static string[] GetJoystickNames() { return (string[])fedJoysticks.Clone(); }
     }
 
     public struct Touch

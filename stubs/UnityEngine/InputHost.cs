@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): the host's input, screen and files part of UnityHost.
+// Stand-in for the Unity engine (UnityEngine): the host's input, platform, screen and files part of UnityHost.
 // The example and the tests play the device with it; nothing in src/ calls it.
 using System.Collections.Generic;
 
@@ -15,6 +15,11 @@ namespace UnityEngine
             Screen.pixelHeight = height;
         }
 
+        public static void SetPlatform(RuntimePlatform platform)
+        {
+            Application.platform = platform;
+        }
+
         public static void SetPersistentDataPath(string path)
         {
             Application.persistentPath = path;
@@ -24,12 +29,6 @@ namespace UnityEngine
         public static void SetTouches(params Touch[] touches)
         {
             Input.fedTouches = (Touch[])touches.Clone();
-        }
-
-        public static void SetMouse(Vector3 position, bool leftButton)
-        {
-            Input.fedMousePosition = position;
-            Input.fedMouseButton = leftButton;
         }
 
         public static void SetKey(KeyCode key, bool down)
@@ -50,12 +49,18 @@ namespace UnityEngine
             Input.fedAcceleration = acceleration;
         }
 
+        // The connected controllers, as Input.GetJoystickNames reports them; kept by Reset.
+        public static void SetJoystickNames(params string[] names)
+        {
+            Input.fedJoysticks = (string[])names.Clone();
+        }
+
         public static void SetDeviceOrientation(DeviceOrientation orientation)
         {
             Input.fedOrientation = orientation;
         }
 
-        // Clears all fed input; called by Reset.
+        // Clears all fed input but the connected controllers; called by Reset.
         internal static void ResetInput()
         {
             Input.Clear();

@@ -170,59 +170,39 @@ public class LoaderTests
         Assert.DoesNotContain(logs, l => l.StartsWith("Sending ") || l.StartsWith("Web response"));
     }
 
-    // Launches with the player's control type set as the scene holds it, plus what the scene adds.
-    static void LaunchWith(Player.Controller type, Action extra = null)
+    // Launches through the start with the given command-line options, on CONTENT, into level 001.
+    static void LaunchWith(Action content, params string[] options)
     {
-        Launch.Game(() =>
+        Scenes.Content = content;
+        Program.Launch(null, options);
+        Launch.Until("Alive");
+    }
+
+    [Fact]
+    public void TiltSteersTheDotAndTheWallHoldsIt()
+    {
+        LaunchWith(Scenes.DefaultContent, "--control", "Tilt");     // start (-13,-6); a wall spans x -8.5..-7.5, y -7..-1
+        Launch.Run("accel 0.4 0 0", "frames 120");
+        Assert.Equal(-9f, Player.instance.transform.position.x, 1);  // its radius 0.5 against the wall's face
+        Assert.Equal(-6f, Player.instance.transform.position.y, 1);
+    }
+
+    [Fact]
+    public void VRGazeSteersTheDotWinsAndTheTriggerStartsALevelFromTheMap()
+    {
+        LaunchWith(() =>
         {
-            Scenes.Player.controlType = type;
             OpenLevel();
-            if (extra != null) extra();
-        });
-    }
-
-    [Fact]
-    public void TiltMovesTheDotWithTheAcceleration()
-    {
-        LaunchWith(Player.Controller.Tilt);
-        Assert.IsType<PlayerTiltController>(Player.instance.PlayerController);
-        var start = Player.instance.transform.position;
-        UnityHost.SetAcceleration(new Vector3(0, -0.1f, 0));
-        Finger.Frames(120);
-        var moved = Player.instance.transform.position - start;
-        Assert.True(moved.y < -5, "the dot did not follow the tilt: " + moved);
-        Assert.Equal(0f, moved.x, 2);
-        Assert.Equal(1f, MainScript.instance.GameSpeedNormalized, 2);
-    }
-
-    [Fact]
-    public void VRGazeOnTheQuadMovesTheDotAndLookingAwayReleasesIt()
-    {
-        GameObject eye = null;
-        LaunchWith(Player.Controller.VR, () =>
-        {
-            eye = new GameObject("VRCamera");
-            eye.transform.position = new Vector3(200, 0, -5);
-            var quad = new GameObject("VR Quad");
-            quad.layer = 14;
-            quad.transform.position = new Vector3(200, 0, 0);
-            quad.transform.localScale = new Vector3(1.92f, 1.08f, 1);
-            quad.AddComponent<MeshCollider>();
-        });
-        Assert.IsType<PlayerVRController>(Player.instance.PlayerController);
-        // The quad shows the level: uv (u,v) is world ((u-.5)*30*1.92/1.08, (v-.5)*30), i.e. quad point 0.036 * world.
-        Action<float, float> look = (x, y) => eye.transform.rotation =
-            Quaternion.LookRotation(new Vector3(200 + 0.036f * x, 0.036f * y, 0) - eye.transform.position);
-        look(-10, 0);
-        Finger.Frames(90);
-        Assert.Equal(1f, MainScript.instance.GameSpeedNormalized, 2);
-        look(-4, -3);
-        Finger.Frames(10);
+            Scenes.Link(Scenes.LevelByNumber(1), Scenes.AddLevel(2, "Next", new Vector2(-10, 0), new Vector2(60, 20)));
+        }, "--control", "VR");
+        Launch.Run("gaze -10 0", "frames 90", "gaze -4 -3", "frames 10");     // the dot is born at the start, then follows
         Assert.Equal(-4f, Player.instance.transform.position.x, 1);
         Assert.Equal(-3f, Player.instance.transform.position.y, 1);
-
-        eye.transform.rotation = Quaternion.LookRotation(Vector3.back);   // looking away from the quad lets go
-        Finger.Frames(150);
-        Assert.Equal(0f, MainScript.instance.GameSpeedNormalized, 2);
+        Launch.Run("gaze 10 0");                                       // the open gate
+        Launch.Until("map", 1200);
+        Assert.Equal(IconState.Finished, Scenes.LevelByNumber(1).Icon.iconState);
+        Launch.Run("gazeicon 2", "trigger");
+        Launch.Until("ingame");
+        Assert.Equal(2, MainScript.instance.CurrentLevelId);
     }
 }

@@ -13,42 +13,56 @@ public class ToolsTests
     // ---- 5. tvOS navigation ----
 
     [Fact]
-    public void TvosMenuHighlightsPlayMovesWithDpadAndSwipeAndTogglesPlay()
+    public void TvosPlayPauseRunsTimeAndRemoteSwipesAndTheStickSteer()
     {
-        Resumed();
-        PlayLevelTwo();
-        var tvos = Scenes.Add<PlayerTVOSController>(Scenes.Player.gameObject);
-        TVOSMenu menu = null;
-        UnityHost.Build(() =>
+        Scenes.Content = Scenes.DefaultContent;                     // level 001 starts at (-13,-6)
+        Program.Launch(null, "--tvos");
+        Launch.Until("Alive");
+        Launch.Run("frames 30");
+        Assert.Equal(0f, MainScript.instance.GameSpeedNormalized, 2);
+        Launch.Run("press JoystickButton15", "frames 60");           // Play/Pause
+        Assert.Equal(1f, MainScript.instance.GameSpeedNormalized, 2);
+        Launch.Run("swipe up 10", "frames 5");
+        Assert.Equal(4f, Player.instance.transform.position.y, 1);
+        Assert.Equal(-13f, Player.instance.transform.position.x, 1);
+        Launch.Run("stick 1 0", "frames 15", "stick 0 0", "frames 5");   // 20 units/s at full tilt
+        Assert.Equal(-8f, Player.instance.transform.position.x, 0);
+    }
+
+    [Fact]
+    public void TvosMenuHighlightsPlayAndTheDpadAndSwipesSkipHiddenIcons()
+    {
+        Scenes.ImmediateTransition = true;                          // a win starts the next level: its bar may show
+        try
         {
-            var go = Child("TVOS Menu", Scenes.Gui.transform);
-            menu = Scenes.Add<TVOSMenu>(go);
-            menu.icons.Add(Icon<SoundIcon>("Sound", go.transform));
-            menu.icons.Add(Icon<PlayIcon>("Play", go.transform));
-            menu.icons.Add(Icon<GamepadIcon>("Gamepad", go.transform));     // never shown: skipped
-        });
-        Finger.Frames(1);
-        Assert.Equal("Sound", menu.icons[menu.menuPosition].name);
-
-        Program.Run("touchdot");                    // the menu closes while the dot is held, opens on release
-        Finger.Frames(60);
-        Finger.Release();
-        Finger.Frames(60);
+            Scenes.Content = () =>
+            {
+                var first = Scenes.AddLevel(1, "Gate Above", new Vector2(0, -6), Vector2.zero);
+                Scenes.AddGate(first, Vector2.zero, 0);
+                Scenes.Link(first, Scenes.AddLevel(2, "Next", new Vector2(-10, 0), new Vector2(60, 20)));
+            };
+            Program.Launch(null, "--tvos");
+            Launch.Until("Alive");
+            Launch.Run("press JoystickButton15", "frames 60", "stick 0 1", "frames 30", "stick 0 0");
+            Launch.Until("Alive");
+            Assert.Equal(2, MainScript.instance.CurrentLevelId);
+        }
+        finally
+        {
+            Scenes.ImmediateTransition = false;
+        }
+        Launch.Run("frames 120", "press JoystickButton15", "frames 60");   // time runs on in level 2; Play/Pause pauses: the bar shows
+        var menu = TVOSMenu.instance;
+        Func<string> highlighted = () => menu.icons[menu.menuPosition].name;
+        Assert.Equal(new[] { "Restart", "Home", "Gear", "Purse", "Play" }, menu.icons.Select(i => i.name));
         Assert.True(GUIContainer.mainGUIContainer.IsVisible);
-        Assert.Equal("Play", menu.icons[menu.menuPosition].name);
-        Assert.True(menu.icons[1].transform.Find("glow").gameObject.activeSelf);
-
-        Key(KeyCode.JoystickButton5);               // D-pad right: past Gamepad, round to Sound
-        Assert.Equal("Sound", menu.icons[menu.menuPosition].name);
-        EasyInputHelper.RaiseSwipe(new InputTouch { swipeType = EasyInputConstants.SWIPE_TYPE.Left });
-        Finger.Frames(1);
-        Assert.Equal("Play", menu.icons[menu.menuPosition].name);
+        Assert.Equal("Play", highlighted());
+        Launch.Run("press JoystickButton7");                        // D-pad left: past Purse, Gear and Home (hidden in a level)
+        Assert.Equal("Restart", highlighted());
+        Assert.True(menu.icons[0].transform.Find("glow").gameObject.activeSelf);
+        Launch.Run("swipe right");                                  // a swipe right on the remote: back past them
+        Assert.Equal("Play", highlighted());
         Assert.False(menu.icons[0].transform.Find("glow").gameObject.activeSelf);
-
-        Key(KeyCode.JoystickButton15);              // Play/Pause
-        Assert.True(tvos.IsPressed());
-        Key(KeyCode.JoystickButton15);
-        Assert.False(tvos.IsPressed());
     }
 
     [Fact]
@@ -601,17 +615,6 @@ public class ToolsTests
         var go = new GameObject("Prefabs");
         go.SetActive(false);
         return go;
-    }
-
-    // A pause-menu icon as the GUI holds it: sprite, collider, IconHandler and its MenuIcon.
-    static IconHandler Icon<T>(string name, Transform parent) where T : MenuIcon
-    {
-        var go = Art(name, parent).gameObject;
-        go.AddComponent<CircleCollider2D>().radius = 0.5f;
-        var handler = Scenes.Add<IconHandler>(go);
-        handler.settings.animCurve = AnimationCurve.Linear(0, 0, 1, 1);
-        Scenes.Add<T>(go);
-        return handler;
     }
 
     class Near : IEqualityComparer<Vector3>

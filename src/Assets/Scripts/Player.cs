@@ -227,7 +227,9 @@ public class Player : MonoBehaviour
 
 		rigidbody2D.interpolation = RigidbodyInterpolation2D.Interpolate;
 
-		if(controlType == Controller.VR)
+		if(MainScript.instance.isTVOS)
+			playerController = gameObject.AddComponent<PlayerTVOSController>();
+		else if(controlType == Controller.VR)
 		{
 			playerController = gameObject.AddComponent<PlayerVRController>();
 		}

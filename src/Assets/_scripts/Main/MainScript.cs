@@ -813,6 +813,7 @@ public class MainScript : MonoBehaviour
 
 		developerSettings.deleteSaves = false;
 		testInEditor = false;
+		if (Application.platform == RuntimePlatform.tvOS) SetUpTVOS();
 		player.Setup();
 		DisableOrEnablePPEffects();
 
