@@ -51,7 +51,7 @@ public class ToolsTests
         {
             Scenes.ImmediateTransition = false;
         }
-        Launch.Run("frames 120", "press JoystickButton15", "frames 60");   // time runs on in level 2; Play/Pause pauses: the bar shows
+        Launch.Run("frames 120", "press JoystickButton15", "frames 60", "press JoystickButton15", "frames 60");   // Play/Pause runs level 2, then pauses it: the bar shows
         var menu = TVOSMenu.instance;
         Func<string> highlighted = () => menu.icons[menu.menuPosition].name;
         Assert.Equal(new[] { "Restart", "Home", "Gear", "Purse", "Play" }, menu.icons.Select(i => i.name));
