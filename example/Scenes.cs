@@ -467,7 +467,8 @@ public static class Scenes
         go.AddComponent<CircleCollider2D>().radius = 4;
         var icon = Add<LevelIcon>(go);
         icon.world = Worlds.TimeLabyrinth;
-        icon.showLevelPreview = false;
+        icon.levelPreviewSettings.displayType = LevelIcon.LevelPreviewSettings.DisplayType.Sprite;
+        icon.levelPreviewMat = Mat("Level Preview", 0);
         icon.colorLerpCurve = Curve();
         icon.levelIconFullPoints = Mat("Level Icon Full Points", 0);
         icon.iconUnlockedEffect = Prefab("Icon Unlocked Effect");

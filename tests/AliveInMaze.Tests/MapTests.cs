@@ -211,14 +211,7 @@ public class MapTests
     [Fact]
     public void AWinWritesTheLevelPreviewAndALaterRunLoadsItBack()
     {
-        string data = Launch.Game(() =>
-        {
-            var first = Quick(1, Vector2.zero);
-            first.Icon.showLevelPreview = true;
-            first.Icon.levelPreviewSettings.displayType = LevelIcon.LevelPreviewSettings.DisplayType.Sprite;
-            first.Icon.levelPreviewMat = new Material(Shader.Find("Sprites/Default"));
-            Scenes.Link(first, Quick(2, new Vector2(60, 0)));
-        });
+        string data = Launch.Game(() => Scenes.Link(Quick(1, Vector2.zero), Quick(2, new Vector2(60, 0))));
         string png = Path.Combine(data, "level_preview_1.png");
         Assert.False(File.Exists(png));
         Win();
