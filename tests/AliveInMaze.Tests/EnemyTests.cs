@@ -123,6 +123,17 @@ public class EnemyTests
         Assert.Equal(0, curve.GetComponent<SimpleProximityBasedSound>().multiplicator);
     }
 
+    // Default level 001: the dot's cast toward a finger that jumped past the enemy at (4,2) hits the enemy, not the dot.
+    [Fact]
+    public void AFingerJumpingAcrossAnEnemyInOneFrameKillsTheDot()
+    {
+        Launch.Game();
+        Launch.Run("touchdot", "frames 75", "move -12 0 20", "move 1 2 30", "frames 5");
+        Assert.Equal(GameState.Alive, MainScript.instance.GameState);
+        Launch.Run("touchworld 7 2", "frames 1");
+        Assert.Equal(GameState.Dying, MainScript.instance.GameState);
+    }
+
     [Fact]
     public void FollowEnemyWakesWaitsChasesGrowsAndExplodesSettingOffItsAlarmForRepelledFollowers()
     {

@@ -132,6 +132,18 @@ public class LoaderTests
     }
 
     [Fact]
+    public void AfterTwoRelaunchesAMessageIsWrittenToTheLogOnce()
+    {
+        string data = Launch.Game();
+        Launch.Run("relaunch");
+        Launch.Until("Alive");
+        Launch.Run("relaunch");
+        Launch.Until("Alive");
+        Debug.Log("Logged in the third launch");
+        Assert.Single(File.ReadAllLines(Path.Combine(data, "log.txt")), l => l == "Logged in the third launch");
+    }
+
+    [Fact]
     public void DeathAndWinAreWrittenToTheOfflineLogAndNothingIsSent()
     {
         string data = Launch.Game(OpenLevel);

@@ -313,14 +313,7 @@ public class MapTests
             spin.scaleCurve = spin.spinSpeedCurve = AnimationCurve.Linear(0, 1, 1, 1);
             var tower = Scenes.Add<MapObject>(spin.gameObject);
             tower.minInterval = tower.maxInterval = 0.2f;
-            var score = new GameObject("Score");
-            score.AddComponent<TextMesh>();
-            Scenes.Add<DisplayScoreNumber>(score);
         });
-        var pointer = Piece<LevelIconPointer>("Pointer").GetComponent<SpriteRenderer>();
-        var assets = Piece<FixedMenuAssets>("Fixed Assets");
-        var assetChild = new GameObject("Fixed Child").AddComponent<SpriteRenderer>();
-        assetChild.transform.parent = assets.transform;
         var world = Piece<WorldIcon>("World 2");
         world.gameObject.AddComponent<CircleCollider2D>();
         world.worldId = 2;
@@ -328,7 +321,10 @@ public class MapTests
 
         Win();
         var map = LevelSelectionCreator.Instance;
-        Assert.Equal(PurseDotCreator.instance.Score.ToString(), Object.FindObjectOfType<TextMesh>().text);
+        var pointer = Object.FindObjectOfType<LevelIconPointer>().GetComponent<SpriteRenderer>();     // the scene's, on the map
+        var assets = Object.FindObjectOfType<FixedMenuAssets>();
+        var assetChild = assets.GetComponentInChildren<SpriteRenderer>();
+        Assert.Equal(PurseDotCreator.instance.Score.ToString(), Object.FindObjectOfType<DisplayScoreNumber>().GetComponent<TextMesh>().text);
         Assert.Equal(Icon(1).AchievedWinPoints, PurseDotCreator.instance.Score);
         Assert.True(assets.transform.localScale.x > 2);
         Assert.Equal(map.CameraZoomFactor, assetChild.color.a, 3);
@@ -387,8 +383,8 @@ public class MapTests
     public void TheArrowAtTheScreenBorderPointsAtTheUnfinishedLevel()
     {
         Launch.Game(() => Scenes.Link(Quick(1, Vector2.zero), Quick(2, new Vector2(60, 0))));
-        var pointer = Piece<LevelIconPointer>("Pointer").transform;
         Win();
+        var pointer = Object.FindObjectOfType<LevelIconPointer>().transform;     // the scene's, on the map
         for (int i = 0; i < 2; i++)                                               // the finger downwards: level 2 falls below the screen
             Launch.Run("frames 1", "touch 640 700", "frames 1", "touch 640 450", "frames 1", "touch 640 200", "frames 1", "touch 640 20", "frames 1", "release", "frames 60");
         Assert.True(pointer.GetComponent<SpriteRenderer>().color.a > 0.9f);

@@ -181,6 +181,29 @@ public class MenuTests
         Assert.Equal(0f, MainScript.instance.GameSpeedNormalized);
     }
 
+    // The bar hangs under the camera (on screen on the map), and its collider covers the settings row below it.
+    [Fact]
+    public void OnTheMapTheBarIsOnScreenAndATapOnTheSettingsRowStartsNoOffsetSteering()
+    {
+        FirstPlay();
+        Win(-10, -4, -6);
+        Launch.Until("map", 1800);
+        Launch.Run("frames 1", "touch 640 700", "frames 1", "touch 640 450", "frames 1", "touch 640 200", "frames 1", "touch 640 20", "frames 1", "release", "frames 60");   // dragged up the map
+        foreach (var icon in new[] { "Home", "Gear", "Purse" })
+        {
+            var p = Scenes.Camera.WorldToViewportPoint(GameObject.Find(icon).transform.position);
+            Assert.True(p.x > 0 && p.x < 1 && p.y > 0 && p.y < 1, icon + " at " + p);
+        }
+        Launch.Run("touchicon 2", "frames 10", "release");
+        Launch.Until("Alive");
+        Launch.Run("frames 60");
+        OpenSettings();
+        Tap("Offset");
+        Tap("Sound");
+        Assert.Equal(0f, AudioListener.volume);
+        Assert.False(Player.instance.ptc.CurrentlyUsingOffset);
+    }
+
     [Fact]
     public void RestartIconMovesThePlayerBackAndRestartsTheLevel()
     {
@@ -347,9 +370,9 @@ public class MenuTests
             Scenes.Add<SimpleProximityBasedSound>(enemy).audioGroup = "sfx_enemy_rotate_00";
             Scenes.LevelByNumber(2).Icon.world = Worlds.Wastelands;
         });
-        var listener = new GameObject("AudioListener");         // as the scene holds them
-        var lowPass = listener.AddComponent<AudioLowPassFilter>();
-        var filter = Scenes.Add<FilterDependingOnPlayerSpeed>(listener);
+        var listener = GameObject.Find("AudioListener");        // the scene's, under the camera
+        var lowPass = listener.GetComponent<AudioLowPassFilter>();
+        var filter = listener.GetComponent<FilterDependingOnPlayerSpeed>();
         var layer = new GameObject("Music Layer").AddComponent<AudioSource>();
         var ambient = Scenes.Add<AmbientSounds>(new GameObject("Ambient Sounds"));
         ambient.wind = ambient.gameObject.AddComponent<AudioSource>();
@@ -365,6 +388,7 @@ public class MenuTests
         Assert.True(lowPass.enabled);                             // Time Labyrinth
 
         Launch.Run("touchdot", "frames 75");
+        Assert.Equal(filter.minValue, lowPass.cutoffFrequency, 1);   // still
         Assert.Equal(0.6f, layer.volume, 3);
         Assert.True(layer.isPlaying);
         float far = enemySound.volume;

@@ -69,12 +69,10 @@ public class ToolsTests
     public void TvosMapCursorOnFullZoomOutAndEscapeQuits()
     {
         Resumed();
-        SpriteRenderer cursor = null, circle = null;
+        var cursor = FullZoomOutHighlight.instance.GetComponent<SpriteRenderer>();      // the scene's
+        SpriteRenderer circle = null;
         UnityHost.Build(() =>
         {
-            Scenes.Add<PinchAndZoom>(Child("PinchAndZoom", null));
-            cursor = Art("Full Zoom Out Highlight", null);
-            Scenes.Add<FullZoomOutHighlight>(cursor.gameObject);
             circle = Art("TVOS Highlight", Scenes.Map.transform);
             Scenes.Add<TVOSHighlight>(circle.gameObject);
         });
@@ -520,20 +518,15 @@ public class ToolsTests
     [Fact]
     public void RenderEffectsAndGeneratedLevel()
     {
-        Launch.Game();
+        // The scene with its trail on: the particle camera's trail texture renders at a quarter size.
+        Scenes.Content = Scenes.DefaultContent;
+        Program.Launch();
+        UnityHost.RegisterScene(1, "Game", () => { Scenes.BuildGame(); Scenes.MainScript.renderSettings.trail = true; });
+        Launch.Until("Alive");
         var blur = Scenes.MainScript.particleCamera;
         Assert.Equal(blur.fadeSpeed, blur.material.GetFloat("_Fade"));
         Assert.Equal(blur.capValue, blur.material.GetFloat("_Clamp"));
-        // The scene's trail is off; a trail camera as a scene with the trail on holds it renders at a quarter size.
-        Camera cam = null;
-        UnityHost.Build(() =>
-        {
-            cam = Child("Trail Camera", null).AddComponent<Camera>();
-            var rt = Scenes.Add<CustomBlurRenderTexture>(cam.gameObject);
-            rt.renderOutputObject = Child("Trail Quad", null);
-            rt.renderOutputObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));
-        });
-        Finger.Frames(1);
+        var cam = blur.GetComponent<Camera>();
         Assert.Equal(new[] { 320, 180 }, new[] { cam.targetTexture.width, cam.targetTexture.height });
         UnityHost.SetScreen(1024, 768);
         Finger.Frames(1);
