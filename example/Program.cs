@@ -337,10 +337,15 @@ public static class Finger
     // Slides the finger to a screen point over n frames (runs them).
     public static void Slide(Vector2 to, int n)
     {
-        Vector2 from = down ? position : to;
+        Stroke(down ? position : to, to, n, Touch);
+    }
+
+    // Moves a finger (TOUCH puts it at a point) from one point to another over n frames (runs them); also the remote's.
+    internal static void Stroke(Vector2 from, Vector2 to, int n, Action<Vector2> touch)
+    {
         for (int i = 1; i <= n; i++)
         {
-            Touch(Vector2.Lerp(from, to, (float)i / n));
+            touch(Vector2.Lerp(from, to, (float)i / n));
             Frames(1);
         }
     }
@@ -414,12 +419,7 @@ public static class Remote
     // Slides the finger to a point over n frames (runs them).
     public static void Slide(Vector2 to, int n)
     {
-        Vector2 from = position;
-        for (int i = 1; i <= n; i++)
-        {
-            Touch(Vector2.Lerp(from, to, (float)i / n));
-            Finger.Frames(1);
-        }
+        Finger.Stroke(position, to, n, Touch);
     }
 
     // Ends a stroke left on the surface (no frame runs).
