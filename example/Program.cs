@@ -28,12 +28,14 @@
 //   gaze X Y           VR: the head turns to the point of its screen that shows world point X Y in a level
 //   gazeicon N         VR: the head turns to the point of its screen that shows the map icon of level N
 //   trigger            VR: the viewer's trigger down (a touch at the screen's centre); release lifts it
-//   remote X Y         tvOS: a finger on the Siri Remote's touch surface, or moved, at X Y (-1..1 each)
+//   remote X Y         tvOS: a finger on the Siri Remote's touch surface, or moved, at X Y (-1..1 each); Easy Input
+//                      gets it, and Input.touches too, as on an Apple TV (the surface spread over the screen's pixels)
 //   remoteup           lifts it (one frame)
 //   swipe DIR [N]      tvOS: a finger slides across the remote's surface (left, right, up or down) over N frames
 //                      (default 10) and lifts; Easy Input reports the touches and the swipe
 //   stick X Y          a connected MFi gamepad's left stick at X Y (-1..1 each; connects the gamepad)
-//   print              print the game state (on tvOS with TVOSMenu's icons: [highlighted], (skipped: hidden))
+//   print              print the game state (on tvOS with TVOSMenu's icons: [highlighted], (skipped: hidden);
+//                      on the fully zoomed-out map the cursor's position)
 //   relaunch           quit and start the game again (same saves), as a second launch of the app
 // A touch is Began on its first frame, Moved when its position changed since the last frame, Stationary
 // otherwise and Ended on release; deltaPosition is the change since the last frame.
@@ -284,7 +286,8 @@ public static class Program
         Console.WriteLine("   map icons: " + string.Join(", ", icons));
         if (!m.InGame)
             Console.WriteLine("   map: camera at " + V(m.mainCam.transform.position) + ", zoom " + LevelSelectionCreator.Instance.CameraZoomFactor.ToString("0.000", CultureInfo.InvariantCulture)
-                + (m.MenuControllable ? ", controllable" : ", not controllable") + (LevelSelectionCreator.Instance.IsZooming != LevelSelectionCreator.Zooming.None ? ", zooming" : ""));
+                + (m.MenuControllable ? ", controllable" : ", not controllable") + (LevelSelectionCreator.Instance.IsZooming != LevelSelectionCreator.Zooming.None ? ", zooming" : "")
+                + (LevelSelectionCreator.Instance.FullyZoomedOut && FullZoomOutHighlight.instance ? ", cursor at " + V(FullZoomOutHighlight.instance.transform.position) : ""));
         var path = SaveAndLoad.levelPath;
         Console.WriteLine("   levels.xml: " + path + (File.Exists(path) ? "" : " (not written yet)"));
         foreach (var e in LevelEntries(path))
@@ -371,6 +374,13 @@ public static class Finger
         UnityHost.SetTouches();
     }
 
+    // The touch Unity reports for finger ID at POSITION that was at LAST a frame before (BEGAN: on its first frame).
+    internal static UnityEngine.Touch Reported(int id, Vector2 position, Vector2 last, bool began)
+    {
+        var phase = began ? TouchPhase.Began : position != last ? TouchPhase.Moved : TouchPhase.Stationary;
+        return new UnityEngine.Touch { fingerId = id, position = position, deltaPosition = began ? Vector2.zero : position - last, phase = phase };
+    }
+
     public static void Frames(int n)
     {
         for (int i = 0; i < n; i++)
@@ -382,8 +392,7 @@ public static class Finger
             }
             else if (down)
             {
-                var phase = began ? TouchPhase.Began : position != lastPosition ? TouchPhase.Moved : TouchPhase.Stationary;
-                UnityHost.SetTouches(new UnityEngine.Touch { fingerId = 0, position = position, deltaPosition = began ? Vector2.zero : position - lastPosition, phase = phase });
+                UnityHost.SetTouches(Reported(0, position, lastPosition, began));
                 began = false;
                 lastPosition = position;
             }
@@ -395,14 +404,16 @@ public static class Finger
     }
 }
 
-// A finger on the Siri Remote's touch surface (tvOS; -1..1 on each axis), reported to Easy Input every frame it is on it.
+// A finger on the Siri Remote's touch surface (tvOS; -1..1 on each axis), reported to Easy Input every frame it is on it
+// and, as an Apple TV does, in Input.touches too: the surface spread over the screen's pixels, after the screen's fingers.
 public static class Remote
 {
-    static bool down, ended;
-    static Vector2 position;
+    static bool down, began, ended;
+    static Vector2 position, lastPosition;
 
     public static void Touch(Vector2 at)
     {
+        if (!down) began = true;
         down = true;
         position = at;
     }
@@ -426,16 +437,28 @@ public static class Remote
     public static void Reset()
     {
         if (down || ended) EasyInput.Core.EasyInputHelper.RemoteTouchEnd();
-        down = ended = false;
+        down = began = ended = false;
     }
 
     // Called by Finger.Frames before each frame.
     internal static void Feed()
     {
         if (down)
+        {
             EasyInput.Core.EasyInputHelper.RemoteTouch(position);
+            UnityHost.SetTouches(Input.touches.Append(Finger.Reported(Input.touchCount, Pixels(position), Pixels(lastPosition), began)).ToArray());
+        }
         else if (ended)
+        {
             EasyInput.Core.EasyInputHelper.RemoteTouchEnd();
-        ended = false;
+            UnityHost.SetTouches(Input.touches.Append(new UnityEngine.Touch { fingerId = Input.touchCount, position = Pixels(position), phase = TouchPhase.Ended }).ToArray());
+        }
+        began = ended = false;
+        lastPosition = position;
+    }
+
+    static Vector2 Pixels(Vector2 surface)
+    {
+        return new Vector2((surface.x + 1) / 2 * Screen.width, (surface.y + 1) / 2 * Screen.height);
     }
 }

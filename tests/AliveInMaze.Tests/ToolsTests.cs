@@ -13,7 +13,7 @@ public class ToolsTests
     // ---- 5. tvOS navigation ----
 
     [Fact]
-    public void TvosPlayPauseRunsTimeAndRemoteSwipesAndTheStickSteer()
+    public void TvosPlayPauseRunsTimeAndTheStickThenARemoteSwipeSteer()
     {
         Scenes.Content = Scenes.DefaultContent;                     // level 001 starts at (-13,-6)
         Program.Launch(null, "--tvos");
@@ -22,11 +22,11 @@ public class ToolsTests
         Assert.Equal(0f, MainScript.instance.GameSpeedNormalized, 2);
         Launch.Run("press JoystickButton15", "frames 60");           // Play/Pause
         Assert.Equal(1f, MainScript.instance.GameSpeedNormalized, 2);
-        Launch.Run("swipe up 10", "frames 5");
-        Assert.Equal(4f, Player.instance.transform.position.y, 1);
-        Assert.Equal(-13f, Player.instance.transform.position.x, 1);
-        Launch.Run("stick 1 0", "frames 15", "stick 0 0", "frames 5");   // 20 units/s at full tilt
-        Assert.Equal(-8f, Player.instance.transform.position.x, 0);
+        Launch.Run("stick 0 1", "frames 30", "stick 0 0", "frames 5");   // 20 units/s at full tilt
+        Assert.Equal(4f, Player.instance.transform.position.y, 0);
+        Launch.Run("swipe right 10", "frames 5");                   // the remote's finger in Input.touches: steering back to the remote
+        Assert.Equal(-4f, Player.instance.transform.position.x, 1);
+        Assert.Equal(4f, Player.instance.transform.position.y, 0);
     }
 
     [Fact]
@@ -63,6 +63,10 @@ public class ToolsTests
         Launch.Run("swipe right");                                  // a swipe right on the remote: back past them
         Assert.Equal("Play", highlighted());
         Assert.False(menu.icons[0].transform.Find("glow").gameObject.activeSelf);
+        Launch.Run("press JoystickButton7");                        // the D-pad waits 0.3 s after a touch on the remote
+        Assert.Equal("Play", highlighted());
+        Launch.Run("frames 20", "press JoystickButton7");
+        Assert.Equal("Restart", highlighted());
     }
 
     [Fact]
