@@ -268,7 +268,7 @@ public static class Scenes
         var quad = New("VR Quad", null, new Vector3(200, 0, 0));
         quad.layer = 14;
         quad.transform.localScale = new Vector3(1.92f, 1.08f, 1);
-        quad.AddComponent<MeshCollider>();
+        quad.AddComponent<MeshCollider>().sharedMesh = Quad();
     }
 
     // The levels of a fresh game: 001 and 002, then the levels that open the menu's icons, each linked to the next.
@@ -652,6 +652,7 @@ public static class Scenes
         mesh.name = "Quad";
         mesh.vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0), new Vector3(0.5f, 0.5f, 0) };
         mesh.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
+        mesh.triangles = new[] { 0, 2, 1, 2, 3, 1 };
         return mesh;
     }
 

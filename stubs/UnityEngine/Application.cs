@@ -39,6 +39,9 @@ namespace UnityEngine
         public static bool genuine { get { return false; } }
         public static bool genuineCheckAvailable { get { return true; } }
 
+        // The stand-in has no editor: it is always playing.
+        public static bool isPlaying { get { return true; } }
+
         // The device the game runs on: the host's (UnityHost.SetPlatform), an iPhone until it sets one.
         public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.IPhonePlayer;
 

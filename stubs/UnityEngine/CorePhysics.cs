@@ -12,6 +12,7 @@ namespace UnityEngine
 
     public class MeshCollider : Collider
     {
+        public Mesh sharedMesh { get; set; }
     }
 
     public struct RaycastHit

@@ -109,7 +109,7 @@ namespace UnityEngine
             {
                 if (sharedMesh != null && !ReferenceEquals(sharedMesh, instance))
                 {
-                    instance = new Mesh { vertices = sharedMesh.vertices, uv = sharedMesh.uv };
+                    instance = new Mesh { vertices = sharedMesh.vertices, uv = sharedMesh.uv, triangles = sharedMesh.triangles };
                     instance.name = sharedMesh.name + " Instance";
                     sharedMesh = instance;
                 }
@@ -126,6 +126,7 @@ namespace UnityEngine
     {
         Vector3[] vertexArray = new Vector3[0];
         Vector2[] uvArray = new Vector2[0];
+        int[] triangleArray = new int[0];
 
         // Getters return copies, as Unity does.
         public Vector3[] vertices
@@ -138,6 +139,12 @@ namespace UnityEngine
         {
             get { return (Vector2[])uvArray.Clone(); }
             set { uvArray = (Vector2[])value.Clone(); }
+        }
+
+        public int[] triangles
+        {
+            get { return (int[])triangleArray.Clone(); }
+            set { triangleArray = (int[])value.Clone(); }
         }
     }
 

@@ -93,7 +93,8 @@ public class ChargingEnemy : Enemy
             chargeState = ChargeState.Attacking;
             timeAttacking = 0;
             AudioManager.instance.PlaySound3DAndForget(SoundEvents.chargeEnemyStart, transform.position);
-            pbs.ResetAndStartAudio();
+            if (pbs)
+                pbs.ResetAndStartAudio();
         }
     }
 }

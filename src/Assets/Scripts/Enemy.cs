@@ -399,7 +399,6 @@ public abstract class Enemy : MonoBehaviour {
         laserShotSettings.laserShot.SetActive(true);
         laserShotSettings.laserShot.GetComponent<SpawnBehaviour>().TriggerSpawn(true, true, false);
 
-        currentlyShootingLaser = false;
         foreach (AdaptParticlesToGameSpeed apgs in laserShotSettings.laserParticles)
         {
             apgs.speedEmission = 1;
@@ -423,6 +422,7 @@ public abstract class Enemy : MonoBehaviour {
             apgs.speedEmission = 0;
         }
         rotationMultiplicator = 1;
+        currentlyShootingLaser = false;
     }
 
     public bool isDying

@@ -10,7 +10,7 @@ public class FuseBurnDown : ChildBehaviour {
 
     void Start()
     {
-        initialLength = transform.localScale.y;
+        initialLength = transform.localScale.x;
     }
     protected override void Act()
     {

@@ -286,6 +286,7 @@ public class Player : MonoBehaviour
 
 	void OnDestroy() 
 	{
+		MainScript.instance.OnStateChanged -= OnStateChange;
 		MainScript.instance.OnInGameStateChanged -= InGameStateChanged;
 		Gate.GateTouched -= HandleGateTouched;
 	}

@@ -340,7 +340,7 @@ public class SpawnBehaviour : MonoBehaviour
                 }
             }
 
-            if (compoundEnemy && !_iAmTheKiller)
+            if (value && compoundEnemy && !_iAmTheKiller)
             {
                 foreach (SpawnBehaviour child in children)
                 {
@@ -668,7 +668,9 @@ public class SpawnBehaviour : MonoBehaviour
 
             if (TestCondition())
             {
+                testConditionCoroutineStarted = false;
                 TriggerSpawn(value, immediate, died);
+                yield break;
             }
 
             yield return null;
@@ -793,7 +795,7 @@ public class SpawnBehaviour : MonoBehaviour
 
         TriggerChildren(value);
 
-        if (fadeInDuration > 0f && !Utility.State(GameState.Winning))
+        if (value && fadeInDuration > 0f && !Utility.State(GameState.Winning))
         {
             SetRendererActive(true);
             if (wall)

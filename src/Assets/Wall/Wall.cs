@@ -118,11 +118,11 @@ public class Wall : MonoBehaviour{
 			   childrenToDelete.Add(tf);
 
 		childrenToDelete.ForEach(delegate(Transform obj) {
-			Destroy(obj.gameObject);
+			if(Application.isPlaying) Destroy(obj.gameObject); else DestroyImmediate(obj.gameObject);
 		});
 		CircleCollider2D[] circleColliders = GetComponents<CircleCollider2D>();
 		foreach(CircleCollider2D ccollider2D in circleColliders){
-			Destroy(ccollider2D);
+			if(Application.isPlaying) Destroy(ccollider2D); else DestroyImmediate(ccollider2D);
 		}
 	}
 	

@@ -75,7 +75,7 @@ public class PatrolEnemy : Enemy {
 
 	void Start () {
 		base.Start ();
-		if (syncWithPatrolEnemy && fp.pathDuration != syncWithPatrolEnemy.fp.pathDuration) {
+		if (syncWithPatrolEnemy && fp != null && syncWithPatrolEnemy.fp != null && fp.pathDuration != syncWithPatrolEnemy.fp.pathDuration) {
 			Utility.LogWarning ("Synced patrol enemies must have the same path duration. " + fp.pathDuration + " : " + syncWithPatrolEnemy.fp.pathDuration);
 		}
 		followEnemy = GetComponent<FollowEnemy> ();
@@ -109,7 +109,7 @@ public class PatrolEnemy : Enemy {
 			CreateFunctionPath ();
 			FunctionMovement ();
 		}
-		if (normalizePathDuration != 0f) {
+		if (normalizePathDuration != 0f && fp != null) {
 			normalizeFactor = fp.pathDuration / normalizePathDuration;
 		}
 	}

@@ -25,8 +25,8 @@ public class Shot : MonoBehaviour {
 		speed = initialSpeed;
 		if (!player) {
 			player = Player.instance.gameObject;
-			playerScript = Player.instance;
 		}
+		playerScript = Player.instance;
 		//movement is ended when time is up or shots are out of bounds, which they are also destroyed anyway
 		if (!Utility.IsVisible (transform.position)) {
 			Die (true);

@@ -470,7 +470,7 @@ public class Gate : MonoBehaviour {
 		LevelIcon currentLevelIcon = MainScript.instance.CurrentLevelIcon;
 		if(currentLevelIcon.winPointsContainer)
 		{
-			currentLevelIcon.ActivateWinPointsContainer ();
+			currentLevelIcon.winPointsContainer.SetActive (val);
 		}
 	}
 

@@ -94,6 +94,9 @@ public class GateEmissionDot : MonoBehaviour
 			Vector3 center = target ? target.transform.position : targetPosition;
 			if (toCenter)
 				return center;
+			// at a win point: on a circle around it, at the dot's share of the star
+			if (target)
+				return center + Quaternion.Euler(0, 0, -winPointFactor * 360f) * Vector3.up * winPointCircleRadius;
 
 			float angle = -winPointFactor * winPointCircleRadius * Mathf.Deg2Rad;
 			float cos = Mathf.Cos(angle), sin = Mathf.Sin(angle);

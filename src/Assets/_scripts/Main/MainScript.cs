@@ -308,7 +308,8 @@ public class MainScript : MonoBehaviour
 
 	bool LoadLevelWithId(int id)
 	{
-		LevelIcon levelIcon = LevelSelectionCreator.Instance.levelIcons[id];
+		LevelIcon levelIcon;
+		LevelSelectionCreator.Instance.levelIcons.TryGetValue(id, out levelIcon);
 
 		if(!levelIcon)
 		{
@@ -1722,7 +1723,7 @@ public class MainScript : MonoBehaviour
 			LevelIcon.colorsPulsate = !LevelIcon.colorsPulsate;
 		}
 
-		if (GUI.Button(new Rect(initialLeft, initialTop + 350, 200, 20), "auto-select: " + (LevelSelectionCreator.Instance.levelIcons.ContainsKey(816) ? LevelSelectionCreator.Instance.levelIcons[816].autoSelect.ToString() : "")))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 350, 200, 20), "auto-select: " + (LevelSelectionCreator.Instance.levelIcons.ContainsKey(816) ? LevelSelectionCreator.Instance.levelIcons[816].autoSelect.ToString() : "")) && LevelSelectionCreator.Instance.levelIcons.ContainsKey(816))
 		{
 			LevelSelectionCreator.Instance.levelIcons[816].autoSelect = !LevelSelectionCreator.Instance.levelIcons[816].autoSelect;
 		}

@@ -136,8 +136,6 @@ public class RandomizedLevelGenerator : MonoBehaviour
                 gameObject.GetComponent<PatrolEnemy>().manualPathCreation = false;
             }
 
-            level.elements.Add(this);
-
             PlaceObject();
         }
 

@@ -147,8 +147,8 @@ public class FollowEnemy : Enemy {
     }
 
     if (enemyOptions.onlyAttackIfPlayerInLineOfSight) {
-      Gizmos.DrawLine (transform.position, transform.TransformPoint (new Vector3 (-enemyOptions.lineOfSightMaxDistance * Mathf.Sin (enemyOptions.lineOfSightRadius) * 0.5f, enemyOptions.lineOfSightMaxDistance, 0)));
-      Gizmos.DrawLine (transform.position, transform.TransformPoint (new Vector3 (enemyOptions.lineOfSightMaxDistance * Mathf.Sin (enemyOptions.lineOfSightRadius) * 0.5f, enemyOptions.lineOfSightMaxDistance, 0f)));
+      Gizmos.DrawLine (transform.position, transform.TransformPoint (new Vector3 (-enemyOptions.lineOfSightMaxDistance * Mathf.Tan (enemyOptions.lineOfSightRadius * Mathf.Deg2Rad), enemyOptions.lineOfSightMaxDistance, 0)));
+      Gizmos.DrawLine (transform.position, transform.TransformPoint (new Vector3 (enemyOptions.lineOfSightMaxDistance * Mathf.Tan (enemyOptions.lineOfSightRadius * Mathf.Deg2Rad), enemyOptions.lineOfSightMaxDistance, 0f)));
     }
 
     base.OnDrawGizmos();
@@ -159,7 +159,7 @@ public class FollowEnemy : Enemy {
 
   void OnDestroy() {
     if (witchWakeupParticles)
-      Destroy (witchWakeupParticles);
+      Destroy (witchWakeupParticles.gameObject);
     StopWakeUpSound ();
   }
   #endregion

@@ -129,7 +129,10 @@ public class PurseDot : MonoBehaviour
 
         LevelIcon.OnFlashRed -= HandleOnLevelIconFlashRed;
 
-        MainScript.instance.globalNumberOfDots--;
+        if (inReserve)
+            MainScript.instance.reserveDots.Remove(this);
+        else
+            MainScript.instance.globalNumberOfDots--;
         WakeFromReserve();
     }
 
@@ -226,7 +229,7 @@ public class PurseDot : MonoBehaviour
 
     void ShowReverse(bool value)
     {
-        gameObject.SetActive(!value);
+        gameObject.SetActive(!value && !inReserve);
         if (!value)
         {
             targetMaterialOpacity = 1.0f;
@@ -255,6 +258,12 @@ public class PurseDot : MonoBehaviour
             else if (fullyFadedIn)
                 MoveToRandomPosition();
         }
+    }
+
+    void OnDisable()
+    {
+        if (!fullyFadedIn)
+            hasFadedIn = false;
     }
 
     void MoveToRandomPosition()

@@ -25,7 +25,8 @@ public class GateUnlocker : Condition
 
     void Update()
     {
-        if (Player.instance.collectedDots.Count == 0)
+        if (Player.instance.collectedDots.Count == 0 && !ConditionMet() &&
+            Player.instance.collectedCollectables.Count < collectablesNeededToUnlockGate)
             Reset();
         
 
