@@ -21,6 +21,7 @@ public class EnemyTests
             s.initialSpeed = 6;
             s.lifetime = 3;
             s.speedOverLifetime = AnimationCurve.Linear(0, 1, 1, 2);
+            s.player = Scenes.Player.gameObject;                            // set beforehand, as a designer may
             var turret = Prefab("Turret");
             Scenes.Add<Turret>(turret);
             Turret(l, "Aiming", new Vector2(0, 3), shot, turret, AimingType.Aim, 4).shotOptions.onlyShootIfInLineOfSight = true;
@@ -194,6 +195,7 @@ public class EnemyTests
     [Fact]
     public void PatrolEnemiesFollowTheirWaypointsPathsAndChainAndStopBeforeAWall()
     {
+        int thrown = exceptions;
         Play(l =>
         {
             var round = Patrol(l, "Round", new Vector2(-5, 6), new Vector2(5, 6));
@@ -206,6 +208,8 @@ public class EnemyTests
             var steered = Patrol(l, "Steered", new Vector2(-10, -2), new Vector2(-2, -2));
             steered.movementType = MovementType.EulerBased;
             steered.speedCurve = AnimationCurve.Linear(0, 1, 1, 1);
+            steered.normalizePathDuration = 2;                              // both used by function paths only
+            steered.syncWithPatrolEnemy = round;
             var car = Patrol(l, "Car", new Vector2(0, -8), new Vector2(14, -8));
             car.obstacleWatch.stopIfObstacleUpfront = true;
             car.soundScape = PatrolEnemy.SoundScape.Car;
@@ -246,13 +250,16 @@ public class EnemyTests
         UntilGameTime(6);
         Assert.Equal(x, car.position.x);
         Assert.Equal(honks + 1, DarkTonic.MasterAudio.MasterAudio.PlayedSounds.Count(h => h == SoundEvents.carHonk));
+        Assert.Equal(thrown, exceptions);
     }
 
     [Fact]
     public void ChargingEnemyTurnsToThePlayerThenChargesForItsAttackTimeWithEmissionFollowingSpeed()
     {
+        int thrown = exceptions;
         Play(l =>
         {
+            Enemy<ChargingEnemy>(l, "Silent", new Vector2(14, 8)).speed = 0;   // no proximity sound
             var charger = Enemy<ChargingEnemy>(l, "Charger", new Vector2(0, -6));
             charger.enemyOptions.rotationSpeed = 2;
             charger.enemyOptions.attackTime = 1.5f;
@@ -279,6 +286,7 @@ public class EnemyTests
         Program.Run("frames", "3");
         Assert.Equal(p, charger.position);                          // attack time over: turning again
         Assert.Equal(0, trail.GetEmissionRate());
+        Assert.Equal(thrown, exceptions);
         Launch.Until("Dying", 300);
         Assert.True(charger.GetComponent<SpawnBehaviour>().iAmTheKiller);
     }
@@ -407,7 +415,9 @@ public class EnemyTests
         late.GetComponent<SpawnBehaviour>().TriggerSpawn(false);
         Program.Run("frames", "1");
         Assert.True(late.GetComponent<RotatingEnemy>().enabled);       // despawns after its delay too
-        Program.Run("frames", "95");
+        float alpha = late.GetComponent<SpriteRenderer>().color.a;
+        for (int i = 0; i < 95; i++, Program.Run("frames", "1"))
+            if (late.GetComponent<RotatingEnemy>().enabled) Assert.Equal(alpha, late.GetComponent<SpriteRenderer>().color.a);   // no fade-in first
         Assert.False(late.GetComponent<RotatingEnemy>().enabled || late.GetComponent<Collider2D>().enabled);
         Assert.Equal(0, late.GetComponent<SpriteRenderer>().color.a);
 
@@ -416,6 +426,10 @@ public class EnemyTests
         Program.Run("frames", "40");
         Assert.Equal(SpawnBehaviour.Spawned.Active, guard.GetComponent<SpawnBehaviour>().SpawnStatus);
         Assert.True(guard.GetComponent<Collider2D>().enabled, "the guard did not spawn on its condition");
+        guard.GetComponent<SpawnBehaviour>().TriggerSpawn(false, true);
+        Program.Run("frames", "2");
+        Assert.Equal(SpawnBehaviour.Spawned.Inactive, guard.GetComponent<SpawnBehaviour>().SpawnStatus);
+        guard.GetComponent<SpawnBehaviour>().TriggerSpawn(true, true);
         Program.Run("move", "-5", "-6", "10");
         Launch.Until("Dying", 30);
         Program.Run("frames", "60");
@@ -445,10 +459,13 @@ public class EnemyTests
         var haptics = TouchSense.instance;
         int played = haptics.PlayedEffects.Count(x => x == 103);
         bool seenOn = false, seenOff = false;
+        int burnt = 0;
         Hold(1);
         for (int i = 0; i < 150; i++)                                   // 1.5 units beside the beam: in sight, untouched
         {
             Program.Run("frames", "1");
+            if (!beamObject.activeSelf && burnt > 0) Assert.True(burnt >= 25, "a second shot cut the beam short: " + burnt);
+            burnt = beamObject.activeSelf ? burnt + 1 : 0;
             Assert.Equal(beamObject.activeSelf, haptics.IsPlaying);
             seenOn |= beamObject.activeSelf;
             seenOff |= seenOn && !beamObject.activeSelf;
@@ -467,6 +484,10 @@ public class EnemyTests
         Program.Run("move", "13", "5", "30");
         Launch.Until("Winning", 60);
     }
+
+    // Exceptions logged so far (as Unity logs those thrown in messages).
+    static int exceptions;
+    static EnemyTests() { Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions++; }; }
 
     // ---- level building (as a designer sets the inspector) ----
 

@@ -211,6 +211,22 @@ public class StartTests
         Assert.Equal(2, Main.CurrentLevelId);
     }
 
+    // A circle radius set on the gate's collectable dots: after the win they wait on that circle around their star.
+    [Fact]
+    public void WonDotsWaitOnTheCircleAroundTheirStar()
+    {
+        Launch.Game();
+        Gate.currentInstance.emissionCollectable.winPointCircleRadius = 2;
+        WinLevelOne();
+        int onCircle = 0;
+        for (int f = 0; f < 600 && onCircle < 10; f++)
+        {
+            Run("frames", 1);
+            onCircle += UnityEngine.Object.FindObjectsOfType<GateEmissionDot>().Count(d => d.target && Mathf.Abs(Vector3.Distance(d.transform.position, d.target.transform.position) - 2) < 0.01f);
+        }
+        Assert.True(onCircle >= 10, "no dot waits 2 units from its star");
+    }
+
     // Enemy 1 waits for the GateUnlocker's condition (1 dot); the collectable gives it, Enemy 2 kills.
     [Fact]
     public void AfterADeathTheEnemyWaitingForTheGateConditionWaitsAgain()
