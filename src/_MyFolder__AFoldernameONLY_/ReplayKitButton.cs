@@ -28,6 +28,13 @@ public class ReplayKitButton : MenuIcon {
         ISN_ReplayKit.ActionRecordInterrupted += HandleActionRecordInterrupted;
     }
 
+    void OnDestroy() {
+        ISN_ReplayKit.ActionRecordStoped -= HandleActionRecordStopped;
+        ISN_ReplayKit.ActionShareDialogFinished -= HandleActionShareDialogFinished;
+        ISN_ReplayKit.ActionRecordStarted -= HandleActionRecordStarted;
+        ISN_ReplayKit.ActionRecordInterrupted -= HandleActionRecordInterrupted;
+    }
+
     void HandleActionRecordStarted(ISN_Result res) {
         if (res.IsSucceeded) {
             state = ReplayKitState.Recording;
@@ -35,6 +42,8 @@ public class ReplayKitButton : MenuIcon {
             ShowRecordButton(true);
         } else {
             Debug.Log("Record start failed: " + res.Error.Description);
+            Application.targetFrameRate = 0;
+            state = ReplayKitState.NotRecording;
         }
     }
 
@@ -44,6 +53,8 @@ public class ReplayKitButton : MenuIcon {
 
     void HandleActionRecordInterrupted (ISN_Error error) {
         Debug.Log("Video was interrupted with error: " + error.Description);
+        ShowRecordButton(false);
+        Application.targetFrameRate = 0;
         state = ReplayKitState.NotRecording;
     }
 
@@ -81,6 +92,7 @@ public class ReplayKitButton : MenuIcon {
             state = ReplayKitState.NotRecording;
         } else {
             Debug.Log("Record stop failed: " + res.Error.Description);
+            state = ReplayKitState.Recording;
         }
     }
 

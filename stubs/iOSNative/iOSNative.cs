@@ -115,6 +115,11 @@ public class CK_Record
         Type = type;
     }
 
+    public void SetObject(string key, string value)
+    {
+        values[key] = value;
+    }
+
     // A key never set reads as null.
     public string GetObject(string key)
     {

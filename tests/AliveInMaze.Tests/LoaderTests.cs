@@ -89,6 +89,10 @@ public class LoaderTests
         Assert.Equal("", store["levels"]);
         cloud.SaveBytes("levels.xml", new byte[] { 1 });            // iCloud failed in Start: no record
         Assert.Empty(ISN_CloudKit.Instance.PrivateDB.Records);
+        cloud.connectionState = iCloudHandler.State.Success;
+        cloud.SaveBytes("levels.xml", new byte[] { 1, 2 });
+        Assert.Equal("AQI=", ISN_CloudKit.Instance.PrivateDB.Records["levels.xml"].GetObject("Data"));
+        cloud.connectionState = iCloudHandler.State.Failure;
     }
 
     [Fact]

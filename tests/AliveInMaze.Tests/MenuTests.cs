@@ -287,6 +287,7 @@ public class MenuTests
         Assert.True(System.IO.File.Exists(path));
         Assert.Equal(path, Diffusion.instance.LastImagePath);
         Assert.Contains(new[] { "shapegame.example", "Ellipsis - Touch. Explore. Survive.", "#EllipsisGame", "#PlayEllipsis" }, u => Diffusion.instance.LastMessage.Contains(u));
+        Assert.Same(ScreenshotCamera.instance.screenShot, ScreenshotCamera.instance.GetComponent<Camera>().targetTexture);   // for the next level preview
 
         replay.ButtonClicked();
         Finger.Frames(2);
@@ -296,6 +297,24 @@ public class MenuTests
         Finger.Frames(2);
         Assert.False(ISN_ReplayKit.Instance.IsRecording);
         Assert.False(replay.recordIcon.activeSelf);
+
+        // Gone with its scene, the button no longer answers; a new one alone does.
+        UnityEngine.Object.Destroy(replay.gameObject);
+        UnityEngine.Object.Destroy(replay.recordIcon);
+        Finger.Frames(1);
+        replay = Scenes.Icon<ReplayKitButton>("ReplayKit", Scenes.Gui.transform, new Vector3(6, 0, 0), GUIType.Both, Scenes.Gui);
+        replay.recordIcon = new GameObject("Record");
+        replay.loadingCircle = new GameObject("Loading");
+        Finger.Frames(2);
+        var logs = new List<string>();
+        Application.LogCallback grab = (message, stack, type) => logs.Add(message);
+        Application.logMessageReceived += grab;
+        replay.ButtonClicked();
+        Finger.Frames(2);
+        Application.logMessageReceived -= grab;
+        Assert.Single(logs, "Record was sucessfully started");
+        replay.ButtonClicked();
+        Finger.Frames(2);
     }
 
     [Fact]

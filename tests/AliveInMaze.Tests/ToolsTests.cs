@@ -175,6 +175,22 @@ public class ToolsTests
         Assert.Equal(stored.Count, loaded.Positions.Count);
         Assert.Equal(last, loaded.Positions[loaded.Positions.Count - 1]);
 
+        // As a string, in a locale with a decimal comma, a record of another level keeps its level and positions.
+        var other = new XMLRecord(2);
+        other.AddPosition(new Vector2(1.5f, -2.25f), 3.75f);
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var parsed = XMLRecord.GetRecordFromString(other.GetString());
+            Assert.Equal(2, parsed.level);
+            Assert.Equal(other.Positions, parsed.Positions);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+
         // Replay: the dot follows the record on its own, and a ghost (SimplePlayback) runs along it.
         Finger.Release();
         UnityHost.FrameDuration = 1f / 50f;         // a device's frames never fall on the recorded times
@@ -291,8 +307,15 @@ public class ToolsTests
         Finger.Frames(1);
         Assert.True(File.Exists(studio.path));
         Assert.True(File.Exists(studio.pathAlpha));
-        Assert.Equal("Sprites/Main Glow XRay", xray.material.shader.name);
+        Assert.Equal("Sprites/Default", xray.material.shader.name);     // the x-ray look is off again for the next shot
         Assert.Null(studio.GetComponent<Camera>().targetTexture);
+
+        // With the x-ray object gone, a second press writes both shots again.
+        UnityEngine.Object.Destroy(xray.transform.parent.gameObject);
+        File.Delete(studio.pathAlpha);
+        Finger.Frames(1);
+        Key(KeyCode.A);
+        Assert.True(File.Exists(studio.pathAlpha));
     }
 
     // ---- 8. The remaining behaviours ----

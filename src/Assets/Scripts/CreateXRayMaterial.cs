@@ -4,18 +4,34 @@ using System.Collections.Generic;
 public class CreateXRayMaterial : MonoBehaviour
 {
     static List<CreateXRayMaterial> materials = new List<CreateXRayMaterial>();
+    Dictionary<SpriteRenderer, Shader> shaders = new Dictionary<SpriteRenderer, Shader>();
 
 	void Start ()
     {
         materials.Add(this);
 	}
 
+    void OnDestroy()
+    {
+        materials.Remove(this);
+    }
+
     void Enable()
     {
         foreach(SpriteRenderer renderer in GetComponentsInChildren<SpriteRenderer>())
         {
+            shaders[renderer] = renderer.material.shader;
             renderer.material.shader = Shader.Find("Sprites/Main Glow XRay");
         }
+    }
+
+    void Disable()
+    {
+        foreach(KeyValuePair<SpriteRenderer, Shader> pair in shaders)
+        {
+            pair.Key.material.shader = pair.Value;
+        }
+        shaders.Clear();
     }
 
     public static void SetActive(bool value)
@@ -23,6 +39,10 @@ public class CreateXRayMaterial : MonoBehaviour
         if(value)
         {
             materials.ForEach(m=>m.Enable());
+        }
+        else
+        {
+            materials.ForEach(m=>m.Disable());
         }
     }
 }

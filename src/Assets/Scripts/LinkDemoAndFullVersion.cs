@@ -23,7 +23,7 @@ public static class LinkDemoAndFullVersion {
 			started = true;
 		}
 
-	    if(started) {
+	    if(started || launchIntent == null) {
 			Application.OpenURL(androidUrl);
 		} else {
 			currentActivity.Call("startActivity", launchIntent);

@@ -25,15 +25,19 @@ public class PhotostudioCamera : MonoBehaviour {
 		this.camera.Render();
 		Texture2D screenshot = Utility.RenderTextureToTexture2D(this.camera.targetTexture, TextureFormat.ARGB32);
 		Utility.SaveTextureToFile(screenshot, path);
+		Destroy(screenshot);
 
 		CreateXRayMaterial.SetActive(true);
 		this.camera.Render();
 		screenshot = Utility.RenderTextureToTexture2D(this.camera.targetTexture, TextureFormat.ARGB32);
 		Utility.SaveTextureToFile(screenshot, pathAlpha);
+		Destroy(screenshot);
+		CreateXRayMaterial.SetActive(false);
 
 		Debug.Log ("Screenshot taken: "+path+", "+File.Exists(path));
 		this.camera.targetTexture = null;
 		this.rt.Release();
+		Destroy(this.rt);
 		yield return null;
 		
 	}

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Serialization;
 
 public class XMLRecord : XMLSaveAndLoad<XMLRecord> {
@@ -27,12 +28,12 @@ public class XMLRecord : XMLSaveAndLoad<XMLRecord> {
         positions.Add(pos);
     }
 	public string GetString() {
-		string str = string.Empty + MainScript.instance.CurrentLevelId + ",";
+		string str = string.Empty + level + ",";
 		foreach (Vector3 pos in positions) {
 
-			str += pos.x + ",";
-			str += pos.y + ",";
-			str += pos.z + ",";
+			str += pos.x.ToString(CultureInfo.InvariantCulture) + ",";
+			str += pos.y.ToString(CultureInfo.InvariantCulture) + ",";
+			str += pos.z.ToString(CultureInfo.InvariantCulture) + ",";
 		}
 		return str;
 	}
@@ -49,11 +50,11 @@ public class XMLRecord : XMLSaveAndLoad<XMLRecord> {
 				break;
 			}
 			if (i%3 == 1) {
-				x = float.Parse(results[i]);
+				x = float.Parse(results[i], CultureInfo.InvariantCulture);
 			} else if (i%3 == 2) {
-				y = float.Parse(results[i]);
+				y = float.Parse(results[i], CultureInfo.InvariantCulture);
 			} else if (i%3 == 0) {
-				t = float.Parse(results[i]);
+				t = float.Parse(results[i], CultureInfo.InvariantCulture);
 				record.AddPosition(new Vector2(x, y), t);
 			}
 		}

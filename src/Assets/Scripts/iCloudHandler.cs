@@ -63,6 +63,7 @@ public class iCloudHandler : MonoBehaviour {
 
 		CK_RecordID recordID = new CK_RecordID(fileName);
 		CK_Record record = new CK_Record(recordID, "Post");
+		record.SetObject("Data", Convert.ToBase64String(bytes));
 
 		ISN_CloudKit.Instance.PrivateDB.SaveRecrod(record);
 		ISN_CloudKit.Instance.PrivateDB.ActionRecordSaved += Database_ActionRecordSaved;

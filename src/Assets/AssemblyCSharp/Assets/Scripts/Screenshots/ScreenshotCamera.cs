@@ -36,6 +36,7 @@ public class ScreenshotCamera : MonoBehaviour
 
     private void OnDestroy()
     {
+        Destroy(screenShot);
     }
 
     public void TakeScreenshot()
@@ -153,6 +154,7 @@ public class ScreenshotCamera : MonoBehaviour
 
         Texture2D texture = Utility.RenderTextureToTexture2D(ssCamera.targetTexture, TextureFormat.RGB24);
         Utility.SaveTextureToFile(texture, path);
+        Destroy(texture);
 
         // Show UI elements again
         if(blackMaskWasActive)
@@ -168,7 +170,7 @@ public class ScreenshotCamera : MonoBehaviour
 
         GUIContainer.mainGUIContainer.gameObject.SetActive(true);
 
-        ssCamera.targetTexture = null;
+        ssCamera.targetTexture = screenShot;
         return rt;
     }
 }
