@@ -87,6 +87,7 @@ public class MapTests
         Assert.Equal(IconState.Unlocked, Icon(2).iconState);
         Assert.Equal(IconState.Locked, Icon(3).iconState);         // no gold dots collected
         Assert.Equal(2, Icon(1).GetComponentsInChildren<ConnectionLine>().Length);
+        Assert.All(Icon(1).GetComponentsInChildren<ConnectionLine>(), l => Assert.Equal(15, l.transform.localScale.y));
         Assert.NotNull(Icon(2).cl);
         Assert.Equal(saved.winPoints, Icon(1).AchievedWinPoints);
         Assert.Equal(saved.winPoints, Icon(1).winPoints.Count(w => w.activeSelf));
@@ -99,6 +100,7 @@ public class MapTests
         Finger.Frames(5);
         Finger.Release();
         Finger.Frames(60);
+        Assert.NotNull(GameObject.Find("Level Click Effect(Clone)"));
         LevelIcon.OnFlashRed -= onFlash;
         Assert.True(flashed);
         Assert.False(MainScript.instance.InGame);
@@ -219,8 +221,11 @@ public class MapTests
         int width = ScreenshotCamera.instance.screenShot.width;
         Assert.Equal(width, Preview(1).texture.width);
 
+        System.Func<int> tapHandlers = () => ((System.Delegate)typeof(MapSelection).GetField("clickEvent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).GetInvocationList().Length;
+        int handlers = tapHandlers();
         Program.Run("relaunch");
         Launch.Until("map", 900);
+        Assert.Equal(handlers, tapHandlers());
         Assert.Equal(width, Preview(1).texture.width);
         Assert.Null(Preview(2));
     }
@@ -351,6 +356,28 @@ public class MapTests
     }
 
     [Fact]
+    public void AMapObjectMovesToItsPivotWhenItsLevelIsBoughtThenFadesAway()
+    {
+        MapObject cart = null;
+        Launch.Game(() =>
+        {
+            var first = Quick(1, Vector2.zero);
+            var second = Quick(2, new Vector2(60, 0));
+            Scenes.Link(first, second);
+            cart = Piece<MapObject>("Cart", first.Icon.transform);
+            cart.buyAction.trigger = second.Icon;                        // bought when unlocked (it needs no win points)
+            cart.buyAction.moveToPivot = new GameObject("Pivot");
+            cart.buyAction.moveToPivot.transform.parent = first.Icon.transform;
+            cart.buyAction.moveToPivot.transform.localPosition = new Vector3(8, 0, 0);
+        });
+        Win();
+        Finger.Frames(30);
+        Assert.Equal(cart.buyAction.moveToPivot.transform.position, cart.transform.position);
+        Finger.Frames(180);
+        Assert.False(cart.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void ATapOnTheFullyZoomedOutMapZoomsBackInThere()
     {
         Launch.Game(() => Scenes.Link(Quick(1, Vector2.zero), Quick(2, new Vector2(60, 0))));
@@ -367,9 +394,13 @@ public class MapTests
         float x = map.CurrentCameraPosition.x;
         Launch.Run("frames 1", "touch 1100 300", "frames 1", "touch 900 300", "frames 1", "touch 700 300", "frames 1", "release", "frames 60");
         Assert.NotEqual(x, map.CurrentCameraPosition.x);
+        PurseDot.sharedMaterial = new Material(Shader.Find("Sprites/Default"));        // as the purse dots share them
+        PurseDot.dropSharedMaterial = new Material(Shader.Find("Sprites/Default"));
         Launch.Run("touchicon 2", "frames 10", "release");
         Launch.Until("Alive", 900);
         Assert.Equal(2, MainScript.instance.CurrentLevelId);
+        Assert.Equal(1f, PurseDot.dropSharedMaterial.color.a);
+        PurseDot.sharedMaterial = PurseDot.dropSharedMaterial = null;
     }
 
     [Fact]

@@ -224,9 +224,11 @@ public class MenuTests
     public void HomeAndGearIconsWorkOnceTheirLevelsAreUnlocked()
     {
         FirstPlay();
-        Assert.False(GameObject.Find("Home").GetComponent<HomeIcon>().Unlocked);
+        var oldHome = GameObject.Find("Home").GetComponent<HomeIcon>();
+        Assert.False(oldHome.Unlocked);
         Assert.False(GameObject.Find("Gear").GetComponent<GearIcon>().Condition());
         InSecondLevel();
+        Assert.False(oldHome.Unlocked);                        // the first launch's icon, destroyed, no longer hears of unlocks
         var settings = Scenes.Gui.subMenu;
         OpenSettings();
         Assert.Equal(1f, settings.GUIVisibility);

@@ -63,6 +63,7 @@ public class ToolsTests
         Launch.Run("swipe right");                                  // a swipe right on the remote: back past them
         Assert.Equal("Play", highlighted());
         Assert.False(menu.icons[0].transform.Find("glow").gameObject.activeSelf);
+        Assert.Equal(Vector3.one, menu.icons[0].transform.localScale);     // back to its size
         Launch.Run("press JoystickButton7");                        // the D-pad waits 0.3 s after a touch on the remote
         Assert.Equal("Play", highlighted());
         Launch.Run("frames 20", "press JoystickButton7");

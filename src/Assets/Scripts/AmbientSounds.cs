@@ -43,7 +43,7 @@ public class AmbientSounds : MonoBehaviour
 				wind.Play();
 			}
 			
-			if(MainScript.instance.CurrentLevelIcon.world == Worlds.TimeLabyrinth)
+			if(MainScript.instance.CurrentLevelIcon && MainScript.instance.CurrentLevelIcon.world == Worlds.TimeLabyrinth)
 				lowPassFilterHandler.enabled = true;
 		}
 		Update();

@@ -254,7 +254,7 @@ public class AudioManager : MonoBehaviour
             }
         }
 		
-        MasterAudio.FireCustomEvent(eventName, transform.position, true);
+        MasterAudio.FireCustomEvent(eventName, origin, true);
     }
 
 	

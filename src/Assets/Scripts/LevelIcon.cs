@@ -79,7 +79,7 @@ public partial class LevelIcon : MonoBehaviour {
 		CheckAndroidDemoBuild();
 
 		// Bind achievements
-		if (achievementOnFinish != string.Empty) achievementLevels[achievementOnFinishAndroid] = this;
+		if (achievementOnFinishAndroid != string.Empty) achievementLevels[achievementOnFinishAndroid] = this;
 
 		if(!activateRequirementPoints) requiredWinPoints = 0;
 
@@ -531,7 +531,7 @@ public partial class LevelIcon : MonoBehaviour {
 					
 					
 				// Create pyramid shape
-				int numberOfLowDots = Mathf.CeilToInt((float)(requiredWinPoints /2));
+				int numberOfLowDots = Mathf.CeilToInt(requiredWinPoints / 2f);
 				for(int i = 0; i < numberOfLowDots; i++){
 					GameObject obj = Instantiate(purseSettings.pursePlaceholderPrefab) as GameObject;
 
@@ -1331,12 +1331,11 @@ public partial class LevelIcon : MonoBehaviour {
 	private void IconTouched () {
 		if(iconState == IconState.Locked || LevelSelectionCreator.Instance.isMoving) return;
 
-		if(clickEffect){
+		if(clickEffect)
 			Destroy(clickEffect);
 			
-			clickEffect = Utility.TempInstantiate(transform, levelClickEffect);
-			clickEffect.transform.Translate(new Vector3(0, 0, -5));
-		}
+		clickEffect = Utility.TempInstantiate(transform, levelClickEffect);
+		clickEffect.transform.Translate(new Vector3(0, 0, -5));
 
 		foreach(LevelIcon lvl in requiredFinishedLevels){
 			if(lvl.iconState != IconState.Finished){
@@ -1828,6 +1827,7 @@ public partial class LevelIcon : MonoBehaviour {
 
 		OnSwitchToRectangularLevels -= SwitchToRectangularLevels;
 		OnUseFilledLevelIconsChanged -= HandleOnUseFilledLevelIconsChanged;
+		MapSelection.clickEvent -= IconTouched;
 	}
 
 	public static event Callback WinPointsUpdated;

@@ -353,6 +353,7 @@ public class MapObject : MonoBehaviour
         {
             Utility.Log("Finished fade out coroutine");
         }
+        gameObject.SetActive(false);
     }
 
     [System.Serializable]
@@ -394,22 +395,22 @@ public class MapObject : MonoBehaviour
     public FinishAction finishAction;
     public FinishAction buyAction;
 
-    void FinishAction_FadeOut(bool initialCall)
+    void FinishAction_FadeOut(FinishAction action, bool initialCall)
     {
         Reveal(false);
 
         if (gameObject.activeInHierarchy && !initialCall)
         {
-            SetActionEffect(finishAction);
+            SetActionEffect(action);
         }
     }
 
     void OnDisable()
     {
-        if (movingToPivot)
+        if (movingToPivot != null)
         {
-            transform.position = finishAction.moveToPivot.transform.position;
-            if (finishAction.fadeOut)
+            transform.position = movingToPivot.moveToPivot.transform.position;
+            if (movingToPivot.fadeOut)
             {
                 Reveal(false);
             }
@@ -440,19 +441,19 @@ public class MapObject : MonoBehaviour
         }
     }
 
-    bool movingToPivot = false;
+    FinishAction movingToPivot = null;
 
-    IEnumerator DoMoveToPivotAndFadeOut()
+    IEnumerator DoMoveToPivotAndFadeOut(FinishAction action)
     {
-        movingToPivot = true;
-        yield return new WaitForSeconds(finishAction.moveToDelay);
-        StartCoroutine(Extensions2D.DoMoveToPivot(transform, finishAction.moveToPivot.transform, speed, rotationSpeed));
-        yield return new WaitForSeconds(finishAction.moveToPivotFadeOutDelay);
-        if (finishAction.fadeOut)
+        movingToPivot = action;
+        yield return new WaitForSeconds(action.moveToDelay);
+        StartCoroutine(Extensions2D.DoMoveToPivot(transform, action.moveToPivot.transform, speed, rotationSpeed));
+        yield return new WaitForSeconds(action.moveToPivotFadeOutDelay);
+        if (action.fadeOut)
         {
             Reveal(false);
         }
-        movingToPivot = false;
+        movingToPivot = null;
     }
 
     public Transform moveToPivotAtStart = null;
@@ -480,7 +481,7 @@ public class MapObject : MonoBehaviour
         {
             if (gameObject.activeInHierarchy)
             {
-                StartCoroutine(DoMoveToPivotAndFadeOut());
+                StartCoroutine(DoMoveToPivotAndFadeOut(action));
             }
             else if (action.fadeOut)
             {
@@ -489,7 +490,7 @@ public class MapObject : MonoBehaviour
         }
         else if (action.fadeOut)
         {
-            FinishAction_FadeOut(initialCall);
+            FinishAction_FadeOut(action, initialCall);
         }
 
         if (action.toBeReplaced)

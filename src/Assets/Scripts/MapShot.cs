@@ -12,7 +12,7 @@ public class MapShot : MonoBehaviour {
 	void Update () {
 		transform.Translate (new Vector3 (0, Time.deltaTime * speed), Space.Self);
 		age += Time.deltaTime;
-    if (age > lifeSpan) {
+    if (age > lifeSpan && age - Time.deltaTime <= lifeSpan) {
       StartCoroutine (GetComponent<SpriteRenderer> ().DoFadeOut (fadeOutDuration));
     }
 	}

@@ -871,6 +871,7 @@ public class LevelSelectionCreator : MonoBehaviour
         }
 
         purseDotMat.color = new Color(purseDotMat.color.r, purseDotMat.color.g, purseDotMat.color.b, 1);
+        dropMat.color = new Color(dropMat.color.r, dropMat.color.g, dropMat.color.b, 1);
     }
 
     public Vector3 CurrentCameraPosition
@@ -1171,6 +1172,11 @@ public class LevelSelectionCreator : MonoBehaviour
 
     void OnFingerReleased()
     {
+    }
+
+    void OnDestroy()
+    {
+        TouchInputHandler.OnFingerReleased -= OnFingerReleased;
     }
 
     void SetVirtualCameraToClosestLevelIcon()

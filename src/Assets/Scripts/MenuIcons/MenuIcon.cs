@@ -56,6 +56,9 @@ public abstract class MenuIcon : MonoBehaviour
         {
 			targetIconSize = originalSize;
 			targetIconPos = originalLocalPos;
+
+			transform.localScale = targetIconSize;
+            transform.localPosition = targetIconPos;
         }
     }
 
@@ -115,6 +118,11 @@ public abstract class MenuIcon : MonoBehaviour
             onLevelUnlockedRegistered = false;
             LevelIcon.OnLevelUnlocked -= CheckLevel;
         }
+    }
+
+    void OnDestroy()
+    {
+        LevelIcon.OnLevelUnlocked -= CheckLevel;
     }
 
     protected virtual void Start()

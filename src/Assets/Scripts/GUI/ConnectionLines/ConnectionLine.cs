@@ -125,7 +125,7 @@ public class ConnectionLine : MonoBehaviour {
 		if (initialWidth == 0) {
 			initialWidth = width;
 		}
-		transform.localScale = new Vector2(transform.localScale.x, initialWidth);
+		transform.localScale = new Vector2(transform.localScale.x, width);
 	}
 	
 	void OnDrawGizmos() {
@@ -247,7 +247,7 @@ public class ConnectionLine : MonoBehaviour {
 			actualLength /= transform.parent.localScale.x;	
 		}
 		
-		transform.localScale = new Vector2(actualLength, initialWidth) ;
+		transform.localScale = new Vector2(actualLength, transform.localScale.y) ;
 		
 		currentTiling = newTiling;
 		if(updateUVs) {
