@@ -217,10 +217,7 @@ public class IconHandler : MonoBehaviour
             else
             {
                 if (Input.touchCount == 0)
-                {
                     raycastColliders = null;
-                    currentIconTouch = -1;
-                }
             }
 
             if (MainScript.instance.showMenu)
@@ -244,13 +241,9 @@ public class IconHandler : MonoBehaviour
                     {
                         Vector2 mousePos = MainScript.instance.mainCam.ScreenToWorldPoint(t.position);
                         raycastColliders = Physics2D.OverlapPointAll(mousePos);
-                        currentIconTouch = t.fingerId;
                     }
                     if (t.phase == TouchPhase.Ended && t.fingerId == currentIconTouch)
-                    {
                         raycastColliders = null;
-                        currentIconTouch = -1;
-                    }
                 }
             }
         }
