@@ -28,7 +28,8 @@ public class ReplayKitButton : MenuIcon {
         ISN_ReplayKit.ActionRecordInterrupted += HandleActionRecordInterrupted;
     }
 
-    void OnDestroy() {
+    protected override void OnDestroy() {
+        base.OnDestroy();
         ISN_ReplayKit.ActionRecordStoped -= HandleActionRecordStopped;
         ISN_ReplayKit.ActionShareDialogFinished -= HandleActionShareDialogFinished;
         ISN_ReplayKit.ActionRecordStarted -= HandleActionRecordStarted;

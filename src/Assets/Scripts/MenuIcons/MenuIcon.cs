@@ -120,7 +120,7 @@ public abstract class MenuIcon : MonoBehaviour
         }
     }
 
-    void OnDestroy()
+    protected virtual void OnDestroy()
     {
         LevelIcon.OnLevelUnlocked -= CheckLevel;
     }
