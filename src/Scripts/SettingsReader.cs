@@ -28,6 +28,8 @@ public class SettingsReader : MonoBehaviour {
     {
         char delimiter = '=';
         var args = line.Split(delimiter);
+        if (args.Length < 2)
+            return;
         var key = args[0];
         var value = args[1];
 

@@ -243,6 +243,10 @@ public class TVOSDebugMenu : MonoBehaviour {
         EasyInput.Core.EasyInputHelper.On_SwipeDetected += OnSwipe;
     }
 
+    void OnDestroy () {
+        EasyInput.Core.EasyInputHelper.On_SwipeDetected -= OnSwipe;
+    }
+
     int menuPosition;
     void OnSwipe(InputTouch touch) {
         if (touch.swipeType == EasyInputConstants.SWIPE_TYPE.Down) {

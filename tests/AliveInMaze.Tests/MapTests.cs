@@ -190,6 +190,11 @@ public class MapTests
             Finger.Frames(60);
         }
         Assert.Equal(map.PlayableArea.z, map.CurrentCameraPosition.x, 2);
+        var tap = new Touch { fingerId = 0, position = new Vector2(1200, 100), phase = TouchPhase.Began };
+        UnityHost.SetTouches(tap, new Touch { fingerId = 0, position = tap.position, phase = TouchPhase.Ended });   // down and up in one frame
+        UnityHost.Step(1);
+        Finger.Frames(30);
+        Assert.Equal(map.PlayableArea.z, map.CurrentCameraPosition.x, 2);
 
         // Pinching the fingers together zooms out; far enough, the whole world is shown.
         float zoom = map.CameraZoomFactor;

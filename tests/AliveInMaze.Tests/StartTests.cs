@@ -84,6 +84,12 @@ public class StartTests
         Run("frames", 150);
         Assert.Equal(0, Main.GameSpeedNormalized, 2);
         Assert.True(Main.blackMask.enabled);
+        Hold();                                                     // a touch the system cancels lets go of the dot too
+        Finger.Reset();
+        UnityHost.SetTouches(new Touch { fingerId = 0, position = Finger.Position, phase = TouchPhase.Canceled });
+        UnityHost.Step(1);
+        Run("frames", 150);
+        Assert.Equal(0, Main.GameSpeedNormalized, 2);
     }
 
     [Fact]

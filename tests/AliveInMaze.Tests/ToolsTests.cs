@@ -394,6 +394,24 @@ public class ToolsTests
     }
 
     [Fact]
+    public void ParticlesEmittingOnlyWhileMovingWatchTheirOwnObjectWhenGivenNone()
+    {
+        Launch.Game();
+        ParticleSystem trail = null;
+        UnityHost.Build(() =>
+        {
+            trail = Child("Trail", Player.instance.transform).AddComponent<ParticleSystem>();
+            Scenes.Add<AdaptParticlesToGameSpeed>(trail.gameObject).onlyEmitIfMoving = true;
+        });
+        Finger.Frames(2);
+        Assert.Equal(0, trail.GetEmissionRate());                   // the dot stands still
+        Program.Run("touchdot");
+        Finger.Frames(75);
+        Program.Run("move", "-10", "-5", "15");
+        Assert.True(trail.GetEmissionRate() > 0);
+    }
+
+    [Fact]
     public void LoadingSpinnerTurnsOnceInItsRotationDuration()
     {
         Launch.Game();

@@ -231,6 +231,8 @@ public static class Extensions2D
             yield break;
         material.SetFloat(GlowStrength, initialGlow);
         renderer.sharedMaterial = original;
+        if (material != original)
+            Object.Destroy(material);
     }
 
     // Transparency follows the curve over duration.

@@ -206,6 +206,12 @@ public class PlayerTVOSController : MonoBehaviour, IPlayerController {
         EasyInput.Core.EasyInputHelper.On_TouchEnd += OnTouchEnd;
     }
 
+    void OnDestroy(){
+        MainScript.instance.OnInGameStateChanged -= InGameStateChanged;
+        EasyInput.Core.EasyInputHelper.On_Touch -= OnTouch;
+        EasyInput.Core.EasyInputHelper.On_TouchEnd -= OnTouchEnd;
+    }
+
 
 
 

@@ -144,7 +144,7 @@ public class PlayerTouchController : MonoBehaviour, IPlayerController{
 
 				var ts = touch.phase;	
 				
-				if(ts == TouchPhase.Ended) {
+				if(ts == TouchPhase.Ended || ts == TouchPhase.Canceled) {
 					
 					FingerReleased();
 					

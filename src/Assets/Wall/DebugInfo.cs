@@ -45,7 +45,7 @@ public class DebugInfo : MonoBehaviour {
 		// Stable FPS
 		stableFpsCounter ++;
 		if(Time.time - lastStableFpsUpdate >= 1){
-			++lastStableFpsUpdate;
+			lastStableFpsUpdate = Time.time;
 			stableFps = stableFpsCounter;
 			stableFpsCounter = 0;
 		}

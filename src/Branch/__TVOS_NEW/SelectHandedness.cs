@@ -17,6 +17,7 @@ public class SelectHandedness : MonoBehaviour {
     void Start () {
         if (MainScript.instance.handedness != Handedness.Unassigned) {
             Destroy(gameObject);
+            return;
         }
 
         background.SetActive(true);

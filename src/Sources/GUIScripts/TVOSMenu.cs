@@ -51,6 +51,11 @@ public class TVOSMenu : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        EasyInputHelper.On_SwipeDetected -= OnSwipe;
+    }
+
     void OnContainerVisibilityChanged(bool value)
     {
         if (value)

@@ -47,7 +47,7 @@ public class TouchInputHandler : MonoBehaviour
                 mapDrag.FingerDown(touch.position, touch.fingerId);
             if (touch.phase == TouchPhase.Moved)
                 mapDrag.FingerDrag(touch.position, touch.fingerId);
-            if (touch.phase == TouchPhase.Ended)
+            if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
             {
                 mapDrag.FingerUp(touch.position, touch.fingerId);
                 Utility.Trigger(OnFingerReleased);

@@ -6,8 +6,8 @@ public class Resolution : MonoBehaviour
 	
 	void Start()
 	{
-		test = new RenderTexture(Screen.width / 8 , Screen.height / 8, 0, RenderTextureFormat.Depth);
-		Debug.Log(RenderTextureFormat.Depth);
+		test = new RenderTexture(Screen.width / 8 , Screen.height / 8, 0, RenderTextureFormat.Default);
+		Debug.Log(RenderTextureFormat.Default);
 	}
 	
 	void OnRenderImage (RenderTexture source, RenderTexture dest)

@@ -71,7 +71,7 @@ public class iOSDrag : MapDrag
         float num = value - valueMin;
         float num2 = valueMax - valueMin;
         float num3 = targetMax - targetMin;
-        float num4 = num * (num3 / num2);
+        float num4 = num2 == 0 ? num3 : num * (num3 / num2);
         float num5 = num4 + targetMin;
         return num5;
     }

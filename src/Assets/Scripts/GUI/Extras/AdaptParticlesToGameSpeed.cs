@@ -27,7 +27,7 @@ public class AdaptParticlesToGameSpeed : MonoBehaviour {
 	
 	void Awake () {
 		ps = GetComponent<ParticleSystem>();
-		particleSystemRenderer = ps.GetComponent<ParticleSystemRenderer>();
+		particleSystemRenderer = GetComponent<ParticleSystemRenderer>();
 		if(ps == null) {
 			Debug.LogError("AdaptParticlesToGameSpeed requires a particle system on the game object. "+name+" does not fulfill this requirement.");
 		}
@@ -38,16 +38,16 @@ public class AdaptParticlesToGameSpeed : MonoBehaviour {
 		initialEmissionRate = ps.GetEmissionRate();
 		lastEmissionRate = initialEmissionRate;
 		
+		if (onlyEmitIfMoving && !moveIdol) {
+			moveIdol = transform;
+		}
+
 		LateUpdate();
 		
 		MainScript.instance.OnInGameStateChanged += InGameStateChanged;
 		InGameStateChanged(MainScript.instance.InGame);
 
 		positionLastFrame = transform.position;
-
-		if (onlyEmitIfMoving && !moveIdol) {
-			moveIdol = transform;
-		}
 	}
 
 	public bool lerpTransparencyMultiplicator;
