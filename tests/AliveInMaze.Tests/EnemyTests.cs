@@ -195,7 +195,7 @@ public class EnemyTests
     [Fact]
     public void PatrolEnemiesFollowTheirWaypointsPathsAndChainAndStopBeforeAWall()
     {
-        int thrown = exceptions;
+        var exceptions = CountExceptions();
         Play(l =>
         {
             var round = Patrol(l, "Round", new Vector2(-5, 6), new Vector2(5, 6));
@@ -250,13 +250,13 @@ public class EnemyTests
         UntilGameTime(6);
         Assert.Equal(x, car.position.x);
         Assert.Equal(honks + 1, DarkTonic.MasterAudio.MasterAudio.PlayedSounds.Count(h => h == SoundEvents.carHonk));
-        Assert.Equal(thrown, exceptions);
+        Assert.Equal(0, exceptions());
     }
 
     [Fact]
     public void ChargingEnemyTurnsToThePlayerThenChargesForItsAttackTimeWithEmissionFollowingSpeed()
     {
-        int thrown = exceptions;
+        var exceptions = CountExceptions();
         Play(l =>
         {
             Enemy<ChargingEnemy>(l, "Silent", new Vector2(14, 8)).speed = 0;   // no proximity sound
@@ -286,7 +286,7 @@ public class EnemyTests
         Program.Run("frames", "3");
         Assert.Equal(p, charger.position);                          // attack time over: turning again
         Assert.Equal(0, trail.GetEmissionRate());
-        Assert.Equal(thrown, exceptions);
+        Assert.Equal(0, exceptions());
         Launch.Until("Dying", 300);
         Assert.True(charger.GetComponent<SpawnBehaviour>().iAmTheKiller);
     }
@@ -485,9 +485,14 @@ public class EnemyTests
         Launch.Until("Winning", 60);
     }
 
-    // Exceptions logged so far (as Unity logs those thrown in messages).
-    static int exceptions;
-    static EnemyTests() { Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions++; }; }
+    // Counts the exceptions logged from now on (as Unity logs those thrown in messages); the returned call ends the count and gives it.
+    static Func<int> CountExceptions()
+    {
+        int thrown = 0;
+        Application.LogCallback count = (message, stack, type) => { if (type == LogType.Exception) thrown++; };
+        Application.logMessageReceived += count;
+        return () => { Application.logMessageReceived -= count; return thrown; };
+    }
 
     // ---- level building (as a designer sets the inspector) ----
 

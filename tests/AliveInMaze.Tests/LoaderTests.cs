@@ -10,7 +10,7 @@ using Xunit;
 public class LoaderTests
 {
     // The messages logged while `run` runs.
-    static List<string> Logged(Action run)
+    internal static List<string> Logged(Action run)
     {
         var logs = new List<string>();
         Application.LogCallback grab = (message, stack, type) => logs.Add(message);

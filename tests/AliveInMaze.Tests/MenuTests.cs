@@ -308,13 +308,7 @@ public class MenuTests
         replay.recordIcon = new GameObject("Record");
         replay.loadingCircle = new GameObject("Loading");
         Finger.Frames(2);
-        var logs = new List<string>();
-        Application.LogCallback grab = (message, stack, type) => logs.Add(message);
-        Application.logMessageReceived += grab;
-        replay.ButtonClicked();
-        Finger.Frames(2);
-        Application.logMessageReceived -= grab;
-        Assert.Single(logs, "Record was sucessfully started");
+        Assert.Single(LoaderTests.Logged(() => { replay.ButtonClicked(); Finger.Frames(2); }), "Record was sucessfully started");
         replay.ButtonClicked();
         Finger.Frames(2);
     }
