@@ -49,8 +49,8 @@ namespace UnityEngine
         }
     }
 
-    // A coroutine may yield it; it is done at once.
-    public class WWW : IEnumerator
+    // A coroutine may yield it; it is done at once. It holds nothing to dispose.
+    public class WWW : IEnumerator, IDisposable
     {
         public WWW(string url, WWWForm form)
         {
@@ -87,6 +87,10 @@ namespace UnityEngine
         }
 
         void IEnumerator.Reset()
+        {
+        }
+
+        public void Dispose()
         {
         }
     }

@@ -116,7 +116,8 @@ public class MenuTests
         MasterAudio.PlayedSounds.Clear();
         TouchSense.instance.PlayedEffects.Clear();
         Tap("Gear");
-        Assert.Equal(new[] { SoundEvents.uiTouchStart, SoundEvents.uiTouchEnd, SoundEvents.uiGearRotateUp }, MasterAudio.PlayedSounds.Take(3));
+        Assert.Equal(new[] { SoundEvents.uiTouchStart, SoundEvents.uiTouchEnd, SoundEvents.uiGearRotateUp },     // the dot's release ping aside
+            MasterAudio.PlayedSounds.Where(s => s != SoundEvents.startAreaPing).Take(3));
         Assert.Equal(new[] { 11 }, TouchSense.instance.PlayedEffects);
     }
 

@@ -23,16 +23,19 @@ public static class LinkDemoAndFullVersion {
 			started = true;
 		}
 
-	    if(started || launchIntent == null) {
-			Application.OpenURL(androidUrl);
-		} else {
-			currentActivity.Call("startActivity", launchIntent);
-		}
-		up.Dispose();
-		currentActivity.Dispose();
-		packageManager.Dispose();
-		if (launchIntent != null) {
-			launchIntent.Dispose();
+		try {
+		    if(started || launchIntent == null) {
+				Application.OpenURL(androidUrl);
+			} else {
+				currentActivity.Call("startActivity", launchIntent);
+			}
+		} finally {
+			up.Dispose();
+			currentActivity.Dispose();
+			packageManager.Dispose();
+			if (launchIntent != null) {
+				launchIntent.Dispose();
+			}
 		}
 	}
 }

@@ -69,6 +69,7 @@ public static class WebUtility {
         else {
             Utility.Log("Web response: " + test.error);
         }
+        test.Dispose();
 
     }
 }

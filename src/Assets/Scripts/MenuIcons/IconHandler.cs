@@ -217,7 +217,10 @@ public class IconHandler : MonoBehaviour
             else
             {
                 if (Input.touchCount == 0)
+                {
                     raycastColliders = null;
+                    currentIconTouch = -1;
+                }
             }
 
             if (MainScript.instance.showMenu)
@@ -241,9 +244,15 @@ public class IconHandler : MonoBehaviour
                     {
                         Vector2 mousePos = MainScript.instance.mainCam.ScreenToWorldPoint(t.position);
                         raycastColliders = Physics2D.OverlapPointAll(mousePos);
+                        if (raycastColliders.Length > 0)
+                            currentIconTouch = t.fingerId;
                     }
-                    if (t.phase == TouchPhase.Ended && t.fingerId == currentIconTouch)
+                    // a lone finger's hit goes the frame after, with touchCount 0, once the player controller has let go of that finger
+                    if (t.phase == TouchPhase.Ended && t.fingerId == currentIconTouch && Input.touchCount > 1)
+                    {
                         raycastColliders = null;
+                        currentIconTouch = -1;
+                    }
                 }
             }
         }
