@@ -21,7 +21,7 @@ public class GearIcon : MenuIcon
     protected override void Update()
     {
         base.Update();
-        zz.initialRotation = (GUIContainer.mainGUIContainer.placedAtTop ? -1 : 1) * subMenu.popupCurve.Evaluate(subMenu.GUIVisibility) * gearRotation;
+        iconHandler.initialRotation = (GUIContainer.mainGUIContainer.placedAtTop ? -1 : 1) * subMenu.popupCurve.Evaluate(subMenu.GUIVisibility) * gearRotation;
     }
 
     public override bool Condition()

@@ -5,7 +5,7 @@ public abstract class MenuIcon : MonoBehaviour
 {
 
     const float iconSpeed = 8f;
-    protected IconHandler zz;
+    protected IconHandler iconHandler;
     public SpriteRenderer rect;
 
     bool startValuesSet;
@@ -127,14 +127,14 @@ public abstract class MenuIcon : MonoBehaviour
 
     protected virtual void Start()
     {
-        zz = GetComponent<IconHandler>();
+        iconHandler = GetComponent<IconHandler>();
         if (!startValuesSet)
             SetStartValues();
         if (Player.instance.VrMode)
-            zz.IconCondition = ReturnFalse;
+            iconHandler.IconCondition = ReturnFalse;
         else
-            zz.IconCondition = Condition;
-        zz.OnClick = ButtonClicked;
+            iconHandler.IconCondition = Condition;
+        iconHandler.OnClick = ButtonClicked;
     }
 
     protected virtual void Update()
