@@ -171,7 +171,7 @@ public class AudioManager : MonoBehaviour
 		
         playSound = !playSound;
 		
-        AudioListener.volume = playSound ? 0.3f : 0f;
+        AudioListener.volume = playSound ? globalVolume : 0f;
 		
 		SaveAndLoad.SoundActivated = playSound;
 		
