@@ -87,7 +87,7 @@ public class InstancePoolHandler : MonoBehaviour {
     public GameObject Instantiate (GameObject prefab, Vector3 pos, Quaternion rot) {
         if(!poolDictionary.ContainsKey(prefab.GetInstanceID())) {
             Utility.LogWarning(prefab.name + " not existing in pool dictionary. Instantiating", prefab);
-            return (GameObject)UnityEngine.Object.Instantiate((UnityEngine.Object)prefab, pos, rot);
+            return UnityEngine.Object.Instantiate(prefab, pos, rot);
         }
 
         GameObject result = poolDictionary[prefab.GetInstanceID()].GetPoolInstance();
