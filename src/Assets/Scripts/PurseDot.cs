@@ -381,11 +381,11 @@ public class PurseDot : MonoBehaviour
                 if (fadeOutAfterAnimation)
                 {
                     AudioManager.instance.PlaySound(SoundEvents.individualDotPurchase);
-                    GameObject obj = (GameObject)Instantiate(fadeOutEffect);
-                    obj.transform.parent = transform.parent;
+                    GameObject effect = (GameObject)Instantiate(fadeOutEffect);
+                    effect.transform.parent = transform.parent;
                     Utility.Log("Creating effect");
-                    obj.transform.localPosition = transform.localPosition;
-                    Destroy(obj, 3.0f);
+                    effect.transform.localPosition = transform.localPosition;
+                    Destroy(effect, 3.0f);
 
                     StartCoroutine(renderer2D.DoFadeOut(0.5f, false, true, false));
                     StartCoroutine(drop.DoFadeOut(0.5f, false, true, false));

@@ -1,15 +1,15 @@
 using UnityEngine;
 
 public class GamepadButtonPrompt : MonoBehaviour{
-    ParentTransparencyAdopter pts;
+    ParentTransparencyAdopter transparencyAdopter;
     float timeAlive;
     private const float appearanceWaitTime = 2f;
     private const float fadeInSpeed = 0.5f;
 
     private void Awake(){
 		Destroy(gameObject);
-		pts = GetComponent<ParentTransparencyAdopter>();
-		pts.multiplicator = 0;
+		transparencyAdopter = GetComponent<ParentTransparencyAdopter>();
+		transparencyAdopter.multiplicator = 0;
     }
 
     void Update(){
@@ -24,7 +24,7 @@ public class GamepadButtonPrompt : MonoBehaviour{
 			if(PlayerTVOSController.usedGamepadOnce){
 				timeAlive += Time.deltaTime;
 				float multiplicator = Mathf.Clamp(timeAlive - appearanceWaitTime, 0, fadeInSpeed) / fadeInSpeed;
-				pts.multiplicator = multiplicator;
+				transparencyAdopter.multiplicator = multiplicator;
 			}
 		}
     }

@@ -48,8 +48,8 @@ public class ReplayKitButton : MenuIcon {
         }
     }
 
-    void ShowRecordButton(bool val) {
-        recordIcon.SetActive(val);
+    void ShowRecordButton(bool visible) {
+        recordIcon.SetActive(visible);
     }
 
     void HandleActionRecordInterrupted (ISN_Error error) {
@@ -99,8 +99,8 @@ public class ReplayKitButton : MenuIcon {
 
     void HandleActionShareDialogFinished(ReplayKitVideoShareResult res) {
         if (res.Sources.Length > 0) {
-            foreach (string val in res.Sources) {
-                Debug.Log("Success: User has shared the video to:" + val);
+            foreach (string source in res.Sources) {
+                Debug.Log("Success: User has shared the video to:" + source);
             }
 
         } else {

@@ -95,11 +95,11 @@ public void ResetAndStartAudio()
 			DarkTonic.MasterAudio.MasterAudio.AudioGroupInfo groupInfo = DarkTonic.MasterAudio.MasterAudio.AudioSourcesBySoundType[audioGroup];
 			
 			DarkTonic.MasterAudio.MasterAudioGroup group = groupInfo.Group;
-			DarkTonic.MasterAudio.SoundGroupVariation var = group.groupVariations[Random.Range(0, groupInfo.Group.groupVariations.Count)];
+			DarkTonic.MasterAudio.SoundGroupVariation variation = group.groupVariations[Random.Range(0, groupInfo.Group.groupVariations.Count)];
 			
 			initialVolume = groupInfo.Group.groupMasterVolume;
 			
-			audio.clip = var.GetComponent<AudioSource>().clip;
+			audio.clip = variation.GetComponent<AudioSource>().clip;
 		}
 		else if(audioGroup != string.Empty && audioGroup != null)
 			Debug.LogWarning("Sound group " + audioGroup + " not found!", this);

@@ -84,10 +84,10 @@ public class SelectHandedness : MonoBehaviour {
         float minTransparency = 0.35f;
         while (selectionState == SelectionState.NoDotSelected) {
 
-            float val = Mathf.Sin(Time.time * blinkSpeed) * 0.5f + 0.5f;
+            float blink = Mathf.Sin(Time.time * blinkSpeed) * 0.5f + 0.5f;
 
-            dotLeft.GetComponent<SpriteRenderer>().SetTransparency(minTransparency + val * (1 - minTransparency));
-            dotRight.GetComponent<SpriteRenderer>().SetTransparency(minTransparency + (1 - val) * (1 - minTransparency));
+            dotLeft.GetComponent<SpriteRenderer>().SetTransparency(minTransparency + blink * (1 - minTransparency));
+            dotRight.GetComponent<SpriteRenderer>().SetTransparency(minTransparency + (1 - blink) * (1 - minTransparency));
             yield return null;
         }
     }
