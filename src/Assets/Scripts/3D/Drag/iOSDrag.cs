@@ -34,31 +34,31 @@ public class iOSDrag : MapDrag
 
     void AddToHistory(TouchInfo info)
     {
-        int num = 0;
+        int slot = 0;
         if (this.historyCount < DEFAULT_CAPACITY)
         {
-            num = this.historyCount;
+            slot = this.historyCount;
             this.historyCount++;
         }
         else
         {
-            num = this.historyHead;
+            slot = this.historyHead;
             this.historyHead++;
             if (this.historyHead == DEFAULT_CAPACITY)
             {
                 this.historyHead = 0;
             }
         }
-        this.history[num].x = info.x;
-        this.history[num].y = info.y;
-        this.history[num].time = info.time;
+        this.history[slot].x = info.x;
+        this.history[slot].y = info.y;
+        this.history[slot].time = info.time;
     }
 
     TouchInfo GetHistoryAtIndex(int index)
     {
-        int num = this.historyHead + index;
-        num = (num + DEFAULT_CAPACITY) % DEFAULT_CAPACITY;
-        return this.history[num];
+        int slot = this.historyHead + index;
+        slot = (slot + DEFAULT_CAPACITY) % DEFAULT_CAPACITY;
+        return this.history[slot];
     }
 
     TouchInfo GetRecentHistory()
@@ -68,12 +68,11 @@ public class iOSDrag : MapDrag
 
     float LinearMap(float value, float valueMin, float valueMax, float targetMin, float targetMax)
     {
-        float num = value - valueMin;
-        float num2 = valueMax - valueMin;
-        float num3 = targetMax - targetMin;
-        float num4 = num2 == 0 ? num3 : num * (num3 / num2);
-        float num5 = num4 + targetMin;
-        return num5;
+        float offset = value - valueMin;
+        float valueRange = valueMax - valueMin;
+        float targetRange = targetMax - targetMin;
+        float scaledOffset = valueRange == 0 ? targetRange : offset * (targetRange / valueRange);
+        return scaledOffset + targetMin;
     }
 
     float LinearInterpolate(float from, float to, float percent)
@@ -119,56 +118,56 @@ public class iOSDrag : MapDrag
         item.time = Time.time;
         this.AddToHistory(item);
 
-        float num2 = item.time - FLICK_TIME_BACK;
-        int num = 0;
+        float flickStartTime = item.time - FLICK_TIME_BACK;
+        int flickIndex = 0;
         for (int i = 0; i < this.historyCount; i++)
         {
-            TouchInfo historyAtIndex = this.GetHistoryAtIndex(i);
-            if (historyAtIndex.time > num2)
+            TouchInfo entry = this.GetHistoryAtIndex(i);
+            if (entry.time > flickStartTime)
             {
-                num = i;
+                flickIndex = i;
                 break;
             }
         }
-        if (num == 0)
+        if (flickIndex == 0)
         {
-            num++;
+            flickIndex++;
         }
-        TouchInfo historyAtIndex2 = this.GetHistoryAtIndex(num);
-        TouchInfo historyAtIndex3 = this.GetHistoryAtIndex(num - 1);
-        float num3 = this.LinearMap(num2, historyAtIndex3.time, historyAtIndex2.time, 0f, 1f);
-        float num4 = this.LinearInterpolate(historyAtIndex3.x, historyAtIndex2.x, num3);
-        float num5 = this.LinearInterpolate(historyAtIndex3.y, historyAtIndex2.y, num3);
-        if (Mathf.Abs(item.x - num4) < DEFAULT_FLICK_THRESHOLD)
+        TouchInfo after = this.GetHistoryAtIndex(flickIndex);
+        TouchInfo before = this.GetHistoryAtIndex(flickIndex - 1);
+        float percent = this.LinearMap(flickStartTime, before.time, after.time, 0f, 1f);
+        float flickX = this.LinearInterpolate(before.x, after.x, percent);
+        float flickY = this.LinearInterpolate(before.y, after.y, percent);
+        if (Mathf.Abs(item.x - flickX) < DEFAULT_FLICK_THRESHOLD)
         {
-            num4 = item.x;
+            flickX = item.x;
         }
-        if (Mathf.Abs(item.y - num5) < DEFAULT_FLICK_THRESHOLD)
+        if (Mathf.Abs(item.y - flickY) < DEFAULT_FLICK_THRESHOLD)
         {
-            num5 = item.y;
+            flickY = item.y;
         }
-        if (item.x == num4 && item.y == num5)
+        if (item.x == flickX && item.y == flickY)
         {
             return;
         }
-        float num6 = (num4 - item.x) * DEFAULT_MOTION_MULTIPLIER;
-        float num7 = (num5 - item.y) * DEFAULT_MOTION_MULTIPLIER;
-        float num8 = Mathf.Abs(num6);
-        float num9 = Mathf.Abs(num7);
-        if (num8 >= MOTION_MAX && num8 >= num9)
+        float velocityX = (flickX - item.x) * DEFAULT_MOTION_MULTIPLIER;
+        float velocityY = (flickY - item.y) * DEFAULT_MOTION_MULTIPLIER;
+        float speedX = Mathf.Abs(velocityX);
+        float speedY = Mathf.Abs(velocityY);
+        if (speedX >= MOTION_MAX && speedX >= speedY)
         {
-            float num10 = MOTION_MAX / num8;
-            num6 *= num10;
-            num7 *= num10;
+            float scale = MOTION_MAX / speedX;
+            velocityX *= scale;
+            velocityY *= scale;
         }
-        else if (num9 >= MOTION_MAX)
+        else if (speedY >= MOTION_MAX)
         {
-            float num11 = MOTION_MAX / num9;
-            num6 *= num11;
-            num7 *= num11;
+            float scale = MOTION_MAX / speedY;
+            velocityX *= scale;
+            velocityY *= scale;
         }
-        this.motionX = num6 * this.InverseFrameRate;
-        this.motionY = num7 * this.InverseFrameRate;
+        this.motionX = velocityX * this.InverseFrameRate;
+        this.motionY = velocityY * this.InverseFrameRate;
     }
 
     float InverseFrameRate { get { return UnityEngine.Time.deltaTime / DEFAULT_ANIMATION_RATE; } }
