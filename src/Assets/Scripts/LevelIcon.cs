@@ -312,8 +312,8 @@ public partial class LevelIcon : MonoBehaviour {
 			}
 		}
 
-		foreach(GameObject obj in requiredPurseDots){
-			GameObject currentDot = obj;
+		foreach(GameObject dot in requiredPurseDots){
+			GameObject currentDot = dot;
 
             if(gameObject.activeInHierarchy && currentDot){
                 StartCoroutine(Utility.ProgressOverTime(delegate(float progress){
@@ -361,10 +361,10 @@ public partial class LevelIcon : MonoBehaviour {
 			}
 		}
 
-		foreach(GameObject obj in requiredPurseDots){
-			if(!obj) continue;
+		foreach(GameObject dot in requiredPurseDots){
+			if(!dot) continue;
 
-			GameObject currentDot = obj;
+			GameObject currentDot = dot;
 
 			currentDot.SetActive(true);
 
@@ -407,21 +407,21 @@ public partial class LevelIcon : MonoBehaviour {
         if (!purseDotContainer) return; 
 
         int i = 0;
-        foreach (GameObject obj in requiredPurseDots)
+        foreach (GameObject dot in requiredPurseDots)
         {
-            bool flag = (i < PurseDotCreator.instance.PurseDots.Count);
+            bool filled = (i < PurseDotCreator.instance.PurseDots.Count);
 
 			if(!purseSettings.emptyDotColorSet){
 				purseSettings.emptyDotColorSet = true;
-				purseSettings.requirementDotColorEmpty = obj.GetComponent<SpriteRenderer>().material.GetColor("_GlowColor");
-				requirementDotEmptyMat = new Material(obj.GetComponent<SpriteRenderer>().material);
+				purseSettings.requirementDotColorEmpty = dot.GetComponent<SpriteRenderer>().material.GetColor("_GlowColor");
+				requirementDotEmptyMat = new Material(dot.GetComponent<SpriteRenderer>().material);
 				requirementDotEmptyMat.SetColor("_GlowColor", purseSettings.requirementDotColorEmpty);
 
-				requirementDotFilledMat = new Material(obj.GetComponent<SpriteRenderer>().material);
+				requirementDotFilledMat = new Material(dot.GetComponent<SpriteRenderer>().material);
 				requirementDotFilledMat.SetColor("_GlowColor", purseSettings.requirementDotColorFilled);
 			}
 
-			if(obj) obj.GetComponent<SpriteRenderer>().material = flag ? requirementDotFilledMat : requirementDotEmptyMat;
+			if(dot) dot.GetComponent<SpriteRenderer>().material = filled ? requirementDotFilledMat : requirementDotEmptyMat;
 
             ++i;
         }
@@ -430,9 +430,9 @@ public partial class LevelIcon : MonoBehaviour {
 	public GameObject mapGoldDotPrefab;
 
 	public void ExpelGoldDot () {
-		GameObject obj = Instantiate(mapGoldDotPrefab) as GameObject;
-		obj.transform.SetParentAndLocalPosition(LevelSelectionCreator.Instance.menu.transform);
-		obj.transform.position = transform.position;
+		GameObject goldDot = Instantiate(mapGoldDotPrefab) as GameObject;
+		goldDot.transform.SetParentAndLocalPosition(LevelSelectionCreator.Instance.menu.transform);
+		goldDot.transform.position = transform.position;
 	}
 
 	public void ExpelCopyOfWinPoint(int i) {
@@ -474,35 +474,35 @@ public partial class LevelIcon : MonoBehaviour {
 
 
 
-    private void FadeIcon(GameObject obj, bool value, bool immediately, bool destroyOnFadeOut = false) {
-        if(!obj){
+    private void FadeIcon(GameObject icon, bool value, bool immediately, bool destroyOnFadeOut = false) {
+        if(!icon){
             Debug.Log("Variable unassigned. Fix!", this);
 		}
 
         if (value) {
-            obj.SetActive(true);
+            icon.SetActive(true);
 
             if( !immediately )
 			{
-                obj.GetComponentsInChildren<SpriteRenderer>().ToList().ForEach(o => o.SetTransparency(0f));
+                icon.GetComponentsInChildren<SpriteRenderer>().ToList().ForEach(o => o.SetTransparency(0f));
                 StartCoroutine(Utility.ProgressOverTime(delegate(float progress) {
-                    if(obj) obj.GetComponent<ParentTransparencyAdopter>().multiplicator = progress;
+                    if(icon) icon.GetComponent<ParentTransparencyAdopter>().multiplicator = progress;
                 }, iconsFadeTime));
             } 
-            else obj.GetComponent<ParentTransparencyAdopter>().multiplicator = 1f;
+            else icon.GetComponent<ParentTransparencyAdopter>().multiplicator = 1f;
         } 
         else if( !value )
 		{
-            if( !immediately && obj.activeInHierarchy ) {
+            if( !immediately && icon.activeInHierarchy ) {
                 StartCoroutine(Utility.ProgressOverTime(delegate(float progress) {
-                    obj.GetComponent<ParentTransparencyAdopter>().multiplicator = 1f - progress;
+                    icon.GetComponent<ParentTransparencyAdopter>().multiplicator = 1f - progress;
                 }, iconsFadeTime, 0f, delegate() {
-                    if(destroyOnFadeOut) Destroy(obj);
+                    if(destroyOnFadeOut) Destroy(icon);
                 }));
             }
 			else {
-                obj.GetComponent<ParentTransparencyAdopter>().multiplicator = 0;
-                if(destroyOnFadeOut) Destroy(obj);
+                icon.GetComponent<ParentTransparencyAdopter>().multiplicator = 0;
+                if(destroyOnFadeOut) Destroy(icon);
             }
         }
     }
@@ -533,38 +533,38 @@ public partial class LevelIcon : MonoBehaviour {
 				// Create pyramid shape
 				int numberOfLowDots = Mathf.CeilToInt(requiredWinPoints / 2f);
 				for(int i = 0; i < numberOfLowDots; i++){
-					GameObject obj = Instantiate(purseSettings.pursePlaceholderPrefab) as GameObject;
+					GameObject dot = Instantiate(purseSettings.pursePlaceholderPrefab) as GameObject;
 
 					// Create left stack of all required dots // values are defined via the inspector
-					obj.transform.parent = purseDotContainer.transform;
-					obj.transform.localPosition = Utility.AlignedPyramid(i+1, numberOfLowDots, purseSettings.alignedOffset);
+					dot.transform.parent = purseDotContainer.transform;
+					dot.transform.localPosition = Utility.AlignedPyramid(i+1, numberOfLowDots, purseSettings.alignedOffset);
 
-					obj.transform.localPosition = new Vector2(-obj.transform.localPosition.x * purseSettings.lineSpacing, -obj.transform.localPosition.y * purseSettings.lineHeight);
-					requiredPurseDots.Add(obj);
+					dot.transform.localPosition = new Vector2(-dot.transform.localPosition.x * purseSettings.lineSpacing, -dot.transform.localPosition.y * purseSettings.lineHeight);
+					requiredPurseDots.Add(dot);
 				}
 
 				for(int i = numberOfLowDots; i < requiredWinPoints; i++){
 					// Create left stack of all required dots // values are defined via the inspector
 					int numberOfHighDots = i - numberOfLowDots;
 
-					GameObject obj = Instantiate(purseSettings.pursePlaceholderPrefab) as GameObject;
-					obj.transform.parent = purseDotContainer.transform;
-					obj.transform.localPosition = Utility.AlignedPyramid(numberOfHighDots+1, requiredWinPoints - numberOfLowDots, purseSettings.alignedOffset);
+					GameObject dot = Instantiate(purseSettings.pursePlaceholderPrefab) as GameObject;
+					dot.transform.parent = purseDotContainer.transform;
+					dot.transform.localPosition = Utility.AlignedPyramid(numberOfHighDots+1, requiredWinPoints - numberOfLowDots, purseSettings.alignedOffset);
 
-					obj.transform.localPosition = new Vector2(-obj.transform.localPosition.x * purseSettings.lineSpacing, obj.transform.localPosition.y * purseSettings.lineHeight);
-					requiredPurseDots.Add(obj);
+					dot.transform.localPosition = new Vector2(-dot.transform.localPosition.x * purseSettings.lineSpacing, dot.transform.localPosition.y * purseSettings.lineHeight);
+					requiredPurseDots.Add(dot);
 				}
 			}
 			else if(lockedIconDisplayType == LockedIconDisplay.Circular)
 			{
                 for (int i = 0; i < requiredWinPoints; ++i)
                 {
-                    GameObject obj = Instantiate(purseSettings.pursePlaceholderPrefab) as GameObject;
-                    obj.transform.SetParentAndLocalPosition(purseDotContainer.transform);
-                    obj.transform.Rotate(new Vector3(0, 0, -i * circularRotation));
-                    obj.transform.Translate(new Vector2(-circularOffset, 0), Space.Self);
+                    GameObject dot = Instantiate(purseSettings.pursePlaceholderPrefab) as GameObject;
+                    dot.transform.SetParentAndLocalPosition(purseDotContainer.transform);
+                    dot.transform.Rotate(new Vector3(0, 0, -i * circularRotation));
+                    dot.transform.Translate(new Vector2(-circularOffset, 0), Space.Self);
 
-                    requiredPurseDots.Add(obj);
+                    requiredPurseDots.Add(dot);
                 }
             }
         }
@@ -1311,14 +1311,14 @@ public partial class LevelIcon : MonoBehaviour {
 	public GameObject blackFogPrefab;
 	private GameObject blackFog;
 
-	private void IconTouched (GameObject obj) {
+	private void IconTouched (GameObject touchedObject) {
 		if(LevelBuy == LevelBuyState.Buying) {
             skipBuyingLevel = true;
         }
 
 		if(LevelSelectionCreator.Instance.FullyZoomedOut || LevelSelectionCreator.Instance.IsZooming != LevelSelectionCreator.Zooming.None) return;
 
-		if(obj == touchCollider)
+		if(touchedObject == touchCollider)
 		{
 			isTouched = true;
 		    IconTouched();
@@ -1802,15 +1802,15 @@ public partial class LevelIcon : MonoBehaviour {
 		Gizmos.DrawSphere(transform.position, 45);
 		Gizmos.color = Color.white;
 
-		foreach(LevelIcon obj in unlockLevels){
-			if(!obj) continue;
-			Gizmos.DrawLine(transform.position, obj.transform.position);
+		foreach(LevelIcon next in unlockLevels){
+			if(!next) continue;
+			Gizmos.DrawLine(transform.position, next.transform.position);
 		}
 
-		foreach(LevelIcon obj in goldUnlockLevels){
-			if(!obj) continue;
+		foreach(LevelIcon next in goldUnlockLevels){
+			if(!next) continue;
             Gizmos.color = Color.yellow;
-            Gizmos.DrawLine(transform.position, obj.transform.position);
+            Gizmos.DrawLine(transform.position, next.transform.position);
             Gizmos.color = Color.white;
         }       
     }
