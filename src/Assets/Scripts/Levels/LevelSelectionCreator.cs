@@ -259,9 +259,9 @@ public class LevelSelectionCreator : MonoBehaviour
 
         List<GameObject> mapLevels = Resources.FindObjectsOfTypeAll(typeof(GameObject)).Cast<GameObject>()
             .Where(o => o.tag == "MapLevel" && o != levelSelection.levelIcon).ToList();
-        foreach (GameObject obj in mapLevels)
+        foreach (GameObject mapLevel in mapLevels)
         {
-            LevelIcon li = obj.GetComponent<LevelIcon>();
+            LevelIcon li = mapLevel.GetComponent<LevelIcon>();
             if (li != null)
             {
                 CreateLevelIcon(li.referencedLevel, li.unlockLevels, li);
@@ -589,27 +589,27 @@ public class LevelSelectionCreator : MonoBehaviour
         ApplyIconObjectSettings(iconObj, parent);
     }
 
-    void ApplyIconObjectSettings(GameObject obj, GameObject parent)
+    void ApplyIconObjectSettings(GameObject iconObj, GameObject parent)
     {
-        obj.transform.parent = parent.transform;
-        obj.transform.localPosition = Vector3.zero;
-        obj.transform.localScale = new Vector2(0.3f, 0.3f);
-        if (!obj.GetComponent<ParentTransparencyAdopter>())
+        iconObj.transform.parent = parent.transform;
+        iconObj.transform.localPosition = Vector3.zero;
+        iconObj.transform.localScale = new Vector2(0.3f, 0.3f);
+        if (!iconObj.GetComponent<ParentTransparencyAdopter>())
         {
-            var ptb = obj.AddComponent<ParentTransparencyAdopter>();
-            ptb.deactivateAsSoonAsFullyVisible = false;
+            var pta = iconObj.AddComponent<ParentTransparencyAdopter>();
+            pta.deactivateAsSoonAsFullyVisible = false;
         }
-        DeactivatePTAsInChildren(obj);
+        DeactivatePTAsInChildren(iconObj);
     }
 
-    void DeactivatePTAsInChildren(GameObject obj)
+    void DeactivatePTAsInChildren(GameObject parent)
     {
-        foreach (Transform icon in obj.transform)
+        foreach (Transform icon in parent.transform)
         {
-            var ptb = icon.GetComponent<ParentTransparencyAdopter>();
-            if (ptb)
+            var pta = icon.GetComponent<ParentTransparencyAdopter>();
+            if (pta)
             {
-                ptb.deactivateAsSoonAsFullyVisible = false;
+                pta.deactivateAsSoonAsFullyVisible = false;
             }
             DeactivatePTAsInChildren(icon.gameObject);
         }
@@ -1107,10 +1107,10 @@ public class LevelSelectionCreator : MonoBehaviour
     {
         get
         {
-            bool val = isMoving || IsZooming != Zooming.None || MainScript.instance.InGame || MainScript.instance.InTransition ||
+            bool locked = isMoving || IsZooming != Zooming.None || MainScript.instance.InGame || MainScript.instance.InTransition ||
                 !MainScript.instance.MenuControllable || FullyZoomedOut;
-            val = val || InTutorialLevels;
-            return val;
+            locked = locked || InTutorialLevels;
+            return locked;
         }
     }
 
