@@ -32,10 +32,10 @@ public class LevelIconPointer : MonoBehaviour {
             if (timeSinceLastVisible > appearanceDelay){
 				targetTransparency = 1;
 				transform.position = MainScript.instance.mainCam.transform.position;
-				Vector3 diff2 = latestIconPosition - transform.position;
-				transform.position = MainScript.instance.mainCam.transform.position + diff2;
+				Vector3 iconOffset = latestIconPosition - transform.position;
+				transform.position = MainScript.instance.mainCam.transform.position + iconOffset;
 				Vector2 screenBorder = Vector2.zero;
-				screenBorder = diff2.GetScreenBorder();
+				screenBorder = iconOffset.GetScreenBorder();
 			transform.position = screenBorder;
 				transform.LookAt2D(latestIconPosition);
 			}

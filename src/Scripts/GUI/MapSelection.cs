@@ -64,12 +64,12 @@ public class MapSelection : MonoBehaviour
 			Utility.Log($"Zooming in {coll}");
 			if (coll && coll.GetComponent<MenuIcon>())
 				return;
-			Vector3 temp = MainScript.instance.mainCam.ScreenToWorldPoint(screenPosition);
+			Vector3 zoomTarget = MainScript.instance.mainCam.ScreenToWorldPoint(screenPosition);
 
-			temp = LevelSelectionCreator.Instance.menu.transform.InverseTransformPoint(temp);
-			temp = LevelSelectionCreator.Instance.InPlayableArea(temp); 
+			zoomTarget = LevelSelectionCreator.Instance.menu.transform.InverseTransformPoint(zoomTarget);
+			zoomTarget = LevelSelectionCreator.Instance.InPlayableArea(zoomTarget); 
 
-			LevelSelectionCreator.Instance.ZoomOutToLevelSelectionCallback(temp);
+			LevelSelectionCreator.Instance.ZoomOutToLevelSelectionCallback(zoomTarget);
 		}
 	}
 
