@@ -87,7 +87,7 @@ public class ConnectionLine : MonoBehaviour {
 
 		LateUpdate();
 		if (!sharedMaterial) {
-			sharedMaterial = (Material) GetComponent<Renderer>().material;
+			sharedMaterial = GetComponent<Renderer>().material;
 			sharedMaterial.name = sharedMaterial.name.ConvertToSharedMaterialName();
 			sharedMaterial.color = new Color(sharedMaterial.color.r, sharedMaterial.color.g, sharedMaterial.color.b, 1);
 		}
