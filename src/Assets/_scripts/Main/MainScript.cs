@@ -193,7 +193,6 @@ public class MainScript : MonoBehaviour
 
 	public GameObject hand;
 	public AudioClip soundTest;
-	const int guiBoxWidth = 200;
 
 	public GameObject GetLevel(int instanceId)
 	{
@@ -1506,7 +1505,7 @@ public class MainScript : MonoBehaviour
 			ReloadCurrentScene();
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + guiBoxWidth, 200, 20), "Speed +1"))
+		if (GUI.Button(new Rect(initiaLeft, initialTop + 200, 200, 20), "Speed +1"))
 		{
 			standardGameSpeed++;
 		}
@@ -1641,7 +1640,7 @@ public class MainScript : MonoBehaviour
 			StartCoroutine(Utility.DoInSeconds(5f, delegate { StartCoroutine(hand.GetComponent<SpriteRenderer>().DoFadeOut(1)); }));
 		}
 
-		if (GUI.Button(new Rect(initialLeft, initialTop + guiBoxWidth, 200, 20), "stars: " + (WinPoint.WinPointOptions)WinPoint.useNewStars))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 200, 200, 20), "stars: " + (WinPoint.WinPointOptions)WinPoint.useNewStars))
 		{
 			WinPoint.useNewStars = (WinPoint.useNewStars + 1) % 5;
 		}
