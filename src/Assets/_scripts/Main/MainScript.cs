@@ -336,9 +336,9 @@ public class MainScript : MonoBehaviour
 
 	bool CreateOrGetUserId()
 	{
-		bool firstTime = false;
-		userId = Utility.CreateOrGetUserId(ref firstTime);
-		return firstTime;
+		bool userIdExisted = false;
+		userId = Utility.CreateOrGetUserId(ref userIdExisted);
+		return userIdExisted;
 	}
 
 	public float GameSpeedNormalized
@@ -753,7 +753,7 @@ public class MainScript : MonoBehaviour
 
 		SetTrails();
 
-		bool firstTime = CreateOrGetUserId();
+		bool userIdExisted = CreateOrGetUserId();
 
 		if (iCloudHandler.instance)
 		{
@@ -872,7 +872,7 @@ public class MainScript : MonoBehaviour
 		if(levelUnlock)
 			LevelSelectionCreator.Instance.ZoomOutToLevelSelectionImmediately();
 
-		if(!firstTime)
+		if(!userIdExisted)
 		{
 			GetComponent<FirstStartMeasures>().Run();
 		}
@@ -886,7 +886,7 @@ public class MainScript : MonoBehaviour
 
 		CheckPiracy();
 
-		if(!firstTime)
+		if(!userIdExisted)
 		{
 			Utility.Log("First time playing: Preload first world!");
 			AdditiveLevelLoader.instance.LoadSceneAdditivelyAsync(1);
