@@ -1454,12 +1454,12 @@ public class MainScript : MonoBehaviour
 
 	void DrawMenu(int id)
 	{
-		int initiaLeft = 27;
+		int initialLeft = 27;
 		int initialTop = 20;
 
-		GUI.Label(new Rect(initiaLeft, initialTop, 100, 30), "L " + CurrentLevelId);
+		GUI.Label(new Rect(initialLeft, initialTop, 100, 30), "L " + CurrentLevelId);
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 25, 200, 20), "Next Level") || Input.GetKeyDown(KeyCode.P))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 25, 200, 20), "Next Level") || Input.GetKeyDown(KeyCode.P))
 		{
 			if (Utility.State(GameState.Winning) == false)
 			{
@@ -1470,7 +1470,7 @@ public class MainScript : MonoBehaviour
 			}
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 50, 200, 20), "Prev Level"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 50, 200, 20), "Prev Level"))
 		{
 			if (Utility.State(GameState.Winning) == false)
 			{
@@ -1483,51 +1483,51 @@ public class MainScript : MonoBehaviour
 		}
 
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 75, 200, 20), "Restart"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 75, 200, 20), "Restart"))
 		{
 			ReloadCurrentScene();
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 100, 200, 20), "Switch Scene"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 100, 200, 20), "Switch Scene"))
 		{
 			showScenes = !showScenes;
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 125, 200, 20), "Delete Saves"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 125, 200, 20), "Delete Saves"))
 		{
 			DeleteSaves();
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 175, 200, 20), "Reset Player ID"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 175, 200, 20), "Reset Player ID"))
 		{
 			Utility.ResetUserId();
 			SaveAndLoad.DeleteSaves();
 			ReloadCurrentScene();
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 200, 200, 20), "Speed +1"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 200, 200, 20), "Speed +1"))
 		{
 			standardGameSpeed++;
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 225, 200, 20), PPLensFlareEffectActivated ? "Bloom ON" : "Bloom OFF"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 225, 200, 20), PPLensFlareEffectActivated ? "Bloom ON" : "Bloom OFF"))
 		{
 			PPLensFlareEffectActivated = !PPLensFlareEffectActivated;
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 250, 200, 20), DebugInfo.ForceVisible ? "Debug ON" : "Debug OFF"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 250, 200, 20), DebugInfo.ForceVisible ? "Debug ON" : "Debug OFF"))
 		{
 			DebugInfo.ForceVisible = !DebugInfo.ForceVisible;
 		}
 
 		if (instance.InGame)
 		{
-			if (GUI.Button(new Rect(initiaLeft, initialTop + 275, 200, 20), showTimer ? "Timer ON" : "Timer OFF"))
+			if (GUI.Button(new Rect(initialLeft, initialTop + 275, 200, 20), showTimer ? "Timer ON" : "Timer OFF"))
 			{
 				showTimer = !showTimer;
 			}
 
-			if (GUI.Button(new Rect(initiaLeft, initialTop + 300, 200, 20), "invincible: " + Player.instance.playerIsInvincible))
+			if (GUI.Button(new Rect(initialLeft, initialTop + 300, 200, 20), "invincible: " + Player.instance.playerIsInvincible))
 			{
 				Player.instance.playerIsInvincible = !Player.instance.playerIsInvincible;
 			}
@@ -1535,7 +1535,7 @@ public class MainScript : MonoBehaviour
 		}
 		else
 		{
-			if (GUI.Button(new Rect(initiaLeft, initialTop + 150, 200, 20), "De-Unlock"))
+			if (GUI.Button(new Rect(initialLeft, initialTop + 150, 200, 20), "De-Unlock"))
 			{
 				int currentLevelId = LevelSelectionCreator.Instance.GetLevelClosestToCamera(false);
 
@@ -1551,31 +1551,31 @@ public class MainScript : MonoBehaviour
 
 			if (!LevelSelectionCreator.Instance.FullyZoomedOut)
 			{
-				if (GUI.Button(new Rect(initiaLeft, initialTop + 275, 200, 20), "Unlock!") || Input.GetKeyDown(KeyCode.U))
+				if (GUI.Button(new Rect(initialLeft, initialTop + 275, 200, 20), "Unlock!") || Input.GetKeyDown(KeyCode.U))
 				{
 					CurrentLevelId = LevelSelectionCreator.Instance.GetLevelClosestToCamera(true);
 					instance.UnlockAllLevelsOfCurrentLevel();
 				}
 			}
 
-			if (GUI.Button(new Rect(initiaLeft, initialTop + 300, 200, 20), "Unlock all achievements"))
+			if (GUI.Button(new Rect(initialLeft, initialTop + 300, 200, 20), "Unlock all achievements"))
 			{
 				GameCenter.instance.UnlockAllAchievements();
 			}
 		}
 
 		if(!LevelSelectionCreator.Instance.FullyZoomedOut)
-		if(GUI.Button (new Rect(initiaLeft, initialTop+ 325, 200,20), "Unlock ALL!"))
+		if(GUI.Button (new Rect(initialLeft, initialTop+ 325, 200,20), "Unlock ALL!"))
 		{
 			instance.UnlockAllLevels();
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 350, 200, 20), "Send log"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 350, 200, 20), "Send log"))
 		{
 			LogSaver.instance.SendLog();
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 375, 200, 20), "Test Options"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 375, 200, 20), "Test Options"))
 		{
 			menuType = MenuType.TestOptions;
 		}
