@@ -1649,62 +1649,62 @@ public class MainScript : MonoBehaviour
 			Gate.dotEmissionBehaviour.type = (Gate.DotEmissionBehaviour.Type)(((int)Gate.dotEmissionBehaviour.type + 1) % 3);
 		}
 
-		var pR = Player.instance.GetComponent<PlayerTouchController>();
-		if (pR)
+		var touchController = Player.instance.GetComponent<PlayerTouchController>();
+		if (touchController)
 		{
-			if (GUI.Button(new Rect(initialLeft, initialTop + 250, 200, 20), "allow offset: " + (pR.allowOffsetTouch ? pR.speedMultiplicator : 0)))
+			if (GUI.Button(new Rect(initialLeft, initialTop + 250, 200, 20), "allow offset: " + (touchController.allowOffsetTouch ? touchController.speedMultiplicator : 0)))
 			{
-				if (!pR.allowOffsetTouch)
-					pR.allowOffsetTouch = true;
-				else if (pR.speedMultiplicator == 1)
+				if (!touchController.allowOffsetTouch)
+					touchController.allowOffsetTouch = true;
+				else if (touchController.speedMultiplicator == 1)
 				{
-					pR.speedMultiplicator = 1.5f;
+					touchController.speedMultiplicator = 1.5f;
 				}
-				else if (pR.speedMultiplicator == 1.5f)
+				else if (touchController.speedMultiplicator == 1.5f)
 				{
-					pR.speedMultiplicator = 2;
+					touchController.speedMultiplicator = 2;
 				}
-				else if (pR.speedMultiplicator == 2)
+				else if (touchController.speedMultiplicator == 2)
 				{
-					pR.speedMultiplicator = 4;
+					touchController.speedMultiplicator = 4;
 				}
-				else if (pR.speedMultiplicator == 4)
+				else if (touchController.speedMultiplicator == 4)
 				{
-					pR.speedMultiplicator = 8;
+					touchController.speedMultiplicator = 8;
 				}
-				else if (pR.speedMultiplicator == 8)
+				else if (touchController.speedMultiplicator == 8)
 				{
-					pR.speedMultiplicator = 1;
-					pR.allowOffsetTouch = !(pR.allowOffsetTouch);
+					touchController.speedMultiplicator = 1;
+					touchController.allowOffsetTouch = !(touchController.allowOffsetTouch);
 				}
 			}
 		}
 		else 
 		{
-			var pM = Player.instance.GetComponent<PlayerMouseController>();
-			if (pM)
+			var mouseController = Player.instance.GetComponent<PlayerMouseController>();
+			if (mouseController)
 			{
 				
-					if (GUI.Button(new Rect(initialLeft, initialTop + 250, 200, 20), "allow offset: " + (pM.allowOffsetTouch ? pM.speedMultiplicator : 0)))
+					if (GUI.Button(new Rect(initialLeft, initialTop + 250, 200, 20), "allow offset: " + (mouseController.allowOffsetTouch ? mouseController.speedMultiplicator : 0)))
 					{
-						if (!pM.allowOffsetTouch)
-							pM.allowOffsetTouch = true;
-						else if (pM.speedMultiplicator == 1)
+						if (!mouseController.allowOffsetTouch)
+							mouseController.allowOffsetTouch = true;
+						else if (mouseController.speedMultiplicator == 1)
 						{
-							pM.speedMultiplicator = 1.5f;
+							mouseController.speedMultiplicator = 1.5f;
 						}
-						else if (pM.speedMultiplicator == 1.5f)
+						else if (mouseController.speedMultiplicator == 1.5f)
 						{
-							pM.speedMultiplicator = 2;
+							mouseController.speedMultiplicator = 2;
 						}
-						else if (pM.speedMultiplicator == 2)
+						else if (mouseController.speedMultiplicator == 2)
 						{
-							pM.speedMultiplicator = 4;
+							mouseController.speedMultiplicator = 4;
 						}
-						else if (pM.speedMultiplicator == 4)
+						else if (mouseController.speedMultiplicator == 4)
 						{
-							pM.speedMultiplicator = 1;
-							pM.allowOffsetTouch = !(pM.allowOffsetTouch);
+							mouseController.speedMultiplicator = 1;
+							mouseController.allowOffsetTouch = !(mouseController.allowOffsetTouch);
 						}
 					}
 				
