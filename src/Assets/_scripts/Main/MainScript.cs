@@ -283,12 +283,12 @@ public class MainScript : MonoBehaviour
 	{
 		foreach (var rigidbody in rigidbodies)
 		{
-			Vector3 v2 = rigidbody.transform.position - origin;
-			Vector3 nV2 = v2.normalized;
+			Vector3 offset = rigidbody.transform.position - origin;
+			Vector3 direction = offset.normalized;
 
-			float multipl = strength / (v2.sqrMagnitude);
+			float multiplier = strength / (offset.sqrMagnitude);
 
-			rigidbody.AddForce(nV2 * multipl * 5000f);
+			rigidbody.AddForce(direction * multiplier * 5000f);
 		}
 	}
 
@@ -569,9 +569,9 @@ public class MainScript : MonoBehaviour
 		tempCopy.SetActive(true);
 
 		string levelName = levels[CurrentLevelId].name;
-		var arr = levelName.Split(new string[] { "__" }, StringSplitOptions.None);
-		if (arr.Length >= 2)
-			_levelName = arr[1];
+		var nameParts = levelName.Split(new string[] { "__" }, StringSplitOptions.None);
+		if (nameParts.Length >= 2)
+			_levelName = nameParts[1];
 		else
 			_levelName = "Wrong format";
 
