@@ -166,7 +166,7 @@ public class MenuTests
         InSecondLevel();
         OpenSettings();
         Tap("Offset");
-        var ptc = Player.instance.ptc;
+        var ptc = Player.instance.TouchController;
         Assert.True(ptc.allowOffsetTouch);
         Assert.Equal("true", Saved("offsetActivated"));
         Assert.Equal("Offset On", SpriteOf("Offset").name);
@@ -202,7 +202,7 @@ public class MenuTests
         Tap("Offset");
         Tap("Sound");
         Assert.Equal(0f, AudioListener.volume);
-        Assert.False(Player.instance.ptc.CurrentlyUsingOffset);
+        Assert.False(Player.instance.TouchController.CurrentlyUsingOffset);
     }
 
     [Fact]

@@ -135,7 +135,7 @@ public class Player : MonoBehaviour
 	public float pingDuration = .5f;
 	public AnimationCurve transparencyCurve;
 
-	float cSize = 0;
+	float actionCircleSize = 0;
 
 	Vector3 fingerPosition = Vector3.zero;
 	Vector3 originalFingerPosition;
@@ -241,9 +241,9 @@ public class Player : MonoBehaviour
 			}
 			else
 			{
-				ptc = (PlayerTouchController)gameObject.AddComponent<PlayerTouchController>();
-				playerController = ptc;
-				ptc.allowOffsetTouch = (SaveAndLoad.OffsetActivated);
+				TouchController = gameObject.AddComponent<PlayerTouchController>();
+				playerController = TouchController;
+				TouchController.allowOffsetTouch = (SaveAndLoad.OffsetActivated);
 			}
 		}
 		else if(controlType == Controller.Tilt)
@@ -270,7 +270,7 @@ public class Player : MonoBehaviour
 		Globals.instance.colliderRelevantObjects.Add(new Globals.ColliderRelevantObject(transform, enableColliderDistance));
 	}
 
-	public PlayerTouchController ptc { get; private set; }
+	public PlayerTouchController TouchController { get; private set; }
 
 	void HandleGateTouched()
 	{
@@ -545,10 +545,10 @@ public class Player : MonoBehaviour
 		if (dotCollectedEffect && showEffect && Time.time - lastDotCollectedEffect > 0.3f) 
 		{
 			lastDotCollectedEffect = Time.time;
-			var dce = InstancePoolHandler.instance.Instantiate(dotCollectedEffect, playerPosition, Quaternion.identity);
-			dce.transform.parent = transform;
-			Destroy(dce, 5.0f);
-			dotCollectedEffects.Add(dce.GetComponent<ParticleSystem>());
+			var effect = InstancePoolHandler.instance.Instantiate(dotCollectedEffect, playerPosition, Quaternion.identity);
+			effect.transform.parent = transform;
+			Destroy(effect, 5.0f);
+			dotCollectedEffects.Add(effect.GetComponent<ParticleSystem>());
 		}
 
 		collectedDots.Add(new CollectedDotInfo(initialPosition, dotPosition, isCollectable));
@@ -807,8 +807,8 @@ public class Player : MonoBehaviour
 
 	void AdaptSizeOfActionCircle(float percentage)
 	{
-		cSize = Mathf.Lerp(playerRadius, actionCircleRadius, 1 - percentage);
-		actionCircle.transform.localScale = new Vector3(cSize, cSize, cSize);
+		actionCircleSize = Mathf.Lerp(playerRadius, actionCircleRadius, 1 - percentage);
+		actionCircle.transform.localScale = new Vector3(actionCircleSize, actionCircleSize, actionCircleSize);
 	}
 
 	public void InterpolateActionCircle()
@@ -819,8 +819,8 @@ public class Player : MonoBehaviour
 		}
 		else
 		{
-			bool isZooming = LevelSelectionCreator.Instance.IsZooming == LevelSelectionCreator.Zooming.None;
-			InterpolateActionCircle(isZooming ? 1 : 0);
+			bool notZooming = LevelSelectionCreator.Instance.IsZooming == LevelSelectionCreator.Zooming.None;
+			InterpolateActionCircle(notZooming ? 1 : 0);
 		}
 	}
 
@@ -834,7 +834,7 @@ public class Player : MonoBehaviour
 
 	public Vector2 GetActionCircleSize()
 	{
-		return new Vector2(cSize, cSize);
+		return new Vector2(actionCircleSize, actionCircleSize);
 	}
 
 	public void HandlePlayerInput()
@@ -935,7 +935,7 @@ public class Player : MonoBehaviour
 			}
 		}
 
-		return (bool)hit;
+		return hit;
 	}
 
 	void OnDrawGizmosSelected()
@@ -980,8 +980,8 @@ public class Player : MonoBehaviour
 
 					transform.Translate (diff.normalized * springSpeed * 2.5f * dt);
 
-					Vector3 s = transform.position - lastPosition;
-					if (Extensions2D.ReachesTarget (lastPosition, s, fingerPosition)) SetOnSpring (false);
+					Vector3 movement = transform.position - lastPosition;
+					if (Extensions2D.ReachesTarget (lastPosition, movement, fingerPosition)) SetOnSpring (false);
 				}
 				else 
 				{

@@ -143,7 +143,7 @@ public class IconHandler : MonoBehaviour
         ChangePositionIfNecessary();
         UpdateIconTransparency();
 
-        if (Clickable || showWhileInOffsetMode && Player.instance.ptc)
+        if (Clickable || showWhileInOffsetMode && Player.instance.TouchController)
         {
             if (RaycastTest() || (key != KeyCode.None && Input.GetKeyDown(key)) || altKey != KeyCode.None && Input.GetKeyDown(altKey))
             {
@@ -313,7 +313,7 @@ public class IconHandler : MonoBehaviour
 		{
             if (showWhileInOffsetMode)
             {
-                if (Player.instance.ptc != null && Player.instance.ptc.CurrentlyUsingOffset && !Player.instance.ptc.FingerOnScreen)
+                if (Player.instance.TouchController != null && Player.instance.TouchController.CurrentlyUsingOffset && !Player.instance.TouchController.FingerOnScreen)
                     boolHide = false;
                 else
                     boolHide = true;
