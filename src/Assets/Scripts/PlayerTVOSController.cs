@@ -324,7 +324,7 @@ public class PlayerTVOSController : MonoBehaviour, IPlayerController {
 			    _momentumMode = value;
 			    if(value == Momentum.Low) {
 			        speedDamping = 26.0f;
-			        impulseAcc = movementSpeed;
+			        impulseAcc = 20.0f;
 			        impulseDamping = 4.0f;
 			    }
 			    else if(value == Momentum.High) {
@@ -335,8 +335,8 @@ public class PlayerTVOSController : MonoBehaviour, IPlayerController {
 			    }
 			    else if(value == Momentum.Accelerate) {
 			        speedDamping = 26.0f;
-			        impulseAcc = movementSpeed;
-			        impulseDamping = movementSpeed;
+			        impulseAcc = 20.0f;
+			        impulseDamping = 20.0f;
 			    }
 			}
 		}
