@@ -10,10 +10,10 @@ public class PlayerTouchController : MonoBehaviour, IPlayerController{
     
     Vector3 screenPos;
 
-    const float magicNumber = 1.618f;
+    const float offsetSpeedMultiplicator = 1.618f;
 	
 	bool debug;
-	GameObject temp;
+	GameObject debugSphere;
 
 
 	public bool allowOffsetTouch = false;
@@ -36,7 +36,7 @@ public class PlayerTouchController : MonoBehaviour, IPlayerController{
     bool isEnabled = true;
 
     public void SetOffsetEnabled(bool value){
-        speedMultiplicator = magicNumber;
+        speedMultiplicator = offsetSpeedMultiplicator;
         allowOffsetTouch = value;
     }
 	
@@ -150,8 +150,8 @@ public class PlayerTouchController : MonoBehaviour, IPlayerController{
 					
 				} else if (ts == TouchPhase.Moved) { //continue movement
 					
-					if(!temp && debug)
-						temp = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+					if(!debugSphere && debug)
+						debugSphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
 					
 					
 					if(allowOffsetTouch && useOffset) {
@@ -173,9 +173,9 @@ public class PlayerTouchController : MonoBehaviour, IPlayerController{
 					if(useOffset)
 						screenPos += touchOffsetToPlayer;
 					
-					if(temp && debug) {
-						temp.transform.position = screenPos;
-						temp.transform.localScale = Vector3.one * 0.3f;
+					if(debugSphere && debug) {
+						debugSphere.transform.position = screenPos;
+						debugSphere.transform.localScale = Vector3.one * 0.3f;
 					}
 				}
                 
