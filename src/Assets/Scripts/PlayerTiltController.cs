@@ -17,11 +17,9 @@ public class PlayerTiltController : MonoBehaviour, IPlayerController {
     }
 
     Vector3 IPlayerController.GetWorldPosition() {
-        Vector3 t = Vector3.zero;
+        Vector3 offset = new Vector2(Input.acceleration.x, Input.acceleration.y) * Time.deltaTime * speed;
 
-        t = new Vector2(Input.acceleration.x, Input.acceleration.y) * Time.deltaTime * speed;
-
-        return Player.instance.transform.position + t;
+        return Player.instance.transform.position + offset;
     }
 
     void IPlayerController.SetEnabled(bool value){

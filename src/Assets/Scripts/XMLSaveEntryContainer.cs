@@ -43,8 +43,7 @@ public class XMLSaveEntryContainer {
         using (var memoryStream = new MemoryStream()) {
         using (var writer = XmlWriter.Create(memoryStream, xmlWriterSettings)) {
             serializer.Serialize(writer, this);
-            string data = System.Text.Encoding.UTF8.GetString(memoryStream.ToArray());
-            return data;
+            return System.Text.Encoding.UTF8.GetString(memoryStream.ToArray());
         }
         }
     }
@@ -69,8 +68,7 @@ public class XMLSaveEntryContainer {
 		try {
 	        var serializer = new XmlSerializer(typeof(XMLSaveEntryContainer));
 	        var readerSettings = new XmlReaderSettings() { XmlResolver = null };
-	        var result = serializer.Deserialize(XmlReader.Create(new System.IO.StringReader(text), readerSettings)) as XMLSaveEntryContainer;
-            return result;
+	        return serializer.Deserialize(XmlReader.Create(new System.IO.StringReader(text), readerSettings)) as XMLSaveEntryContainer;
 		}
 		catch (System.SystemException e) {
 			Debug.Log("Catching exception " + e + ": " + text);
