@@ -30,15 +30,15 @@ public class DeviceOrientationHandler : MonoBehaviour
 
     private void Update()
     {
-        DeviceOrientation dir = Input.deviceOrientation;
-        if (currentOrientation != dir
-            && dir != DeviceOrientation.FaceUp
-            && dir != DeviceOrientation.FaceDown)
+        DeviceOrientation orientation = Input.deviceOrientation;
+        if (currentOrientation != orientation
+            && orientation != DeviceOrientation.FaceUp
+            && orientation != DeviceOrientation.FaceDown)
         {
-            currentOrientation = dir;
+            currentOrientation = orientation;
             if (OnDeviceOrientationChanged != null)
             {
-                OnDeviceOrientationChanged(dir);
+                OnDeviceOrientationChanged(orientation);
             }
         }
     }
