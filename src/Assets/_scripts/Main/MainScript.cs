@@ -193,7 +193,6 @@ public class MainScript : MonoBehaviour
 
 	public GameObject hand;
 	public AudioClip soundTest;
-	const int guiBoxWidth = 200;
 
 	public GameObject GetLevel(int instanceId)
 	{
@@ -284,12 +283,12 @@ public class MainScript : MonoBehaviour
 	{
 		foreach (var rigidbody in rigidbodies)
 		{
-			Vector3 v2 = rigidbody.transform.position - origin;
-			Vector3 nV2 = v2.normalized;
+			Vector3 offset = rigidbody.transform.position - origin;
+			Vector3 direction = offset.normalized;
 
-			float multipl = strength / (v2.sqrMagnitude);
+			float multiplier = strength / (offset.sqrMagnitude);
 
-			rigidbody.AddForce(nV2 * multipl * 5000f);
+			rigidbody.AddForce(direction * multiplier * 5000f);
 		}
 	}
 
@@ -337,9 +336,9 @@ public class MainScript : MonoBehaviour
 
 	bool CreateOrGetUserId()
 	{
-		bool firstTime = false;
-		userId = Utility.CreateOrGetUserId(ref firstTime);
-		return firstTime;
+		bool userIdExisted = false;
+		userId = Utility.CreateOrGetUserId(ref userIdExisted);
+		return userIdExisted;
 	}
 
 	public float GameSpeedNormalized
@@ -570,9 +569,9 @@ public class MainScript : MonoBehaviour
 		tempCopy.SetActive(true);
 
 		string levelName = levels[CurrentLevelId].name;
-		var arr = levelName.Split(new string[] { "__" }, StringSplitOptions.None);
-		if (arr.Length >= 2)
-			_levelName = arr[1];
+		var nameParts = levelName.Split(new string[] { "__" }, StringSplitOptions.None);
+		if (nameParts.Length >= 2)
+			_levelName = nameParts[1];
 		else
 			_levelName = "Wrong format";
 
@@ -754,7 +753,7 @@ public class MainScript : MonoBehaviour
 
 		SetTrails();
 
-		bool firstTime = CreateOrGetUserId();
+		bool userIdExisted = CreateOrGetUserId();
 
 		if (iCloudHandler.instance)
 		{
@@ -873,7 +872,7 @@ public class MainScript : MonoBehaviour
 		if(levelUnlock)
 			LevelSelectionCreator.Instance.ZoomOutToLevelSelectionImmediately();
 
-		if(!firstTime)
+		if(!userIdExisted)
 		{
 			GetComponent<FirstStartMeasures>().Run();
 		}
@@ -887,7 +886,7 @@ public class MainScript : MonoBehaviour
 
 		CheckPiracy();
 
-		if(!firstTime)
+		if(!userIdExisted)
 		{
 			Utility.Log("First time playing: Preload first world!");
 			AdditiveLevelLoader.instance.LoadSceneAdditivelyAsync(1);
@@ -1455,12 +1454,12 @@ public class MainScript : MonoBehaviour
 
 	void DrawMenu(int id)
 	{
-		int initiaLeft = 27;
+		int initialLeft = 27;
 		int initialTop = 20;
 
-		GUI.Label(new Rect(initiaLeft, initialTop, 100, 30), "L " + CurrentLevelId);
+		GUI.Label(new Rect(initialLeft, initialTop, 100, 30), "L " + CurrentLevelId);
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 25, 200, 20), "Next Level") || Input.GetKeyDown(KeyCode.P))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 25, 200, 20), "Next Level") || Input.GetKeyDown(KeyCode.P))
 		{
 			if (Utility.State(GameState.Winning) == false)
 			{
@@ -1471,7 +1470,7 @@ public class MainScript : MonoBehaviour
 			}
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 50, 200, 20), "Prev Level"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 50, 200, 20), "Prev Level"))
 		{
 			if (Utility.State(GameState.Winning) == false)
 			{
@@ -1484,51 +1483,51 @@ public class MainScript : MonoBehaviour
 		}
 
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 75, 200, 20), "Restart"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 75, 200, 20), "Restart"))
 		{
 			ReloadCurrentScene();
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 100, 200, 20), "Switch Scene"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 100, 200, 20), "Switch Scene"))
 		{
 			showScenes = !showScenes;
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 125, 200, 20), "Delete Saves"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 125, 200, 20), "Delete Saves"))
 		{
 			DeleteSaves();
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 175, 200, 20), "Reset Player ID"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 175, 200, 20), "Reset Player ID"))
 		{
 			Utility.ResetUserId();
 			SaveAndLoad.DeleteSaves();
 			ReloadCurrentScene();
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + guiBoxWidth, 200, 20), "Speed +1"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 200, 200, 20), "Speed +1"))
 		{
 			standardGameSpeed++;
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 225, 200, 20), PPLensFlareEffectActivated ? "Bloom ON" : "Bloom OFF"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 225, 200, 20), PPLensFlareEffectActivated ? "Bloom ON" : "Bloom OFF"))
 		{
 			PPLensFlareEffectActivated = !PPLensFlareEffectActivated;
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 250, 200, 20), DebugInfo.ForceVisible ? "Debug ON" : "Debug OFF"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 250, 200, 20), DebugInfo.ForceVisible ? "Debug ON" : "Debug OFF"))
 		{
 			DebugInfo.ForceVisible = !DebugInfo.ForceVisible;
 		}
 
 		if (instance.InGame)
 		{
-			if (GUI.Button(new Rect(initiaLeft, initialTop + 275, 200, 20), showTimer ? "Timer ON" : "Timer OFF"))
+			if (GUI.Button(new Rect(initialLeft, initialTop + 275, 200, 20), showTimer ? "Timer ON" : "Timer OFF"))
 			{
 				showTimer = !showTimer;
 			}
 
-			if (GUI.Button(new Rect(initiaLeft, initialTop + 300, 200, 20), "invincible: " + Player.instance.playerIsInvincible))
+			if (GUI.Button(new Rect(initialLeft, initialTop + 300, 200, 20), "invincible: " + Player.instance.playerIsInvincible))
 			{
 				Player.instance.playerIsInvincible = !Player.instance.playerIsInvincible;
 			}
@@ -1536,7 +1535,7 @@ public class MainScript : MonoBehaviour
 		}
 		else
 		{
-			if (GUI.Button(new Rect(initiaLeft, initialTop + 150, 200, 20), "De-Unlock"))
+			if (GUI.Button(new Rect(initialLeft, initialTop + 150, 200, 20), "De-Unlock"))
 			{
 				int currentLevelId = LevelSelectionCreator.Instance.GetLevelClosestToCamera(false);
 
@@ -1552,31 +1551,31 @@ public class MainScript : MonoBehaviour
 
 			if (!LevelSelectionCreator.Instance.FullyZoomedOut)
 			{
-				if (GUI.Button(new Rect(initiaLeft, initialTop + 275, 200, 20), "Unlock!") || Input.GetKeyDown(KeyCode.U))
+				if (GUI.Button(new Rect(initialLeft, initialTop + 275, 200, 20), "Unlock!") || Input.GetKeyDown(KeyCode.U))
 				{
 					CurrentLevelId = LevelSelectionCreator.Instance.GetLevelClosestToCamera(true);
 					instance.UnlockAllLevelsOfCurrentLevel();
 				}
 			}
 
-			if (GUI.Button(new Rect(initiaLeft, initialTop + 300, 200, 20), "Unlock all achievements"))
+			if (GUI.Button(new Rect(initialLeft, initialTop + 300, 200, 20), "Unlock all achievements"))
 			{
 				GameCenter.instance.UnlockAllAchievements();
 			}
 		}
 
 		if(!LevelSelectionCreator.Instance.FullyZoomedOut)
-		if(GUI.Button (new Rect(initiaLeft, initialTop+ 325, 200,20), "Unlock ALL!"))
+		if(GUI.Button (new Rect(initialLeft, initialTop+ 325, 200,20), "Unlock ALL!"))
 		{
 			instance.UnlockAllLevels();
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 350, 200, 20), "Send log"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 350, 200, 20), "Send log"))
 		{
 			LogSaver.instance.SendLog();
 		}
 
-		if (GUI.Button(new Rect(initiaLeft, initialTop + 375, 200, 20), "Test Options"))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 375, 200, 20), "Test Options"))
 		{
 			menuType = MenuType.TestOptions;
 		}
@@ -1641,7 +1640,7 @@ public class MainScript : MonoBehaviour
 			StartCoroutine(Utility.DoInSeconds(5f, delegate { StartCoroutine(hand.GetComponent<SpriteRenderer>().DoFadeOut(1)); }));
 		}
 
-		if (GUI.Button(new Rect(initialLeft, initialTop + guiBoxWidth, 200, 20), "stars: " + (WinPoint.WinPointOptions)WinPoint.useNewStars))
+		if (GUI.Button(new Rect(initialLeft, initialTop + 200, 200, 20), "stars: " + (WinPoint.WinPointOptions)WinPoint.useNewStars))
 		{
 			WinPoint.useNewStars = (WinPoint.useNewStars + 1) % 5;
 		}
@@ -1650,62 +1649,62 @@ public class MainScript : MonoBehaviour
 			Gate.dotEmissionBehaviour.type = (Gate.DotEmissionBehaviour.Type)(((int)Gate.dotEmissionBehaviour.type + 1) % 3);
 		}
 
-		var pR = Player.instance.GetComponent<PlayerTouchController>();
-		if (pR)
+		var touchController = Player.instance.GetComponent<PlayerTouchController>();
+		if (touchController)
 		{
-			if (GUI.Button(new Rect(initialLeft, initialTop + 250, 200, 20), "allow offset: " + (pR.allowOffsetTouch ? pR.speedMultiplicator : 0)))
+			if (GUI.Button(new Rect(initialLeft, initialTop + 250, 200, 20), "allow offset: " + (touchController.allowOffsetTouch ? touchController.speedMultiplicator : 0)))
 			{
-				if (!pR.allowOffsetTouch)
-					pR.allowOffsetTouch = true;
-				else if (pR.speedMultiplicator == 1)
+				if (!touchController.allowOffsetTouch)
+					touchController.allowOffsetTouch = true;
+				else if (touchController.speedMultiplicator == 1)
 				{
-					pR.speedMultiplicator = 1.5f;
+					touchController.speedMultiplicator = 1.5f;
 				}
-				else if (pR.speedMultiplicator == 1.5f)
+				else if (touchController.speedMultiplicator == 1.5f)
 				{
-					pR.speedMultiplicator = 2;
+					touchController.speedMultiplicator = 2;
 				}
-				else if (pR.speedMultiplicator == 2)
+				else if (touchController.speedMultiplicator == 2)
 				{
-					pR.speedMultiplicator = 4;
+					touchController.speedMultiplicator = 4;
 				}
-				else if (pR.speedMultiplicator == 4)
+				else if (touchController.speedMultiplicator == 4)
 				{
-					pR.speedMultiplicator = 8;
+					touchController.speedMultiplicator = 8;
 				}
-				else if (pR.speedMultiplicator == 8)
+				else if (touchController.speedMultiplicator == 8)
 				{
-					pR.speedMultiplicator = 1;
-					pR.allowOffsetTouch = !(pR.allowOffsetTouch);
+					touchController.speedMultiplicator = 1;
+					touchController.allowOffsetTouch = !(touchController.allowOffsetTouch);
 				}
 			}
 		}
 		else 
 		{
-			var pM = Player.instance.GetComponent<PlayerMouseController>();
-			if (pM)
+			var mouseController = Player.instance.GetComponent<PlayerMouseController>();
+			if (mouseController)
 			{
 				
-					if (GUI.Button(new Rect(initialLeft, initialTop + 250, 200, 20), "allow offset: " + (pM.allowOffsetTouch ? pM.speedMultiplicator : 0)))
+					if (GUI.Button(new Rect(initialLeft, initialTop + 250, 200, 20), "allow offset: " + (mouseController.allowOffsetTouch ? mouseController.speedMultiplicator : 0)))
 					{
-						if (!pM.allowOffsetTouch)
-							pM.allowOffsetTouch = true;
-						else if (pM.speedMultiplicator == 1)
+						if (!mouseController.allowOffsetTouch)
+							mouseController.allowOffsetTouch = true;
+						else if (mouseController.speedMultiplicator == 1)
 						{
-							pM.speedMultiplicator = 1.5f;
+							mouseController.speedMultiplicator = 1.5f;
 						}
-						else if (pM.speedMultiplicator == 1.5f)
+						else if (mouseController.speedMultiplicator == 1.5f)
 						{
-							pM.speedMultiplicator = 2;
+							mouseController.speedMultiplicator = 2;
 						}
-						else if (pM.speedMultiplicator == 2)
+						else if (mouseController.speedMultiplicator == 2)
 						{
-							pM.speedMultiplicator = 4;
+							mouseController.speedMultiplicator = 4;
 						}
-						else if (pM.speedMultiplicator == 4)
+						else if (mouseController.speedMultiplicator == 4)
 						{
-							pM.speedMultiplicator = 1;
-							pM.allowOffsetTouch = !(pM.allowOffsetTouch);
+							mouseController.speedMultiplicator = 1;
+							mouseController.allowOffsetTouch = !(mouseController.allowOffsetTouch);
 						}
 					}
 				
