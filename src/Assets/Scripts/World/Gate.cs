@@ -684,7 +684,7 @@ public class Gate : MonoBehaviour {
 		winPointsContainer = new GameObject ("WinPointsContainer");
 		winPointsContainer.transform.parent = this.transform;
 		winPointsContainer.transform.localPosition = Vector3.zero;
-		for(int i = 0; i < 5; i++)
+		for(int i = 0; i < WinPoint.numberOfWinPoints; i++)
 		{
             GameObject winPoint = (GameObject)Instantiate(winPointSettings.prefab, transform.position, Quaternion.identity);
 
@@ -783,7 +783,7 @@ public class Gate : MonoBehaviour {
 			dot.transform.parent = MainScript.instance.CurrentLevelObject.transform;
 			dots.Add (dot);
 			
-			factor += dimRestOfSceneDuration;
+			factor += WinPoint.currentDotFactor;
 			decimalPlaces = factor - Mathf.Floor (factor);
             
             yield return StartCoroutine(WaitForSecondsIfNotSkipped(dotSpawnInterval, false, 1));
