@@ -61,7 +61,7 @@ public class Shot : MonoBehaviour {
 			if (!multiplicateSpeedWithPlayerSpeed) {
 				return 1f;
 			}
-			return (Player.instance).SmoothSpeed.magnitude / 10;
+			return Player.instance.SmoothSpeed.magnitude / Enemy.playerSpeedTimeDivision;
 		}
 	}
 
