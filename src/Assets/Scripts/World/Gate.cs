@@ -145,7 +145,7 @@ public class Gate : MonoBehaviour {
 				gateOpenProgress += Time.deltaTime;
 
 			OpenOrCloseGate(normProgress);
-			if(normProgress >= dimRestOfSceneDuration && !effectsTriggered)
+			if(normProgress >= 0.2f && !effectsTriggered)
 				TriggerEffects();
 			if(normProgress >= 1)
 			{
