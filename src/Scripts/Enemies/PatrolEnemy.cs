@@ -209,23 +209,23 @@ public class PatrolEnemy : Enemy {
 		//this is to clip the throughput on too high path lengths
 		float rotationClip = 50;
 		for (int i = 1; i < patrolPoints.Count; i++) {
-			Vector3 previousLocalPosition = patrolPoints [i].transform.localPosition;
-			Vector3 currentLocalPosition = patrolPoints [i - 1].transform.localPosition;
-			Vector3 vecDiff = previousLocalPosition - currentLocalPosition;
+			Vector3 currentLocalPosition = patrolPoints [i].transform.localPosition;
+			Vector3 previousLocalPosition = patrolPoints [i - 1].transform.localPosition;
+			Vector3 vecDiff = currentLocalPosition - previousLocalPosition;
 			diffLength = vecDiff.magnitude;
 			float movementDuration = diffLength / (speed * speedMultiplicator);
 			fp.pathDuration += movementDuration;
 			fp.sections.Add (new PathSection {
 				duration = movementDuration,
 				type = PathType.Move,
-				point1 = currentLocalPosition,
-				point2 = previousLocalPosition
+				point1 = previousLocalPosition,
+				point2 = currentLocalPosition
 			});
 			if (patrolPause > 0) {
 				fp.sections.Add (new PathSection {
 					duration = this.patrolPause,
 					type = PathType.Wait,
-					point2 = previousLocalPosition
+					point2 = currentLocalPosition
 				});
 				fp.pathDuration += patrolPause;
 			}
@@ -237,12 +237,12 @@ public class PatrolEnemy : Enemy {
 						nextIndex = 1;
 					}
 					Vector3 nextPosition = patrolPoints [nextIndex].transform.localPosition;
-					Vector3 nextVecDiff = nextPosition - previousLocalPosition;
+					Vector3 nextVecDiff = nextPosition - currentLocalPosition;
 					rotationDuration = Vector3.Angle (vecDiff, nextVecDiff) / (rotationSpeed * rotationClip);
 					fp.pathDuration += rotationDuration;
 					fp.sections.Add (new PathSection {
 						duration = rotationDuration,
-						point1 = previousLocalPosition,
+						point1 = currentLocalPosition,
 						type = PathType.Rotate,
 						angle1 = vecDiff.ConvertTo2D().LookRotationAngle2D(),
 						angle2 = nextVecDiff.ConvertTo2D().LookRotationAngle2D()
@@ -255,7 +255,7 @@ public class PatrolEnemy : Enemy {
 
 	int lastFunctionPathSegment = -1;
 	public bool closedPath = true;
-	float xOffset;
+	float loopTimeOffset;
 	int lastPositionSection;
 	float normalizeFactor = 1;
 	public bool killAfterPathFinished;
@@ -268,28 +268,28 @@ public class PatrolEnemy : Enemy {
 				Utility.LogWarning ("The movement factor only works with function based movement");
 			}
 			if (syncWithPatrolEnemy) {
-				float calculatedTimeAlive = ((syncWithPatrolEnemy.CurrentMovementFactor + MovementOffsets) % fp.pathDuration);
+				float syncedTimeAlive = ((syncWithPatrolEnemy.CurrentMovementFactor + MovementOffsets) % fp.pathDuration);
 				//only sync up if the last patrol enemy had an offset smaller than the syncEpsilon
-				if (mySpawnBehaviour.SpawnStatus != SpawnBehaviour.Spawned.Active || (!syncedUp && calculatedTimeAlive > syncEpsilon)) {
+				if (mySpawnBehaviour.SpawnStatus != SpawnBehaviour.Spawned.Active || (!syncedUp && syncedTimeAlive > syncEpsilon)) {
 					return 0f;
 				}
 				syncedUp = true;
-				return calculatedTimeAlive;
+				return syncedTimeAlive;
 			}
-			float calculatedTimeAliveF = timeAlive * normalizeFactor + MovementOffsets - xOffset;
+			float calculatedTimeAlive = timeAlive * normalizeFactor + MovementOffsets - loopTimeOffset;
 			if (looping) {
-				if (calculatedTimeAliveF > fp.pathDuration) {
+				if (calculatedTimeAlive > fp.pathDuration) {
 					NewLoopStarted ();
-					xOffset += fp.pathDuration;
+					loopTimeOffset += fp.pathDuration;
 				}
-				calculatedTimeAliveF %= fp.pathDuration;
+				calculatedTimeAlive %= fp.pathDuration;
 			} else {
-				if (killAfterPathFinished && (calculatedTimeAliveF > fp.pathDuration)) {
+				if (killAfterPathFinished && (calculatedTimeAlive > fp.pathDuration)) {
 					Destroy (gameObject);
 				}
-				calculatedTimeAliveF = Mathf.Min (fp.pathDuration, calculatedTimeAliveF);
+				calculatedTimeAlive = Mathf.Min (fp.pathDuration, calculatedTimeAlive);
 			}
-			return calculatedTimeAliveF;
+			return calculatedTimeAlive;
 		}
 	}
 
