@@ -339,7 +339,7 @@ public class FollowEnemy : Enemy {
   #region Update
 
   void Update() {
-    bool dist = !enemyOptions.onlyAttackIfCloseToPlayer || DistanceToPlayer () < enemyOptions.maxAttackDistance;
+    bool closeEnough = !enemyOptions.onlyAttackIfCloseToPlayer || DistanceToPlayer () < enemyOptions.maxAttackDistance;
     bool playerInSpot = !enemyOptions.onlyAttackIfPlayerInLineOfSight || PlayerInSpotlight (enemyOptions.lineOfSightRadius, enemyOptions.lineOfSightMaxDistance);
 
     // if we're awake, our speed threshold is lower
@@ -353,14 +353,14 @@ public class FollowEnemy : Enemy {
 
     if (enemyOptions.onlyAttackIfPlayerTooFast) {
       Color targetColor = initialColor;
-      if (dist) {
+      if (closeEnough) {
         targetColor = Color.Lerp (initialColor, warningColor, Mathf.Clamp (Player.instance.SmoothSpeed.magnitude / enemyOptions.minAttackForeverSpeed, 0.0f, 1.0f));
       } 
       renderer2D.material.SetColor ("_GlowColor", Color.Lerp (renderer2D.material.GetColor ("_GlowColor"), targetColor, MainScript.instance.CurrentDeltaTime * 10));
     }
 		
     // triggered
-    if ((dist && speedOk && playerInSpot) || triggeredViaSwitch) {
+    if ((closeEnough && speedOk && playerInSpot) || triggeredViaSwitch) {
       if (timeSinceWakeup < enemyOptions.waitTimeBeforeStartingToAttack) {
         timeSinceWakeup += MainScript.instance.CurrentDeltaTime;
         TestIfAttackForeverWhenAwake ();
