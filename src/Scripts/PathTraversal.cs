@@ -51,19 +51,19 @@ public static class PathTraversal
             {
                 if (!p.AffordableOpenNodeExists() && p.closedNodes.Count < allLevels)
                 {
-                    string golog = string.Empty;
+                    string levelList = string.Empty;
                     foreach (LevelIcon li in p.closedNodes)
                     {
-                        golog += li + "\n";
+                        levelList += li + "\n";
                     }
-                    Debug.LogError("Path could not finish! Showing path: \n" + golog);
+                    Debug.LogError("Path could not finish! Showing path: \n" + levelList);
 
-                    golog = string.Empty;
+                    levelList = string.Empty;
                     foreach (LevelIcon li in levelIcons.Except(p.closedNodes))
                     {
-                        golog += li + "\n";
+                        levelList += li + "\n";
                     }
-                    Debug.LogError("Missing levels: " + golog);
+                    Debug.LogError("Missing levels: " + levelList);
                     return;
                 }
                 else {
