@@ -48,9 +48,9 @@ public class ChargingEnemy : Enemy
         {
             if(pbs)
                 pbs.multiplicator = 0;
-            var v = player.transform.position - transform.position;
-            float maxStep = RotateTowards(enemyOptions.rotationSpeed, v);
-            if (Vector2.Angle(transform.Forward2D(), v) < maxStep*2)
+            var relativePlayerPos = player.transform.position - transform.position;
+            float maxStep = RotateTowards(enemyOptions.rotationSpeed, relativePlayerPos);
+            if (Vector2.Angle(transform.Forward2D(), relativePlayerPos) < maxStep*2)
             {
                 TriggerAttack();
             }
