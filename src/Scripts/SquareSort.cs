@@ -25,29 +25,26 @@ public class SquareSort : MonoBehaviour
 
     public void ListUpdated()
     {
-        var filtered = objects;
-
-        var itemCount = filtered.Count();
+        var itemCount = objects.Count();
         var rootNumber = Mathf.CeilToInt(Mathf.Sqrt(itemCount));
 
 
 
-        int bessRaTe = rootNumber;
         float itemSize = standardItemSize;
 
-        float v2 = -(bessRaTe - 1) * 0.5f * itemSize;
-        float v1 = -leftOffset * (v2 - itemSize * 0.5f);
+        float firstItemOffset = -(rootNumber - 1) * 0.5f * itemSize;
+        float shiftX = -leftOffset * (firstItemOffset - itemSize * 0.5f);
 
         int row = 0, column = 0, i = 0;
-        foreach (var f in filtered)
+        foreach (var f in objects)
         {
-            column = i%bessRaTe;
+            column = i%rootNumber;
             row = i/rootNumber;
-            f.transform.localPosition = new Vector2(v1 + v2 + column * itemSize, -v2 - row * itemSize);
+            f.transform.localPosition = new Vector2(shiftX + firstItemOffset + column * itemSize, -firstItemOffset - row * itemSize);
 
             i++;
         }
 
-        BoundarySize = itemSize * bessRaTe * 0.5f;
+        BoundarySize = itemSize * rootNumber * 0.5f;
     }
 }
