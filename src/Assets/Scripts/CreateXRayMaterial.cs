@@ -3,17 +3,17 @@ using System.Collections.Generic;
 
 public class CreateXRayMaterial : MonoBehaviour
 {
-    static List<CreateXRayMaterial> materials = new List<CreateXRayMaterial>();
+    static List<CreateXRayMaterial> instances = new List<CreateXRayMaterial>();
     Dictionary<SpriteRenderer, Shader> shaders = new Dictionary<SpriteRenderer, Shader>();
 
 	void Start ()
     {
-        materials.Add(this);
+        instances.Add(this);
 	}
 
     void OnDestroy()
     {
-        materials.Remove(this);
+        instances.Remove(this);
     }
 
     void Enable()
@@ -38,11 +38,11 @@ public class CreateXRayMaterial : MonoBehaviour
     {
         if(value)
         {
-            materials.ForEach(m=>m.Enable());
+            instances.ForEach(m=>m.Enable());
         }
         else
         {
-            materials.ForEach(m=>m.Disable());
+            instances.ForEach(m=>m.Disable());
         }
     }
 }
