@@ -91,8 +91,8 @@ public class iCloudHandler : MonoBehaviour {
 	void ReceiveCloudDataUid(iCloudData data) {
 		int uid;
 		if (Int32.TryParse(data.stringValue, out uid)) {
-			bool newCreation = false;
-			int currentUid = Utility.CreateOrGetUserId (ref newCreation);
+			bool existed = false;
+			int currentUid = Utility.CreateOrGetUserId (ref existed);
 			if ( uid != currentUid ) {
 				Debug.Log ("iCloud user id differs from the current id. Of course, the iCloud user id is worth more.");
 				Utility.SetUserId (uid);
