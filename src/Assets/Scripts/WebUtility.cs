@@ -46,14 +46,12 @@ public static class WebUtility {
 
     public static void SendMail(string subject, string text) {
 
-        string e = "contact@studio.example";
-
-        string message = text;
+        string address = "contact@studio.example";
 
         // Create the Mailto URL
-        string mailto = "mailto:" + e +
+        string mailto = "mailto:" + address +
                 "?subject=" + WWW.EscapeURL(subject) +
-                "&body=" + WWW.EscapeURL(message);
+                "&body=" + WWW.EscapeURL(text);
 
         // Open the URL
         Application.OpenURL(mailto);
@@ -61,15 +59,15 @@ public static class WebUtility {
 
     public static IEnumerator SendDataToServer(WWWForm form, string url, bool includePrefix = true) {
 
-        WWW test = new WWW((includePrefix ? prefix : string.Empty) + url, form);
-        yield return test;
-        if (string.IsNullOrEmpty(test.error)) {
-            Utility.Log("Web response: " + test.text);
+        WWW request = new WWW((includePrefix ? prefix : string.Empty) + url, form);
+        yield return request;
+        if (string.IsNullOrEmpty(request.error)) {
+            Utility.Log("Web response: " + request.text);
         }
         else {
-            Utility.Log("Web response: " + test.error);
+            Utility.Log("Web response: " + request.error);
         }
-        test.Dispose();
+        request.Dispose();
 
     }
 }
