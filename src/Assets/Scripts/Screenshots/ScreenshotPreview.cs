@@ -15,15 +15,15 @@ public class ScreenshotPreview : MonoBehaviour
 
         transform.position = new Vector3(transform.position.x, transform.position.y, 0);
 
-        float orthoSize = MainScript.instance.mainCam.orthographicSize * 2;
+        float viewHeight = MainScript.instance.mainCam.orthographicSize * 2;
 
         quadRenderer.transform.localScale = new Vector3(
-            orthoSize * MainScript.instance.AspectRatio * screenPercentage,
-            orthoSize * screenPercentage,
+            viewHeight * MainScript.instance.AspectRatio * screenPercentage,
+            viewHeight * screenPercentage,
             1f);
 
-        border.transform.localScale = quadRenderer.transform.localScale + new Vector3(borderWidth * orthoSize,
-                                          borderWidth * orthoSize, 1f);
+        border.transform.localScale = quadRenderer.transform.localScale + new Vector3(borderWidth * viewHeight,
+                                          borderWidth * viewHeight, 1f);
 
         quadRenderer.material.mainTexture = rt;
     }
