@@ -60,9 +60,9 @@ public class PlayerRecordController : MonoBehaviour, IPlayerController {
 
 	public Vector3 GetWorldPosition() {
 		for(int i=playbackIterator; i < store.Positions.Count; i++) {
-			float vTime = store.Positions[i].z;
+			float time = store.Positions[i].z;
 			
-			if(vTime >= MainScript.instance.CurrentGameTime) {
+			if(time >= MainScript.instance.CurrentGameTime) {
 				playbackIterator = i;
 				break;
 			}
@@ -77,19 +77,19 @@ public class PlayerRecordController : MonoBehaviour, IPlayerController {
 			}
 	}
 		
-		var vNext = store.Positions[playbackIterator];
-		var vLast = store.Positions[Mathf.Max(playbackIterator - 1, 0)];
+		var next = store.Positions[playbackIterator];
+		var last = store.Positions[Mathf.Max(playbackIterator - 1, 0)];
 
-		float vTimeSinceLast = MainScript.instance.CurrentGameTime - vLast.z;
+		float timeSinceLast = MainScript.instance.CurrentGameTime - last.z;
 		
 		
-		float vTimeTillNext = vNext.z - MainScript.instance.CurrentGameTime;
+		float timeTillNext = next.z - MainScript.instance.CurrentGameTime;
 		
-		float vTotalTime = vTimeTillNext + vTimeSinceLast;
+		float totalTime = timeTillNext + timeSinceLast;
 		
-		float vAlpha = vTimeSinceLast / vTotalTime;
+		float progress = timeSinceLast / totalTime;
 
-		var worldPos = new Vector2(Mathf.Lerp(vLast.x, vNext.x, vAlpha), Mathf.Lerp(vLast.y, vNext.y, vAlpha));
+		var worldPos = new Vector2(Mathf.Lerp(last.x, next.x, progress), Mathf.Lerp(last.y, next.y, progress));
 		
 
 		
